@@ -1,0 +1,202 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using AudioUtilities.StringResources;
+using MediaInputDeviceUtilities;
+namespace AudioUtilities.AudioControl
+{
+    public sealed class DevicesDropDownButton : ToolStripDropDownButton
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public DevicesDropDownButton()
+        {
+            AutoSize = false;
+            BackColor = System.Drawing.Color.Transparent;
+            DisplayStyle = ToolStripItemDisplayStyle.Text;
+            TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+
+        }
+
+        /// <summary>
+        /// True both before any AddRange and after Clear.
+        /// </summary>
+        public bool IsEmpty => DropDownItems.Count == 0;
+
+        /// <summary>
+        /// Materialised with ToList so callers get a snapshot that does not change as items are
+        /// added or removed.
+        /// </summary>
+        public IEnumerable<DeviceInfo> Devices => DropDownItemsAsTsmiCollection().Select(i => (DeviceInfo)i.Tag).ToList();
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private IEnumerable<ToolStripMenuItem> DropDownItemsAsTsmiCollection() => DropDownItems.Cast<ToolStripMenuItem>();
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static DeviceInfo ToolStripItemToDeviceInfo(ToolStripItem e) => (DeviceInfo)e.Tag;
+
+        public override string Text
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => base.Text;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set
+            {
+                // Null is ignored so the current caption and tooltip are kept.
+                if (value == null)
+                    return;
+                base.Text = TruncateText(value);
+                // The tooltip keeps the full name that the caption may have cut short.
+                ToolTipText = value;
+            }
+        }
+
+        /// <summary>
+        /// Strings of 13 or more characters become the first 10 plus "...", e.g. 15 characters
+        /// become 13; 12 characters stay as they are.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static string TruncateText(string text) => text.Length >= 13 ? text.Substring(0, 10) + "..." : text;
+
+        public bool IsAnyDeviceSelected => DropDownItemsAsTsmiCollection().Any(item => item.Checked);
+
+        /// <summary>
+        /// Null when no item is checked; otherwise the device stored in the first checked item's
+        /// Tag.
+        /// </summary>
+        public DeviceInfo? SelectedDevice
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                ToolStripMenuItem checkedToolStripItem = CheckedToolStripItem();
+                return checkedToolStripItem != null ? ToolStripItemToDeviceInfo(checkedToolStripItem) : new DeviceInfo?();
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private ToolStripMenuItem CheckedToolStripItem() => DropDownItemsAsTsmiCollection().FirstOrDefault(item1 => item1.Checked);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool IsSelectedDeviceUnplugged()
+        {
+            ToolStripMenuItem checkedToolStripItem = CheckedToolStripItem();
+
+            // A disabled checked item means the chosen device was marked unavailable by
+            // DisableAudioDevice.
+            return checkedToolStripItem != null && !checkedToolStripItem.Enabled;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override void OnDropDownItemClicked(ToolStripItemClickedEventArgs e)
+        {
+            var toolStripMenuItem1 = (ToolStripMenuItem)e.ClickedItem;
+
+            // Clicking the already selected device raises no click event, so listeners only see
+            // real changes.
+            if (toolStripMenuItem1.CheckState == CheckState.Checked)
+                return;
+
+            UncheckAll();
+
+            toolStripMenuItem1.Checked = true;
+
+            Text = toolStripMenuItem1.Text;
+
+            // The base call comes last so handlers see the new check state and caption.
+            base.OnDropDownItemClicked(e);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void UncheckAll()
+        {
+            foreach (ToolStripMenuItem toolStripMenuItem in DropDownItemsAsTsmiCollection())
+                toolStripMenuItem.Checked = false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void AddRange(IEnumerable<DeviceInfo> devices)
+        {
+            foreach (DeviceInfo key in devices)
+                DropDownItems.Add(DeviceInfoToToolStripMenuItem(key));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static ToolStripMenuItem DeviceInfoToToolStripMenuItem(DeviceInfo device) => new(device.friendlyName) { Tag = device };
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool IsPresent(string devicePath) => FindByDevicePath(devicePath) != null;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private ToolStripMenuItem FindByDevicePath(string devicePath)
+        {
+            // Every item must hold a DeviceInfo Tag; devicePath must not be null.
+            return DropDownItemsAsTsmiCollection().FirstOrDefault(item => devicePath.Equals(ToolStripItemToDeviceInfo(item).devicePath));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Add(DeviceInfo device) => DropDownItems.Add((ToolStripItem)DeviceInfoToToolStripMenuItem(device));
+
+        /// <summary>
+        /// An unknown path passes null to Remove.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Remove(string devicePath) => DropDownItems.Remove(FindByDevicePath(devicePath));
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void EnableAudioDevice(DeviceInfo deviceInfo)
+        {
+            // The device must already be listed; restoring the friendly name drops any "not
+            // available" suffix.
+            ToolStripMenuItem toolStripMenuItem = FindByDevicePath(deviceInfo.devicePath);
+
+            toolStripMenuItem.Text = deviceInfo.friendlyName;
+            toolStripMenuItem.Enabled = true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void DisableAudioDevice(string devicePath)
+        {
+            ToolStripMenuItem toolStripMenuItem = FindByDevicePath(devicePath);
+            // Guard keeps the suffix from being appended twice on repeated calls.
+            if (!toolStripMenuItem.Enabled)
+                return;
+
+            toolStripMenuItem.Text = string.Format("{0} ({1})", toolStripMenuItem.Text, Strings.NotAvailable);
+            toolStripMenuItem.Enabled = false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool IsSelected(string devicePath)
+        {
+            DeviceInfo? selectedDevice = SelectedDevice;
+            return selectedDevice.HasValue && devicePath == selectedDevice.GetValueOrDefault().devicePath;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void SelectAudioDevice(string devicePath)
+        {
+            // Unknown paths are ignored, leaving the current selection.
+            ToolStripMenuItem toolStripMenuItem = FindByDevicePath(devicePath);
+
+            if (toolStripMenuItem == null)
+                return;
+
+            UncheckAll();
+            toolStripMenuItem.Checked = true;
+            Text = toolStripMenuItem.Text;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ReplaceDevice(DeviceInfo device)
+        {
+            // Only the Tag changes; the menu text keeps the old name.
+            FindByDevicePath(device.devicePath).Tag = device;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Clear() => DropDownItems.Clear();
+    }
+}

@@ -1,0 +1,23 @@
+namespace AudioUtilities.AudioGrabber
+{
+    /// <summary>
+    /// Defines reasons that capturing encountered error on <see cref="IAudioGrabber.AudioCapturingFailed"/>  event
+    /// </summary>
+    public enum FailureReason
+    {
+        /// <summary>
+        /// unknown reason
+        /// </summary>
+        Unknown,
+
+        /// <summary>
+        /// Windows audio service is not running
+        /// </summary>
+        AudioServiceNotRunning,
+
+        /// <summary>
+        /// device to use by this audio grabber is disabled or unplugged
+        /// </summary>
+        DeviceDisabledOrUnplugged
+    }
+}

@@ -1,0 +1,28 @@
+namespace Camera
+{
+	using System;
+    using System.Runtime.CompilerServices;
+
+    /// <summary>
+    /// Contains the event parameters of the BroadcastingStopped events.
+    /// </summary>
+    public sealed class BroadcastingStoppedEventArgs : EventArgs
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="Camera.BroadcastingStoppedEventArgs"/> class.
+        /// </summary>
+        /// <param name="reasonForStoppingBroadcasting">The reason For Stopping Broadcasting.</param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public BroadcastingStoppedEventArgs(ReasonForStoppingBroadcasting reasonForStoppingBroadcasting)
+        {
+            // Assigned through the private setter, so the reason stays fixed once the event object
+            // exists.
+            Reason = reasonForStoppingBroadcasting;
+        }
+
+        /// <summary>
+        /// Gets the reason, why the broadcasting was stopped.
+        /// </summary>
+        public ReasonForStoppingBroadcasting Reason { [MethodImpl(MethodImplOptions.NoInlining)]get; [MethodImpl(MethodImplOptions.NoInlining)]private set; }
+    }
+}
