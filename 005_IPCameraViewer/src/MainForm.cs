@@ -69,8 +69,9 @@ namespace IPCameraViewer
 		}
 
 		/// <summary>
-		/// A device path makes a webcam, with its built-in microphone as its audio input; anything
-		/// else is an IP camera's address or stream URL.
+		/// A device path makes a webcam, with its built-in microphone as its audio input; a stream
+		/// URL an IP camera at that address; a bare address an ONVIF camera, which reports its own
+		/// stream address.
 		/// </summary>
 		static ICaptureSettings CreateCaptureSettings(string cameraAddress)
 		{
@@ -93,6 +94,7 @@ namespace IPCameraViewer
 				string[] hostAndPort = cameraAddress.Split(':');
 				ipCamera.IPAddress = hostAndPort[0];
 				ipCamera.HttpPort = hostAndPort.Length > 1 ? int.Parse(hostAndPort[1]) : 80;
+				ipCamera.IsOnvifCamera = true;
 			}
 			return ipCamera;
 		}

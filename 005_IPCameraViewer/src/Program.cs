@@ -6,7 +6,7 @@ namespace IPCameraViewer
 	static class Program
 	{
 		/// <summary>
-		/// Each argument is one camera: a webcam's device path, or an IP camera's address
+		/// Each argument is one camera: a webcam's device path, or an ONVIF IP camera's address
 		/// ("host" or "host:port") or stream URL ("http://..." or "rtsp://...").
 		/// </summary>
 		[STAThread]

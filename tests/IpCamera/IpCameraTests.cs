@@ -87,6 +87,10 @@ namespace Tests.IpCamera
 					});
 				};
 				fails("nothing.sdp", CaptureFailureReason.HttpResponseInvalid);
+				// no RTSP port: no RTSP server can answer there
+				capture.RtspPort = 0;
+				fails("live.sdp", IpCameras.Unreachable);
+				capture.RtspPort = standIn.RtspPort;
 				capture.Password = "wrong";
 				fails("live.sdp", CaptureFailureReason.AccessDenied);
 				standIn.Stop();

@@ -17,12 +17,12 @@ namespace Tests.Program
 		public void TheStartShowsEachGivenCameraLiveAndPlaysTheSelectedWebcamsMicrophone()
 		{
 			using (var ipCamera = IpCameras.Start())
-			using (var form = new MainForm(new[] {StandInWebcam.Webcam.DevicePath, "rtsp://127.0.0.1:" + ipCamera.RtspPort + "/live.sdp"})) {
+			using (var form = new MainForm(new[] {StandInWebcam.Webcam.DevicePath, "rtsp://127.0.0.1:" + ipCamera.RtspPort + "/live.sdp", "127.0.0.1:" + ipCamera.HttpPort})) {
 				form.Show();
 				var strip = form.Controls.OfType<CameraThumbnailStrip>().Single();
 				var panel = form.Controls.OfType<CameraPreviewPanel>().Single();
-				Assert.Equal(2, strip.ThumbnailsCount);
-				var cameras = new[] {strip.GetControl(0).Camera, strip.GetControl(1).Camera};
+				Assert.Equal(3, strip.ThumbnailsCount);
+				var cameras = Enumerable.Range(0, 3).Select(i => strip.GetControl(i).Camera).ToArray();
 				Assert.True(Within(() => cameras.All(c => c.CaptureStatus == CaptureState.Started), IpCameras.Wait));
 				Assert.Same(cameras[0], panel.Camera);
 				Assert.True(Within(() => SoundCard.OpenInputs == 1, IpCameras.Wait));

@@ -58,6 +58,10 @@ namespace RtspBasedImageUrlTester
             catch (IOException)
             {
             }
+            catch (ArgumentOutOfRangeException)
+            {
+                // Port 0, as an address without an RTSP port gives: no RTSP server can be there.
+            }
             // Like the HTTP requests: an unreachable camera may come from having no network at all.
             return NetworkInterface.GetIsNetworkAvailable()
                 ? Fail(CaptureFailureReason.HostNotAvailable, "Host not available.")
