@@ -5,6 +5,7 @@
 // loopback UDP port; the packets are passed on to the viewer.
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Net;
@@ -50,6 +51,7 @@ namespace IpCameraStandIn
             var writeLock = new object();
             IDisposable session = null;
             var camera = 0;
+            Size? resolution = null;
             try
             {
                 while (!_camera.IsStopped)
@@ -97,6 +99,7 @@ namespace IpCameraStandIn
                     {
                         case "DESCRIBE":
                             camera = StandInCamera.ReadCameraNumber(query);
+                            resolution = StandInCamera.ReadResolution(query);
                             var sdp = Encoding.ASCII.GetBytes(Sdp);
                             Respond(stream, writeLock, 200, cseq, "Content-Type: application/sdp",
                                 "Content-Base: rtsp://127.0.0.1:" + _camera.RtspPort.ToString(CultureInfo.InvariantCulture) + "/" + path + "/",
@@ -114,7 +117,7 @@ namespace IpCameraStandIn
                         case "PLAY":
                             Respond(stream, writeLock, 200, cseq, "Session: 1", "Range: npt=0.000-");
                             if (session == null)
-                                session = StartEncoder(stream, writeLock, camera);
+                                session = StartEncoder(stream, writeLock, camera, resolution);
                             break;
                         default:
                             Respond(stream, writeLock, 400, cseq);
@@ -145,11 +148,11 @@ namespace IpCameraStandIn
         /// ffmpeg reads ten pictures a second from its input and sends H.264 RTP to a loopback UDP
         /// port; each packet goes to the viewer on channel 0. Disposing the result ends both.
         /// </summary>
-        private IDisposable StartEncoder(Stream viewer, object writeLock, int camera)
+        private IDisposable StartEncoder(Stream viewer, object writeLock, int camera, Size? resolution)
         {
             var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             var port = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-            var size = _camera.Resolution;
+            var size = resolution ?? _camera.Resolution;
             var encoder = Process.Start(new ProcessStartInfo("ffmpeg", string.Format(CultureInfo.InvariantCulture,
                 "-nostdin -hide_banner -loglevel error -probesize 32 -analyzeduration 0 -f image2pipe -framerate 10 -c:v mjpeg -i pipe:0 -an -vf scale={0}:{1} " +
                 "-c:v libx264 -preset ultrafast -tune zerolatency -pix_fmt yuv420p -g 10 -f rtp -payload_type 96 rtp://127.0.0.1:{2}?pkt_size=1400",
@@ -166,7 +169,7 @@ namespace IpCameraStandIn
                 {
                     while (!session.Ended && !_camera.IsStopped)
                     {
-                        var picture = _camera.RenderJpeg(camera);
+                        var picture = _camera.RenderJpeg(camera, resolution);
                         encoder.StandardInput.BaseStream.Write(picture, 0, picture.Length);
                         encoder.StandardInput.BaseStream.Flush();
                         Thread.Sleep(100);

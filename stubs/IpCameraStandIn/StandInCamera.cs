@@ -4,7 +4,8 @@
 // PTZ and channel commands (/setres.cgi, /ptz.cgi, /channel.cgi), a set-up page (/setup.htm),
 // ONVIF's device, media and PTZ services (/onvif/*_service, see OnvifService) and the log of the
 // commands it received (/log.txt, or Commands in-process). Over RTSP it streams the pattern as
-// H.264 (/live.sdp, see RtspServer). "?camera=N" picks one of four cameras of a video server.
+// H.264 (/live.sdp, see RtspServer). "?camera=N" picks one of four cameras of a video server,
+// "resolution=WxH" the size of its pictures.
 // With a user name set, HTTP and RTSP ask for Basic authentication and ONVIF for a WS-Security
 // UsernameToken.
 using System;
@@ -50,7 +51,8 @@ namespace IpCameraStandIn
         public string Password { get; private set; }
 
         /// <summary>
-        /// Size of the pictures; set by /setres.cgi and ONVIF's SetVideoEncoderConfiguration.
+        /// Size of the pictures that ask for none; set by /setres.cgi and ONVIF's
+        /// SetVideoEncoderConfiguration.
         /// </summary>
         public Size Resolution { get; internal set; }
 
@@ -112,9 +114,9 @@ namespace IpCameraStandIn
         /// A picture of the camera's colour with a white bar that moves with the clock and the
         /// camera number as that many squares.
         /// </summary>
-        internal byte[] RenderJpeg(int camera)
+        internal byte[] RenderJpeg(int camera, Size? resolution)
         {
-            var size = Resolution;
+            var size = resolution ?? Resolution;
             using (var picture = new Bitmap(size.Width, size.Height))
             using (var stream = new MemoryStream())
             {
@@ -137,6 +139,12 @@ namespace IpCameraStandIn
             var value = ReadQueryValue(query, "camera");
             int camera;
             return value != null && int.TryParse(value, NumberStyles.None, CultureInfo.InvariantCulture, out camera) ? camera : 0;
+        }
+
+        internal static Size? ReadResolution(string query)
+        {
+            Size resolution;
+            return TryReadSize(ReadQueryValue(query, "resolution"), out resolution) ? resolution : (Size?)null;
         }
 
         internal static string ReadQueryValue(string query, string name)
@@ -240,10 +248,10 @@ namespace IpCameraStandIn
             {
                 case "snapshot.jpg":
                 case "image.jpg":
-                    Wire.RespondHttp(stream, 200, "image/jpeg", RenderJpeg(ReadCameraNumber(query)));
+                    Wire.RespondHttp(stream, 200, "image/jpeg", RenderJpeg(ReadCameraNumber(query), ReadResolution(query)));
                     break;
                 case "video.mjpg":
-                    StreamMjpeg(stream, ReadCameraNumber(query));
+                    StreamMjpeg(stream, ReadCameraNumber(query), ReadResolution(query));
                     break;
                 case "info.cgi":
                     Wire.RespondHttp(stream, 200, "text/plain", Encoding.ASCII.GetBytes("var VideoURL1=stream1\r\nvar JPEGURL1=image.jpg\r\n"));
@@ -279,14 +287,14 @@ namespace IpCameraStandIn
         /// Ten pictures a second, each a part of a multipart/x-mixed-replace answer, until the
         /// viewer goes or the camera stops.
         /// </summary>
-        private void StreamMjpeg(Stream stream, int camera)
+        private void StreamMjpeg(Stream stream, int camera, Size? resolution)
         {
             var head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: multipart/x-mixed-replace; boundary=" + Boundary +
                 "\r\nCache-Control: no-cache\r\nConnection: close\r\n\r\n");
             stream.Write(head, 0, head.Length);
             while (!_stopped)
             {
-                var picture = RenderJpeg(camera);
+                var picture = RenderJpeg(camera, resolution);
                 var partHead = Encoding.ASCII.GetBytes(string.Format(CultureInfo.InvariantCulture,
                     "--{0}\r\nContent-Type: image/jpeg\r\nContent-Length: {1}\r\n\r\n", Boundary, picture.Length));
                 stream.Write(partHead, 0, partHead.Length);

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using Camera.ComponentContracts;
 using Camera.Settings2;
 using CameraComponents.FrameGrabber.WorkingImageUrlRetriever;
@@ -44,6 +45,32 @@ namespace Tests.IpCamera
 				});
 				Assert.Contains("info.cgi", standIn.Commands);
 				Assert.Contains("setres.cgi?resolution=320x240", standIn.Commands);
+			}
+		}
+
+		[Fact]
+		public void AVideoServerShowsTheChosenCameraAtTheChosenResolution()
+		{
+			using (var standIn = IpCameras.Start())
+			{
+				var settings = SettingsFactory.Instance.CreateCameraSettings();
+				var capture = IpCameras.Settings(standIn, "Bolt", "BV-4");
+				capture.CameraNumber = "3";
+				capture.VideoResolution = new Size(320, 240);
+				settings.CaptureSettings = capture;
+				var shown = 0;
+				using (var camera = new Camera.Camera(settings, new CameraComponents.Factory()))
+				using (var frames = camera.CreateRawFrameStream())
+				{
+					// the stand-in draws camera N as N yellow squares along the top
+					frames.NewFrameArrived += (s, e) => shown = Enumerable.Range(0, 4)
+						.Select(i => ((Bitmap)e.Frame).GetPixel(16 + i * 24, 16)).Count(pixel => pixel.G > 200 && pixel.B < 100);
+					var events = new IpCameras.Events(camera, frames);
+					camera.Start();
+					Assert.True(events.Started.WaitOne(Wait) && events.Framed.WaitOne(Wait));
+					Assert.Equal(new Size(320, 240), events.FrameSize);
+					Assert.Equal(3, shown);
+				}
 			}
 		}
 

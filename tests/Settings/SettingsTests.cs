@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -72,6 +73,18 @@ namespace Tests.Settings
 			Assert.Equal("{\\rtf1 Porch}", restored.FilterSettings.TextLabels.Single().RtfString);
 			// the login is saved encrypted
 			Assert.DoesNotContain("s3cret-pass", Encoding.UTF8.GetString(data));
+		}
+
+		[Fact]
+		public void ARestoredMaskAreaEqualsTheSavedOneUntilAPointMoves()
+		{
+			var settings = CreateCameraSettings();
+			settings.MonitoringSettings.MotionDetectionSettings.MaskAreaList.Add(new[] { new PointF(10, 10), new PointF(60, 10), new PointF(35, 50) });
+
+			var restored = Restore(Save(settings));
+			Assert.True(restored.Equals(settings));
+			restored.MonitoringSettings.MotionDetectionSettings.MaskAreaList[0][2].Y = 55;
+			Assert.False(restored.Equals(settings));
 		}
 
 		[Fact]

@@ -7,7 +7,8 @@ namespace DSUtilities.CustomMessageBox
 {
     public class CustomMessageBoxBase : Form
     {
-        readonly FlowLayoutPanel buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true };
+        readonly FlowLayoutPanel buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Bottom, AutoSize = true, WrapContents = false };
+        readonly Label message;
 
         CustomDialogResult result;
 
@@ -21,7 +22,7 @@ namespace DSUtilities.CustomMessageBox
             ShowInTaskbar = false;
             AutoSize = true;
             AutoSizeMode = AutoSizeMode.GrowAndShrink;
-            var message = new Label { Text = text, AutoSize = true, MaximumSize = new Size(400, 0), Padding = new Padding(8), Dock = DockStyle.Fill };
+            message = new Label { Text = text, AutoSize = true, MaximumSize = new Size(400, 0), Padding = new Padding(8), Dock = DockStyle.Fill };
             Controls.Add(message);
             Controls.Add(new PictureBox { Image = IconOf(icon), Size = new Size(48, 48), SizeMode = PictureBoxSizeMode.CenterImage, Dock = DockStyle.Left });
             Controls.Add(buttons);
@@ -55,6 +56,9 @@ namespace DSUtilities.CustomMessageBox
                 Close();
             };
             buttons.Controls.Add(button);
+            // The box sizes itself to its text and icon, not to the row of buttons docked below:
+            // the text is given at least the width of that row.
+            message.MinimumSize = new Size(buttons.PreferredSize.Width, 0);
         }
 
         public new CustomDialogResult ShowDialog()

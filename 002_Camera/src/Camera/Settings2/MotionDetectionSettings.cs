@@ -269,7 +269,8 @@ namespace Camera.Settings2
                    other.EnableMaskArea == EnableMaskArea &&
                    other.IsToInvertMask.Equals(IsToInvertMask) &&
                    other.ShowMaskAreaOnCameraPreview.Equals(ShowMaskAreaOnCameraPreview) &&
-                   MaskAreaList.SequenceEqual(other.MaskAreaList);
+                   MaskAreaList.Count == other.MaskAreaList.Count &&
+                   MaskAreaList.Zip(other.MaskAreaList, (maskArea, otherMaskArea) => maskArea.SequenceEqual(otherMaskArea)).All(isEqual => isEqual);
         }
 
         public static bool operator ==(MotionDetectionSettings lvalue, MotionDetectionSettings rvalue)
