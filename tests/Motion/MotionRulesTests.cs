@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using AForge.Imaging;
 using Camera.Settings2;
+using CameraComponents.FrameFilters;
 using CameraComponents.MotionDetector;
 using nXfDE1DXMFsbXTqnHU;
 using Xunit;
@@ -130,6 +131,20 @@ namespace Tests.Motion
 				g.DrawString(shown, font, Brushes.Yellow, area);
 			}
 			Assert.Equal(Pixels(expected), Pixels(drawn));
+		}
+
+		[Fact]
+		public void ATextLabelIsDrawnInItsOwnColour()
+		{
+			var settings = SettingsFactory.Instance.CreateTextLabelSettings();
+			settings.RtfString = @"{\rtf1\ansi\deff0{\fonttbl{\f0 Arial;}}{\colortbl;\red255\green255\blue0;}\f0\cf1\fs20 Porch\par}";
+			settings.FontSizeScalingFactor = 0.1;
+			settings.BackColor = Color.Navy;
+			settings.AlphaValue = 255;
+			var drawn = MotionTests.Frame(400, 100);
+			using (var filter = new TextOverlayFilter(settings)) filter.Apply(drawn);
+			Assert.Contains(Color.Yellow.ToArgb(), Pixels(drawn));
+			Assert.DoesNotContain(Color.Black.ToArgb(), Pixels(drawn));
 		}
 
 		static int[] Pixels(Bitmap frame)

@@ -32,12 +32,11 @@ namespace Tests.Thumbnails
 
 				camera.Start();
 				camera.Push(Color.Red, Color.Blue);
-				Assert.True(Within(() => !message.Visible));
-				Assert.Equal(Color.Red.ToArgb(), At(picture, 0.25f).ToArgb());
+				Assert.True(Within(() => !message.Visible && At(picture, 0.25f).ToArgb() == Color.Red.ToArgb()));
 
 				panel.RotationAngle = 180;
 				camera.Push(Color.Red, Color.Blue);
-				Assert.Equal(Color.Blue.ToArgb(), At(picture, 0.25f).ToArgb());
+				Assert.True(Within(() => At(picture, 0.25f).ToArgb() == Color.Blue.ToArgb()));
 
 				// An inverted mask without areas shades the whole frame.
 				var monitoring = camera.Camera.Settings.MonitoringSettings;
@@ -45,7 +44,7 @@ namespace Tests.Thumbnails
 				panel.MonitoringSettings = monitoring;
 				panel.EnableMaskArea = true;
 				camera.Push(Color.Red);
-				Assert.True(At(picture, 0.5f).G > 100);
+				Assert.True(Within(() => At(picture, 0.5f).G > 100));
 
 				// A network failure, as the IP camera grabbers raise it.
 				camera.Fail(CaptureFailureReason.HostNotAvailable);

@@ -258,9 +258,17 @@ namespace CameraProgramLauncher
         {
             foreach (Process process in processes)
             {
-                if (process.ProcessName.Equals(programName, StringComparison.OrdinalIgnoreCase))
+                try
                 {
-                    return process;
+                    // A process that exited since it was listed has no name left; it is skipped.
+                    if (process.ProcessName.Equals(programName, StringComparison.OrdinalIgnoreCase))
+                    {
+                        return process;
+                    }
+                }
+                catch (Exception)
+                {
+                    continue;
                 }
             }
             return null;

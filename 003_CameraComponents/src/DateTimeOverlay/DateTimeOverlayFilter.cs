@@ -31,6 +31,7 @@ namespace nXfDE1DXMFsbXTqnHU
 
         public void Apply(Image img)
         {
+            lock (CameraComponents.FrameFilters.TextOverlayFilter.DrawingLock)
             using (var g = GetGraphics(img))
             {
                 if (!resizeSet)

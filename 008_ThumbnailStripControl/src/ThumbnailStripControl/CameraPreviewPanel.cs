@@ -788,19 +788,27 @@ namespace ThumbnailStripControl
                 if (EnableMaskArea)
                     ApplyMaskArea(ref frame);
 
-                // The previous image is kept until the new one is assigned, so the picture box
-                // never holds a disposed image.
-                System.Drawing.Image tempImage = _pictureBox.Image;
-                var resized = ComputeResizedBounds(frame);
+                // The image is swapped on the UI thread, which paints it; without a handle the
+                // frame is dropped.
+                if (IsHandleCreated)
+                {
+                    var resized = ComputeResizedBounds(frame);
 
-                // The displayed image is a new copy scaled to fit the box, so the incoming frame
-                // and filter outputs can all be released below.
-                var resizedFrame = new Bitmap(frame, resized.Width, resized.Height);
-                _pictureBox.Image = resizedFrame;
+                    // The displayed image is a new copy scaled to fit the box, so the incoming frame
+                    // and filter outputs can all be released below.
+                    var resizedFrame = new Bitmap(frame, resized.Width, resized.Height);
+                    BeginInvoke((MethodInvoker)(() =>
+                    {
+                        // The previous image is kept until the new one is assigned, so the picture
+                        // box never holds a disposed image.
+                        System.Drawing.Image tempImage = _pictureBox.Image;
+                        _pictureBox.Image = resizedFrame;
+                        DisposeObj(ref tempImage);
+                    }));
+                }
 
                 // If a filter replaced the frame, this disposes the filter output; otherwise it
                 // disposes the original frame.
-                DisposeObj(ref tempImage);
                 DisposeObj(ref frame);
 
                 if (IsCameraAddedInApplication == false)

@@ -31,8 +31,15 @@ namespace CameraComponents.FrameFilters
             textLabelSettings = labelSettings;
         }
 
+        /// <summary>
+        /// Text is laid out and drawn by one camera at a time: libgdiplus, under Mono, is not safe for
+        /// text drawn from several capture threads at once. The date/time label shares this lock.
+        /// </summary>
+        internal static readonly object DrawingLock = new object();
+
         public void Apply(Image img)
         {
+            lock (DrawingLock)
             using (var g = GetGraphics(img))
             {
                 // Font, brushes and placement are derived from the first frame's size and reused;
@@ -107,6 +114,7 @@ namespace CameraComponents.FrameFilters
             // alignment of the current selection.
             var richTextBox = new RichTextBox();
             richTextBox.Rtf = textLabelSettings.RtfString;
+            richTextBox.Select(0, 0); // the selection's colour and font are those of the text's start
             using (richTextBox)
             {
                 backBrush = GetBackBrush();
