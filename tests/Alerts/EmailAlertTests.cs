@@ -97,23 +97,28 @@ namespace Tests.Alerts
 		}
 
 		[Fact]
-		public void ALostConnectionWhileMonitoringSendsTheFailureSms()
+		public void AnIpCameraLostWhileMonitoredMailsAndTextsThatItCannotBeReached()
 		{
 			using (var server = new SmtpListener())
+			using (var standIn = Tests.IpCamera.IpCameras.Start())
 			{
 				var settings = AlertCamera.Settings(server.Port);
+				var capture = Tests.IpCamera.IpCameras.Settings(standIn);
+				capture.GenericImageUrl = "live.sdp";
+				settings.CaptureSettings = capture;
 				settings.MonitoringSettings.MonitoringType = MonitoringType.RegularInterval;
 				settings.MonitoringSettings.EnableVideoRecording = false;
-				settings.MonitoringSettings.AlertType = AlertTypes.SmsAlert;
-				var factory = AlertCamera.Factory();
-				using (var camera = StartCamera(settings, factory))
+				settings.MonitoringSettings.AlertType = AlertTypes.Both;
+				using (var camera = StartCamera(settings, AlertCamera.Factory()))
 				{
 					camera.StartMonitoring();
-					factory.Grabber.Fail(CaptureFailureReason.ConnectionFailed);
+					Assert.Contains("regular interval", server.Next().Data);
+					standIn.Stop();
 
-					var mail = server.Next();
-					Assert.Equal(new[] {"5550100@sms.example.org"}, mail.To);
-					Assert.Contains("Gate: the camera cannot be reached.", MimeMessage.Load(new MemoryStream(Encoding.ASCII.GetBytes(mail.Data))).TextBody);
+					var mails = new[] {server.Next(), server.Next()}.OrderBy(m => m.To.Single()).ToArray();
+					Assert.Equal(new[] {"5550100@sms.example.org", "guard@example.org"}, mails.Select(m => m.To.Single()));
+					Assert.All(mails, m => Assert.Contains("Gate: the camera cannot be reached.", m.Data));
+					Assert.Null(server.Next(2));
 				}
 			}
 		}
