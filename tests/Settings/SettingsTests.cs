@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using Camera.ComponentContracts;
@@ -73,6 +75,79 @@ namespace Tests.Settings
 			Assert.Equal("{\\rtf1 Porch}", restored.FilterSettings.TextLabels.Single().RtfString);
 			// the login is saved encrypted
 			Assert.DoesNotContain("s3cret-pass", Encoding.UTF8.GetString(data));
+		}
+
+		// Settings saved by an older build: what GetObjectData gives now, less a newer key.
+		static T ReloadWithout<T>(ISerializable settings, string keyLeftOut)
+		{
+			var info = new SerializationInfo(typeof(T), new FormatterConverter());
+			settings.GetObjectData(info, new StreamingContext());
+			var saved = new SerializationInfo(typeof(T), new FormatterConverter());
+			foreach (SerializationEntry entry in info)
+				if (entry.Name != keyLeftOut)
+					saved.AddValue(entry.Name, entry.Value, entry.ObjectType);
+			return (T)Activator.CreateInstance(typeof(T), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { saved, new StreamingContext() }, null);
+		}
+
+		static void AssertEqualAndHashAlike(object settings, object copy)
+		{
+			Assert.Equal(settings, copy);
+			Assert.Equal(settings.GetHashCode(), copy.GetHashCode());
+		}
+
+		[Fact]
+		public void CopiesOfSettingsEqualTheirSourceHashAlikeAndKeepEveryValue()
+		{
+			var settings = CreateCameraSettings();
+			var message = settings.AlertSettings.EmailSettings.EmailMessage;
+			message.To = "porch@example.com";
+			message.Body = "Motion at the porch";
+			message.AttachmentPathList.Add("porch.jpg");
+			var imageLabel = settings.FilterSettings.ImageLabels.Single();
+			imageLabel.Image = new Bitmap(4, 4);
+			imageLabel.TransparentColors.Add(new TransparentColor { Color = Color.White, Intensity = 10 });
+			settings.MonitoringSettings.MotionDetectionSettings.MaskAreaList.Add(new[] { new PointF(10, 10), new PointF(60, 10), new PointF(35, 50) });
+			var recording = settings.RecordingSettings;
+			recording.IncludeAudio = true;
+			recording.SampleRate = 44100;
+			recording.BitsPerSample = 16;
+			recording.Channels = 2;
+
+			foreach (var copy in new[] { (ICameraSettings)settings.Clone(), Restore(Save(settings)) }) {
+				AssertEqualAndHashAlike(settings.CaptureSettings, copy.CaptureSettings);
+				AssertEqualAndHashAlike(settings.FilterSettings, copy.FilterSettings);
+				AssertEqualAndHashAlike(imageLabel, copy.FilterSettings.ImageLabels.Single());
+				AssertEqualAndHashAlike(settings.MonitoringSettings, copy.MonitoringSettings);
+				AssertEqualAndHashAlike(settings.AlertSettings, copy.AlertSettings);
+				Assert.True(copy.RecordingSettings.IncludeAudio);
+				Assert.Equal(new[] { 44100, 16, 2 }, new[] { copy.RecordingSettings.SampleRate, copy.RecordingSettings.BitsPerSample, copy.RecordingSettings.Channels });
+			}
+
+			// an edit to a copy, even inside the message or a mask area, is a change
+			var clone = (ICameraSettings)settings.Clone();
+			clone.AlertSettings.EmailSettings.EmailMessage.Body = "Motion at the gate";
+			Assert.False(clone.Equals(settings));
+			clone = (ICameraSettings)settings.Clone();
+			clone.MonitoringSettings.MotionDetectionSettings.MaskAreaList[0][2].Y = 55;
+			Assert.False(clone.Equals(settings));
+		}
+
+		[Fact]
+		public void SavedSettingsLoadBackAlsoWithoutABrandOrANewerKey()
+		{
+			// an IP camera saved before its brand was chosen
+			var settings = SettingsFactory.Instance.CreateCameraSettings();
+			settings.CaptureSettings = SettingsFactory.Instance.CreateIPCameraCaptureSettings();
+			Assert.True(Restore(Save(settings)).Equals(settings));
+
+			// the formatter records each value under the type it is saved as and reads it back by it
+			var info = new SerializationInfo(typeof(FilterSettings), new FormatterConverter());
+			((ISerializable)CreateCameraSettings().FilterSettings).GetObjectData(info, new StreamingContext());
+			foreach (SerializationEntry entry in info)
+				Assert.IsAssignableFrom(entry.ObjectType, entry.Value);
+
+			var motion = new MotionDetectionSettings { MotionTriggerLevel = 45 };
+			Assert.Equal(45, ReloadWithout<MotionDetectionSettings>(motion, "EnableMaskArea").MotionTriggerLevel);
 		}
 
 		[Fact]

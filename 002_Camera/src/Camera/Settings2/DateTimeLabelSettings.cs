@@ -280,8 +280,7 @@ namespace Camera.Settings2
         {
             unchecked
             {
-                int result = (RtfString != null ? RtfString.GetHashCode() : 0);
-                result = (result * 397) ^ X.GetHashCode();
+                int result = X.GetHashCode();
                 result = (result * 397) ^ Y.GetHashCode();
                 result = (result * 397) ^ FontSizeScalingFactor.GetHashCode();
                 result = (result * 397) ^ Enabled.GetHashCode();

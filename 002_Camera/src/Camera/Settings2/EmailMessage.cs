@@ -159,7 +159,7 @@ namespace Camera.Settings2
         }
 
         /// <summary>
-        /// The lists contribute their reference hash, not a hash of their contents.
+        /// The lists contribute their length, so messages with equal lists hash alike.
         /// </summary>
         public override int GetHashCode()
         {
@@ -170,8 +170,8 @@ namespace Camera.Settings2
                 result = (result * 397) ^ (Subject != null ? Subject.GetHashCode() : 0);
                 result = (result * 397) ^ IsBodyHtml.GetHashCode();
                 result = (result * 397) ^ (Body != null ? Body.GetHashCode() : 0);
-                result = (result * 397) ^ (EmbeddedImages != null ? EmbeddedImages.GetHashCode() : 0);
-                result = (result * 397) ^ (AttachmentPathList != null ? AttachmentPathList.GetHashCode() : 0);
+                result = (result * 397) ^ (EmbeddedImages != null ? EmbeddedImages.Count : 0);
+                result = (result * 397) ^ (AttachmentPathList != null ? AttachmentPathList.Count : 0);
                 return result;
             }
         }

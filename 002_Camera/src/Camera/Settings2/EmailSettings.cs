@@ -149,12 +149,8 @@ namespace Camera.Settings2
         {
             if (other == null) return false;
             if (ReferenceEquals(this, other)) return true;
-            // Compares only To, From and Subject of the message, so two settings differing
-            // elsewhere in the message count as equal. A null EmailMessage on either side throws
-            // here.
-            return Equals(other.EmailMessage.To, EmailMessage.To) && 
-                Equals(other.EmailMessage.From, EmailMessage.From) && 
-                Equals(other.EmailMessage.Subject, EmailMessage.Subject) && 
+            // The whole message is compared, body, attachments and images included.
+            return Equals(other.EmailMessage, EmailMessage) && 
                 other.IncludeJpegPhotos == IncludeJpegPhotos && 
                 string.Equals(other.RtfComment, RtfComment) &&
                 other.IntervalBetweenConsecutiveEmails == IntervalBetweenConsecutiveEmails;
@@ -171,9 +167,6 @@ namespace Camera.Settings2
         {
             unchecked
             {
-                // Hashes the whole message object, while equality looks at three of its fields;
-                // equal settings can hash differently unless the message type hashes by those
-                // fields alone.
                 var hashCode = EmailMessage != null ? EmailMessage.GetHashCode() : 0;
                 hashCode = (hashCode * 397) ^ IncludeJpegPhotos.GetHashCode();
                 hashCode = (hashCode * 397) ^ (RtfComment != null ? RtfComment.GetHashCode() : 0);

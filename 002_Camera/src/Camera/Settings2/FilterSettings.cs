@@ -68,8 +68,8 @@ namespace Camera.Settings2
 
             info.AddValue(Resources.Localization.Strings.RotationSettingsName, RotationSettings, typeof(IRotationSettings));
             info.AddValue(Resources.Localization.Strings.DateTimeLabelSettingsName, DateTimeLabel, typeof (IDateTimeLabelSettings));
-            info.AddValue(Resources.Localization.Strings.ImageLabelName, _imageLabel, typeof (Lazy<Collection<IImageLabelSettings>>));
-            info.AddValue(Resources.Localization.Strings.TextLabelsName, _textLabels, typeof (Lazy<Collection<ITextLabelSettings>>));
+            info.AddValue(Resources.Localization.Strings.ImageLabelName, _imageLabel, typeof (Collection<IImageLabelSettings>));
+            info.AddValue(Resources.Localization.Strings.TextLabelsName, _textLabels, typeof (Collection<ITextLabelSettings>));
         }
         #endregion
 
@@ -166,8 +166,8 @@ namespace Camera.Settings2
         {
             unchecked
             {
-                var result = _textLabels != null ? _textLabels.GetHashCode() : 0;
-                result = (result*397) ^ (_imageLabel != null ? _imageLabel.GetHashCode() : 0);
+                var result = _textLabels != null ? _textLabels.Count : 0;
+                result = (result*397) ^ (_imageLabel != null ? _imageLabel.Count : 0);
                 result = (result*397) ^ (RotationSettings != null ? RotationSettings.GetHashCode() : 0);
                 result = (result*397) ^ (DateTimeLabel != null ? DateTimeLabel.GetHashCode() : 0);
                 return result;

@@ -31,7 +31,7 @@ namespace Camera.Settings2 {
 
             // Returning here leaves every field but BrandName at the values from SetDefaults, so a
             // stored brand equal to this key loads with ports 80 and 554 and no address or login.
-            if (BrandName.Equals(StringTable.G74FyjEUog(4692))) return;
+            if (String.Equals(BrandName, StringTable.G74FyjEUog(4692))) return;
 
             ModelName = serializationInfo.GetString(StringTable.G74FyjEUog(4730));
             // The camera number is tried as a string first; only when that read returns null is
@@ -292,10 +292,8 @@ namespace Camera.Settings2 {
         public override int GetHashCode() {
             // Unchecked lets the multiply by 397 wrap on overflow instead of throwing.
             unchecked {
-                int result = _encrypter != null ? _encrypter.GetHashCode() : 0;
-                result = (result * 397) ^ (_modelName != null ? _modelName.GetHashCode() : 0);
+                int result = _modelName != null ? _modelName.GetHashCode() : 0;
                 result = (result * 397) ^ VideoResolution.GetHashCode();
-                result = (result * 397) ^ ResizePreviewToFitInWindow.GetHashCode();
                 result = (result * 397) ^ (BrandName != null ? BrandName.GetHashCode() : 0);
                 result = (result * 397) ^ (IPAddress != null ? IPAddress.GetHashCode() : 0);
                 result = (result * 397) ^ HttpPort;
@@ -304,9 +302,7 @@ namespace Camera.Settings2 {
                 result = (result * 397) ^ (UserName != null ? UserName.GetHashCode() : 0);
                 result = (result * 397) ^ (Password != null ? Password.GetHashCode() : 0);
                 result = (result * 397) ^ (CameraNumber != null ? CameraNumber.GetHashCode() : 0);
-                result = (result * 397) ^ (GenericImageUrl != null ? GenericImageUrl.GetHashCode() : 0);
                 result = (result * 397) ^ IsOnvifCamera.GetHashCode();
-                result = (result * 397) ^ (OnvifCameraResolutions != null ? OnvifCameraResolutions.GetHashCode() : 0);
                 return result;
             }
         }

@@ -260,8 +260,7 @@ namespace Camera.Settings2
         {
             unchecked
             {
-                int hashCode = (_transparentColor != null ? _transparentColor.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (Image != null ? Image.GetHashCode() : 0);
+                int hashCode = (_transparentColor != null ? _transparentColor.Value.Count : 0);
                 hashCode = (hashCode * 397) ^ Enabled.GetHashCode();
                 hashCode = (hashCode * 397) ^ (ImagePath != null ? ImagePath.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ X.GetHashCode();

@@ -285,17 +285,15 @@ namespace Camera.Settings2
         /// <inheritdoc />
         public override int GetHashCode()
         {
-            // The hash uses the list references, while Equals compares list contents with
-            // SequenceEqual. Two equal instances with separate lists can therefore hash
-            // differently.
+            // The lists add their lengths, as Equals compares their contents with SequenceEqual.
             int hashCode = LicenseDetectionArea.GetHashCode();
 
             // This multiply-and-XOR chain runs in unchecked int arithmetic, so overflow wraps
             // around instead of throwing. A null Country or LicenseStoreFilePath throws here.
             hashCode = (hashCode * 397) ^ Country.GetHashCode();
-            hashCode = (hashCode * 397) ^ NeighboringCountries.GetHashCode();
+            hashCode = (hashCode * 397) ^ NeighboringCountries.Count;
             hashCode = (hashCode * 397) ^ ActionTriggerType.GetHashCode();
-            hashCode = (hashCode * 397) ^ LicenseToTriggerActions.GetHashCode();
+            hashCode = (hashCode * 397) ^ LicenseToTriggerActions.Count;
             hashCode = (hashCode * 397) ^ ShowDetectionAreaBorder.GetHashCode();
             hashCode = (hashCode * 397) ^ LicensePlateHighlightColor.GetHashCode();
             hashCode = (hashCode * 397) ^ IsToShowLicensePlateBorder.GetHashCode();

@@ -120,9 +120,7 @@ namespace Camera.Settings2
             HighlightPreviewType = (PreviewType)(TryGetValue(serializationInfo, _highlightPreviewTypeKey, typeof(PreviewType)) ?? HighlightPreviewType);
             IntervalToSuppressMotionDetection = (TimeSpan)(TryGetValue(serializationInfo, _intervalToSuppressMotionDetectionKey, typeof(TimeSpan)) ?? IntervalToSuppressMotionDetection);
             
-            // Unlike the other fields this read has no fallback, so data lacking this key makes
-            // deserialization throw.
-            EnableMaskArea = (bool)serializationInfo.GetValue(_enableMaskAreaKey, typeof(bool));
+            EnableMaskArea = (bool)(TryGetValue(serializationInfo, _enableMaskAreaKey, typeof(bool)) ?? EnableMaskArea);
             // Null when the key is absent, which marks the list as already in percentages.
             // GetObjectData never writes this key, so only older data carries it.
             var maskAreaPanelDimension = (Size?)TryGetValue(serializationInfo, _maskAreaPanelDimensionKey, typeof(Size));
@@ -179,13 +177,13 @@ namespace Camera.Settings2
                                 IsToInvertMask = IsToInvertMask,
                                 ShowMaskAreaOnCameraPreview = ShowMaskAreaOnCameraPreview
                             };
-            // Only the outer list is new. The point arrays are shared with the original, so
-            // editing points in place changes both objects.
+            // The list and its point arrays are new, so editing points in the clone leaves this
+            // object unchanged.
             if (MaskAreaList != null)
             {
                 clone.MaskAreaList.Clear();
                 foreach (var maskArea in MaskAreaList)
-                    clone.MaskAreaList.Add(maskArea);
+                    clone.MaskAreaList.Add((PointF[])maskArea.Clone());
             }
             return clone;
         }
@@ -233,9 +231,8 @@ namespace Camera.Settings2
             hash = (hash * 397) ^ IntervalToSuppressMotionDetection.GetHashCode();
 
             hash = (hash * 397) ^ EnableMaskArea.GetHashCode();
-            // Uses the list's reference hash, while Equals compares its contents. Two equal
-            // settings with different list instances can therefore hash differently.
-            hash = (hash * 397) ^ MaskAreaList.GetHashCode();
+            // Uses the list's length, as Equals compares its contents.
+            hash = (hash * 397) ^ MaskAreaList.Count;
             hash = (hash * 397) ^ IsToInvertMask.GetHashCode();
 
             hash = (hash * 397) ^ ShowMaskAreaOnCameraPreview.GetHashCode();

@@ -29,8 +29,8 @@ namespace Camera.Settings2
 
         /// <summary>
         /// Bitrate, RecordingDuration, FileNamePrefix and IsToUseCameraName are required;
-        /// AfterMotionDetectedRecordingInterval and RecordingSplitDuration fall back to the
-        /// defaults set just before.
+        /// AfterMotionDetectedRecordingInterval, RecordingSplitDuration and the audio values fall
+        /// back to the defaults set just before.
         /// </summary>
         private RecordingSettings(SerializationInfo serializationInfo, StreamingContext context)
         {
@@ -38,8 +38,6 @@ namespace Camera.Settings2
             {
                 throw new ArgumentNullException("serializationInfo");
             }
-            // IncludeAudio, BitsPerSample, SampleRate and Channels are neither written nor read,
-            // so after a round trip they hold what SetDefaults leaves.
             SetDefaults();
             Bitrate = serializationInfo.GetInt32("Bitrate");
             AfterMotionDetectedRecordingInterval = (TimeSpan) (TryGetValue(serializationInfo, "AfterMotionDetectedRecordingInterval", typeof (TimeSpan)) ?? AfterMotionDetectedRecordingInterval);
@@ -47,6 +45,10 @@ namespace Camera.Settings2
             RecordingSplitDuration = (TimeSpan)(TryGetValue(serializationInfo, "RecordingSplitDuration", typeof (TimeSpan)) ?? RecordingSplitDuration);
             FileNamePrefix = serializationInfo.GetString("FileNamePrefix");
             IsToUseCameraName = (bool)serializationInfo.GetValue("IsToUseCameraName", typeof(bool));
+            IncludeAudio = (bool)(TryGetValue(serializationInfo, "IncludeAudio", typeof(bool)) ?? IncludeAudio);
+            BitsPerSample = (int)(TryGetValue(serializationInfo, "BitsPerSample", typeof(int)) ?? BitsPerSample);
+            SampleRate = (int)(TryGetValue(serializationInfo, "SampleRate", typeof(int)) ?? SampleRate);
+            Channels = (int)(TryGetValue(serializationInfo, "Channels", typeof(int)) ?? Channels);
         }
 
         public RecordingSettings()
@@ -54,10 +56,6 @@ namespace Camera.Settings2
             SetDefaults();
         }
 
-        /// <summary>
-        /// The audio values are not copied, so a clone differs from its source in those four
-        /// properties.
-        /// </summary>
         public object Clone()
         {
             return new RecordingSettings
@@ -67,7 +65,11 @@ namespace Camera.Settings2
                     FileNamePrefix = FileNamePrefix, 
                     RecordingDuration = RecordingDuration, 
                     RecordingSplitDuration = RecordingSplitDuration,
-                    IsToUseCameraName = IsToUseCameraName
+                    IsToUseCameraName = IsToUseCameraName,
+                    IncludeAudio = IncludeAudio,
+                    BitsPerSample = BitsPerSample,
+                    SampleRate = SampleRate,
+                    Channels = Channels
                 };
         }
 
@@ -99,6 +101,10 @@ namespace Camera.Settings2
             info.AddValue("RecordingSplitDuration", RecordingSplitDuration);
             info.AddValue("FileNamePrefix", FileNamePrefix);
             info.AddValue("IsToUseCameraName", IsToUseCameraName, typeof(bool));
+            info.AddValue("IncludeAudio", IncludeAudio, typeof(bool));
+            info.AddValue("BitsPerSample", BitsPerSample);
+            info.AddValue("SampleRate", SampleRate);
+            info.AddValue("Channels", Channels);
         }
 
         public bool Equals(ISettings other)
@@ -176,7 +182,7 @@ namespace Camera.Settings2
             {
                 return true;
             }
-            // Equality covers only the serialized values; audio values play no part.
+            // Audio values play no part in equality.
             return Equals(other.Bitrate, Bitrate) &&
                    other.AfterMotionDetectedRecordingInterval == AfterMotionDetectedRecordingInterval &&
                    other.RecordingDuration == RecordingDuration && other.RecordingSplitDuration == RecordingSplitDuration &&

@@ -185,9 +185,8 @@ namespace Camera.Settings2
             unchecked
             {
                 // Null-guarded here even though Equals dereferences EmailMessage directly.
-                var result = (EmailMessage != null ? EmailMessage.GetHashCode() : 0);
-                // Unchecked wraps on overflow; the message's own hash code, not only its To value,
-                // feeds in here.
+                var result = (EmailMessage != null && EmailMessage.To != null ? EmailMessage.To.GetHashCode() : 0);
+                // Unchecked wraps on overflow; only the message's To value feeds in, as in Equals.
                 result = (result * 387) ^
                          IntervalBetweenConsecutiveSms.GetHashCode();
                 return result;
