@@ -237,5 +237,25 @@ namespace Tests.Settings
 
 			Assert.Throws<ModelNameNotSupportedException>(() => reader.GetModel("Acme", "AC-999"));
 		}
+
+		[Fact]
+		public void CatalogueModelsCloneCompareAndLackCommandsWithoutFailing()
+		{
+			var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AxuUaE3mMdznsbGWV2.f2Tr0bW4zU);
+			var reader = (CameraModelReaderUsingXml)SettingsFactory.Instance.CreateIPCameraModelReader(AxuUaE3mMdznsbGWV2.PcCj16HhB1, folder);
+
+			// a video server with no resolution template for the format
+			Assert.Null(reader.GetModel("Bolt", "BV-4").GetCustomResolutionImageCommand(VideoFormats.JPEG, "320x240"));
+
+			var data = reader.CreateIPCameraModelData("Acme", "AC-200 PTZ");
+			var copy = (IIPCameraModelData)data.Clone();
+			Assert.True(data.Equals(copy));
+			copy.BrandName = "Bolt";
+			Assert.False(data.Equals(copy));
+
+			// the movement addresses of a model that cannot move
+			var movementUrls = typeof(IIPCameraModel).Assembly.GetType("Camera.Settings2.IPCameraModels.MovementUrls");
+			Assert.NotNull(((ICloneable)Activator.CreateInstance(movementUrls, new object[] { null })).Clone());
+		}
 	}
 }

@@ -16,7 +16,7 @@ namespace Camera.Settings2.IPCameraModels
         private readonly string _brandAndModelXmlFileName;
         private readonly string _ipCameraModelXmlFilesFolderPath;
         private IEnumerable<string> _brands;
-        private static Lazy<Dictionary<string,string>> _deprecatedBrands;
+        private readonly Lazy<Dictionary<string,string>> _deprecatedBrands;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public CameraModelReaderUsingXml(string ipCameraModelXmlFilesFolderPath, string brandAndModelXmlFileName)
@@ -706,10 +706,10 @@ namespace Camera.Settings2.IPCameraModels
             {
                 ThrowBrandNotSupportedException(brandName, modelName);
             }
-            // A model that is already current is returned as given, with the caller's casing.
+            // A model that is already current is returned with the catalogue's casing.
             if (IsModelSupported(brandName, modelName))
             {
-                return modelName;
+                return GetAllModelNames(brandName).First(supportedModelName => supportedModelName.Equals(modelName, StringComparison.InvariantCultureIgnoreCase));
             }
 
             // The search looks for a Model whose deprecated list contains the requested name,

@@ -393,13 +393,15 @@ namespace Camera.Settings2.IPCameraModels
         [SuppressMessage("Microsoft.Design", "CA1502:AvoidExcessiveComplexity", Justification = "The method will always have a complexity of five.")]
         public string GetCustomResolutionImageCommand(VideoFormats videoFormat, string resolution)
         {
-            // Branches on camera numbers, not dimensions; in this branch a null template throws
-            // instead of returning null.
+            // Branches on camera numbers, not dimensions; both branches give null when the model
+            // has no template for the format.
             if (SupportedCameraNumbers != null && SupportedCameraNumbers.Count != 0)
             {
+                string cmd = GetCustomDimensionCmd(videoFormat);
+
                 // Replacing with a null dimension value removes the placeholder, so an unlisted
                 // resolution yields a URL without it rather than an error.
-                return GetCustomDimensionCmd(videoFormat).Replace(
+                return cmd == null ? null : cmd.Replace(
                     Properties.AxuUaE3mMdznsbGWV2.btOoAlTny9, GetDimensionValue(resolution));
             }
             else

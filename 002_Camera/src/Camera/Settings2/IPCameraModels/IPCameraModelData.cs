@@ -113,7 +113,7 @@ namespace Camera.Settings2.IPCameraModels
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public object Clone()
 		{
-			var model = new IPCameraModelData();
+			var model = (IPCameraModelData)this.MemberwiseClone();
 			return model;
 		}
 
@@ -146,6 +146,8 @@ namespace Camera.Settings2.IPCameraModels
 
 			// String fields use ordinal, case-sensitive comparison, and two nulls count as equal,
 			// so a null command matches only another null, never an empty string.
+			bool areTwoBrandNamesSame = string.Equals(other.BrandName, this.BrandName);
+			bool areTwoModelNamesSame = string.Equals(other.ModelName, this.ModelName);
 			bool areTwoDimensionCmdsSame = string.Equals(other.DimensionCmd, this.DimensionCmd);
 			bool areTwoChannelCmdsSame = string.Equals(other.ChannelCmd, this.ChannelCmd);
 			bool areTwoJpegCustomCmdsSame = string.Equals(other.JpegCustomCmd, this.JpegCustomCmd);
@@ -205,6 +207,7 @@ namespace Camera.Settings2.IPCameraModels
 			bool areTwoMoveUpRightCmdsSame = AreTwoListEquals(other.MoveUpRightCmds, this.MoveUpRightCmds);
 			bool areTwoMoveDownLeftCmdsSame = AreTwoListEquals(other.MoveDownLeftCmds, this.MoveDownLeftCmds);
 			bool areTwoMoveDownRightCmdsSame = AreTwoListEquals(other.MoveDownRightCmds, this.MoveDownRightCmds);
+			bool areTwoDeprecatedNamesSame = AreTwoListEquals(other.DeprecatedNames?.ToList(), this.DeprecatedNames?.ToList());
 
 			// Dictionary fields ignore entry order but need the same key set with equal values
 			// under each key.
@@ -229,7 +232,9 @@ namespace Camera.Settings2.IPCameraModels
 				   && areTwoMpeg4WithCustomCameraIdCmdsSame && areTwoH264CustomCmdsSame
 				   && areTwoH264WithCustomDimensionCmdsSame && areTwoH264WithCustomCameraIdCmdsSame
 				   && areTwoStreamInfoRetrievalCmdsSame && areTwoStopPanTiltCmdsSame
-				   && areTwoStreamInfoRetrievalCmdsTheSame;
+				   && areTwoStreamInfoRetrievalCmdsTheSame && areTwoBrandNamesSame && areTwoModelNamesSame
+				   && areTwoDeprecatedNamesSame && other.SupportsAudio == this.SupportsAudio
+				   && other.PreventCaching == this.PreventCaching && other.SupportsONVIF == this.SupportsONVIF;
 		}
 
 		/// <summary>

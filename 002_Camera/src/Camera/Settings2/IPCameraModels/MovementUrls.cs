@@ -64,8 +64,8 @@ namespace Camera.Settings2.IPCameraModels
         public object Clone()
         {
             // Only the dictionary is copied; the url lists inside are shared with the original. A
-            // null dictionary makes this constructor throw.
-            return new MovementUrls(new Dictionary<MovementDirection, IList<string>>(_movementUrls));
+            // null dictionary stays null.
+            return new MovementUrls(_movementUrls != null ? new Dictionary<MovementDirection, IList<string>>(_movementUrls) : null);
         }
 
         #endregion ICloneable Members

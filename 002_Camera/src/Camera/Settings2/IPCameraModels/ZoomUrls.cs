@@ -32,7 +32,7 @@ namespace Camera.Settings2.IPCameraModels
         /// <param name="zoomOutUrls">Zoom OUT urls</param>
         public ZoomUrls(IList<string> zoomInUrls, IList<string> zoomOutUrls)
         {
-            // Both lists are kept as passed; either may be null, which Clone does not handle.
+            // Both lists are kept as passed; either may be null, and Clone keeps it null.
             _zoomInUrls = zoomInUrls;
             _zoomOutUrls = zoomOutUrls;
         }
@@ -64,8 +64,9 @@ namespace Camera.Settings2.IPCameraModels
         public object Clone()
         {
             // New lists are made so adding to or removing from the clone's lists leaves the
-            // original alone; a null list makes this throw.
-            return new ZoomUrls(new List<string>(_zoomInUrls), new List<string>(_zoomOutUrls));
+            // original alone; a null list stays null.
+            return new ZoomUrls(_zoomInUrls != null ? new List<string>(_zoomInUrls) : null,
+                                _zoomOutUrls != null ? new List<string>(_zoomOutUrls) : null);
         }
 
         #endregion ICloneable Members
