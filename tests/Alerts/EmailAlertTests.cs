@@ -167,5 +167,29 @@ namespace Tests.Alerts
 				Assert.Equal(0, ended);
 			}
 		}
+
+		[Fact]
+		public void AnAlertSentAfterAnAbortIsStillReported()
+		{
+			using (var server = new SmtpListener())
+			{
+				var alerts = new MotionAlerts(AlertCamera.Factory(), AlertCamera.Settings(server.Port));
+				var sent = new ManualResetEventSlim();
+				alerts.NotificationSent += (s, e) => sent.Set();
+
+				alerts.Abort();
+				alerts.Send();
+
+				Assert.True(sent.Wait(Wait));
+				Assert.NotNull(server.Next());
+				alerts.Dispose();
+			}
+		}
+
+		class MotionAlerts : AlertManager
+		{
+			public MotionAlerts(IFactory factory, ICameraSettings settings) : base(factory, settings) { }
+			public void Send() => _emailer.SendMailForMotionDetection();
+		}
 	}
 }

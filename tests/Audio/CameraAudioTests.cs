@@ -70,5 +70,24 @@ namespace Tests.Audio
 			}
 			Assert.Equal(0, SoundCard.OpenInputs + SoundCard.OpenOutputs);
 		}
+
+		[Fact]
+		public void PlaybackAskedForBeforeCaptureStartsPlaysOnceItRuns()
+		{
+			var capture = SettingsFactory.Instance.CreateUsbCameraCaptureSettings();
+			capture.VideoDeviceMoniker = StandInWebcam.Webcam.DevicePath;
+			capture.AudioDeviceSettings.ID = AudioVideoMapper.FindAudioDeviceFor(capture.VideoDeviceMoniker).devicePath;
+			var settings = SettingsFactory.Instance.CreateCameraSettings();
+			settings.CaptureSettings = capture;
+			using (var camera = new Camera.Camera(settings, new CameraComponents.Factory())) {
+				camera.StartAudioPlayback();
+				Assert.True(camera.IsAudioPlaybackEnabled);
+
+				SoundCard.TakePlayedPeak();
+				camera.Start();
+				Assert.True(Within(() => SoundCard.TakePlayedPeak() > 0));
+			}
+			Assert.Equal(0, SoundCard.OpenInputs + SoundCard.OpenOutputs);
+		}
 	}
 }

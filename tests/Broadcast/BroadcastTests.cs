@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Camera;
+using Camera.ComponentContracts;
 using Camera.Settings2;
 using mluGXEj2fsGY83HPLy;
 using Xunit;
@@ -109,6 +110,54 @@ namespace Tests.Broadcast
 			{
 				taken.ForEach(l => l.Stop());
 			}
+		}
+
+		[Fact]
+		public void BroadcastingStartedAgainAfterAFailureReleasesTheFailedBroadcaster()
+		{
+			var factory = new Broadcasters();
+			using (var camera = new Camera.Camera(Settings(FreePort()), factory))
+			{
+				camera.StartBroadcasting(ReasonForStartingBroadcasting.Explicit);
+				factory.Made[0].Fail();
+				Assert.Equal(BroadcastingState.Failed, camera.BroadcastingStatus);
+
+				camera.StartBroadcasting(ReasonForStartingBroadcasting.Explicit);
+
+				Assert.Equal(BroadcastingState.Broadcasting, camera.BroadcastingStatus);
+				Assert.Equal(new[] {true, false}, factory.Made.Select(b => b.Disposed));
+			}
+		}
+
+		/// <summary>
+		/// The camera's parts with broadcasters that only fail when told and note their disposal.
+		/// </summary>
+		class Broadcasters : TestFactory, IFactory
+		{
+			public readonly List<Broadcaster> Made = new List<Broadcaster>();
+
+			IFrameBroadcaster IFactory.CreateBroadcaster(IBroadcastingSettings bs)
+			{
+				var broadcaster = new Broadcaster {Settings = bs};
+				Made.Add(broadcaster);
+				return broadcaster;
+			}
+		}
+
+		class Broadcaster : IFrameBroadcaster
+		{
+			public bool Disposed;
+			public event EventHandler BroadcastingStarted, BroadcastingStopped;
+			public event EventHandler<BroadcastingFailedEventArgs> BroadcastingFailed;
+			public event EventHandler<BroadcastingPortSwitchedEventArgs> BroadcastingPortSwitched;
+			public event EventHandler<BroadcastingIPAddressChangedEventArgs> BroadcastingIpAddressChanged;
+			public IBroadcastingSettings Settings { get; set; }
+			public void StartBroadcasting(int maxRetries) { }
+			public void StopBroadcasting() { }
+			public void BroadcastFrame(Image frame) { }
+			public IEnumerable<BroadcastViewerInfo> GetActiveBroadcastViewers() => new BroadcastViewerInfo[0];
+			public void Dispose() => Disposed = true;
+			public void Fail() => BroadcastingFailed?.Invoke(this, new BroadcastingFailedEventArgs("no port"));
 		}
 
 		static ICameraSettings Settings(int port)

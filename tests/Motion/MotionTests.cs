@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Camera;
@@ -216,6 +217,29 @@ namespace Tests.Motion
 				camera.StopMonitoring();
 
 				Assert.True(camera.IsRecording);
+			}
+		}
+
+		[Fact]
+		public void StoppedMonitoringLeavesNoAlertBehind()
+		{
+			var settings = Settings();
+			settings.MonitoringSettings.EnableAudioAlarm = true;
+			var components = new TestComponents();
+			var factory = new TestFactory {Emailer = components, Alarm = components};
+			using (var camera = new Camera.Camera(settings, factory))
+			{
+				camera.StartMonitoring();
+				Feed(camera, factory, Frame(320, 240));
+				camera.SendEmail(SendEmailReason.MotionDetected);
+				camera.SendSms(SendSmsReason.MotionDetected);
+				camera.StopMonitoring();
+
+				// the next frame finds no mail or text to send, and the alarm no monitor listening
+				factory.Grabber.Push(Frame(320, 240));
+				Assert.Empty(components.Calls);
+				foreach (var alarmEvent in new[] { "AudioAlarmStarted", "AudioAlarmStopped", "AudioAlarmCompleted", "AudioAlarmFailed" })
+					Assert.Null(typeof(Camera.Camera).GetField(alarmEvent, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(camera));
 			}
 		}
 	}

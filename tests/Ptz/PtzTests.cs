@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Runtime.InteropServices.ComTypes;
 using Camera;
 using Camera.ComponentContracts;
@@ -126,6 +127,68 @@ namespace Tests.Ptz
 					Assert.Equal(new[] {"ptz.cgi?move=right", "ptz.cgi?move=down", "ptz.cgi?move=stop", "ptz.cgi?move=zoomin", "ptz.cgi?move=home"}, ipCamera.Commands);
 				}
 			}
+		}
+
+		// A grey frame with a white middle half: zoomed in, the frame is white from edge to edge.
+		[Fact]
+		public void ADigitalZoomShowsInThePreviewAndTheStreams()
+		{
+			var factory = new DigitalZoom();
+			using (var camera = new Camera.Camera(TestCameras.Settings(), factory))
+			{
+				var corners = new Color[2];
+				camera.CreateRawFrameStream().NewFrameArrived += (s, e) => { corners[0] = ((Bitmap) e.Frame).GetPixel(10, 10); e.Frame.Dispose(); };
+				camera.CreatePreviewFrameStream().NewFrameArrived += (s, e) => { corners[1] = ((Bitmap) e.Frame).GetPixel(10, 10); e.Frame.Dispose(); };
+				camera.Start();
+				Assert.True(factory.Grabber.Started.Wait(TimeSpan.FromSeconds(10)));
+
+				factory.Grabber.Push(Frame());
+				Assert.All(corners, c => Assert.Equal(Color.Gray.ToArgb(), c.ToArgb()));
+				camera.Zoom(ZoomDirection.ZoomIn);
+				factory.Grabber.Push(Frame());
+				Assert.All(corners, c => Assert.Equal(Color.White.ToArgb(), c.ToArgb()));
+			}
+		}
+
+		static Bitmap Frame()
+		{
+			var frame = new Bitmap(320, 240);
+			using (var graphics = Graphics.FromImage(frame))
+			{
+				graphics.Clear(Color.Gray);
+				graphics.FillRectangle(Brushes.White, 80, 60, 160, 120);
+			}
+			return frame;
+		}
+	}
+
+	/// <summary>
+	/// The camera's parts with a PTZ helper that zooms digitally: zoomed in, it blows the middle
+	/// half of each frame up to the frame's size, in a new image.
+	/// </summary>
+	class DigitalZoom : TestFactory, IFactory, IPtzHelper
+	{
+		bool zoomedIn;
+
+		IPtzHelper IFactory.CreatePtzHelper(ICaptureSettings captureSettings, int rotationAngle) => this;
+		public bool SupportsPan => false;
+		public bool SupportsTilt => false;
+		public bool SupportsZoom => true;
+		public bool SupportsReset => false;
+		public void Pan(PanDirection panDirection) { }
+		public void Tilt(TiltDirection tiltDirection) { }
+		public void Zoom(ZoomDirection direction) => zoomedIn = direction == ZoomDirection.ZoomIn;
+		public void Reset() { }
+		public void StopPanTiltAction() { }
+		public void Dispose() { }
+
+		public void ApplyDigitalPtzToImage(ref Image image)
+		{
+			if (!zoomedIn) return;
+			var zoomed = new Bitmap(image.Width, image.Height);
+			using (var graphics = Graphics.FromImage(zoomed))
+				graphics.DrawImage(image, new Rectangle(Point.Empty, image.Size), new Rectangle(image.Width / 4, image.Height / 4, image.Width / 2, image.Height / 2), GraphicsUnit.Pixel);
+			image = zoomed;
 		}
 	}
 }

@@ -108,6 +108,28 @@ namespace Tests.Recording
 			Assert.All(recorded, f => Assert.StartsWith("codec_type=video|width=320|height=240", Probe(f)[0]));
 		}
 
+		[Fact]
+		public void ARecordingStartedBeforeCaptureRecordsTheFramesOnceCaptureRuns()
+		{
+			var grabber = new TestGrabber();
+			var settings = TestCameras.Settings();
+			settings.CaptureSettings.VideoResolution = FrameSize;
+			settings.RecordingFolder = folder;
+			string started = null;
+			using (var camera = new Camera.Camera(settings, new TestFactory(grabber)))
+			{
+				camera.RecordingStarted += (s, e) => started = e.RecordingFilename;
+				camera.StartRecording(RecordingStartReason.Explicit);
+				Assert.True(camera.IsRecording);
+
+				camera.Start();
+				Assert.True(grabber.Started.Wait(TimeSpan.FromSeconds(10)));
+				Feed(grabber, TimeSpan.FromSeconds(1));
+				Assert.Equal(started, camera.StopRecording(RecordingStopReason.Explicit));
+			}
+			Assert.StartsWith("codec_type=video|width=320|height=240", Probe(started)[0]);
+		}
+
 		static Camera.Camera Start(string folder, TestGrabber grabber, Action<ICameraSettings> setUp)
 		{
 			var settings = TestCameras.Settings();

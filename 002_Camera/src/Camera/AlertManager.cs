@@ -144,11 +144,8 @@ namespace Camera
         public void Abort()
         {
             // The abort is requested while still subscribed, so an abort or error event raised
-            // during the call still reaches the listeners.
+            // during the call still reaches the listeners, as do the events of later sends.
             _emailer.AbortSendingEmail();
-            // After this, further emailer events are no longer forwarded and nothing here
-            // subscribes again.
-            Unsubscribe();
         }
 
         private void Unsubscribe()
@@ -160,11 +157,12 @@ namespace Camera
 
         }
         /// <summary>
-        /// After this the emailer field is null, so a later Abort or emailer callback use would
-        /// throw NullReferenceException.
+        /// Emailer events are no longer forwarded after this. The emailer field is null, so a
+        /// later Abort would throw NullReferenceException.
         /// </summary>
         public void Dispose()
         {
+            Unsubscribe();
             _emailer.Dispose();
             _emailer = null;
         }

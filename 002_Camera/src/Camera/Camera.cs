@@ -91,6 +91,7 @@ namespace Camera
         /// </summary>
         private readonly AutoResetEvent _ptzResetEvent = new AutoResetEvent(true);
         private CameraRecorder _videoRecorder;
+        private DateTime _recordingStartTime;
         private CaptureStartReason _captureStartReason;
         /// <summary>
         /// Volatile because audio callbacks and the frame thread read it outside _globalLock.
@@ -818,9 +819,9 @@ namespace Camera
         }
 
         /// <summary>
-        /// The PTZ helper may replace the image through the ref argument, but the result stays in
-        /// tmpImage and e.Frame keeps the original frame. The step is skipped if the helper is busy
-        /// for 5 s.
+        /// The PTZ helper may replace the image through the ref argument; the replacement then
+        /// becomes e.Frame and the original frame is released. The step is skipped if the helper
+        /// is busy for 5 s.
         /// </summary>
         private void ApplyDigitalPtzZoomToFrameForPreviewAndRecording(FrameGrabbedEventArgs e)
         {
@@ -828,6 +829,9 @@ namespace Camera
             var tmpImage = e.Frame;
             _ptzHelper.ApplyDigitalPtzToImage(ref tmpImage);
             _ptzResetEvent.Set();
+            if (tmpImage == e.Frame) return;
+            e.Frame.Dispose();
+            e.Frame = tmpImage;
         }
 
         /// <summary>
@@ -1417,7 +1421,8 @@ namespace Camera
 
         /// <summary>
         /// An existing grabber is reused. A null grabber means the IP URL lookup failed and has
-        /// already raised CaptureFailed.
+        /// already raised CaptureFailed. Audio playback asked for while no grabber existed starts
+        /// its audio capture here.
         /// </summary>
         private void StartCapturing()
         {
@@ -1433,6 +1438,8 @@ namespace Camera
                 }
 
                 _frameGrabber.Start();
+
+                if (IsAudioPlaybackEnabled && IsUsbSettings()) _frameGrabber.StartAudioCapture();
             }
             catch (ThreadAbortException) { }
         }
@@ -1702,6 +1709,7 @@ namespace Camera
                     }
 
                     _videoRecorder = new CameraRecorder(this, _componentFactory);
+                    _recordingStartTime = DateTime.Now;
                     IsRecording = true;
 
                     RaiseRecordingStartedEvent(_videoRecorder.GetOutputPath(), recordingStartReason);
@@ -1711,17 +1719,18 @@ namespace Camera
             {
                 // This also runs after the early return when recording is already active. That
                 // case leaves capture running because IsRecording is true.
-                if (!IsRecording && !IsAudioPlaybackEnabled) _frameGrabber.StopAudioCapture();
+                if (!IsRecording && !IsAudioPlaybackEnabled && _frameGrabber != null) _frameGrabber.StopAudioCapture();
             }
         }
 
         /// <summary>
-        /// Only unmuted webcams capture audio. IP cameras never start it here.
+        /// Only unmuted webcams capture audio. IP cameras never start it here, nor does a camera
+        /// whose capture is not running, which then records without sound.
         /// </summary>
         private void StartAudioCapturingIfPlaybackDisabled()
         {
             if (AudioCaptureStatus == AudioCaptureState.Capturing) return;
-            if (!ShouldCaptureAudio()) return;
+            if (_frameGrabber == null || !ShouldCaptureAudio()) return;
 
             _frameGrabber.StartAudioCapture();
 
@@ -1859,8 +1868,7 @@ namespace Camera
         {
             if (RecordingCompleted == null) return;
 
-            // Both times are the moment of completion, not the start of the recording.
-            var durationWasReachedEventArgs = new RecordingCompletedEventArgs(recordFileName, DateTime.Now, DateTime.Now);
+            var durationWasReachedEventArgs = new RecordingCompletedEventArgs(recordFileName, _recordingStartTime, DateTime.Now);
             RecordingCompleted(this, durationWasReachedEventArgs);
         }
 
@@ -1874,6 +1882,8 @@ namespace Camera
             {
                 if (IsBroadcasting()) return;
 
+                // A broadcaster that failed is still held; it is released before the new one.
+                DisposeBroadcaster();
                 _broadCaster = new BroadcastingController(this, _componentFactory);
 
                 SetBroadcastingStarted(broadcastStartReason);
@@ -2228,6 +2238,7 @@ namespace Camera
             {
                 _emailSender.Dispose();
                 _emailSender = null;
+                _sendEmail = false;
             }
         }
 
@@ -2249,6 +2260,7 @@ namespace Camera
             {
                 _smsSender.Dispose();
                 _smsSender = null;
+                _sendSms = false;
             }
         }
 
@@ -2292,7 +2304,8 @@ namespace Camera
 
         /// <summary>
         /// The flag is set before capture starts, so the first samples are played. Webcams only: a
-        /// volume of 0 is raised to 75 first.
+        /// volume of 0 is raised to 75 first. While the camera's capture is not running, audio
+        /// capture starts with it.
         /// </summary>
         public void StartAudioPlayback()
         {
@@ -2303,7 +2316,7 @@ namespace Camera
             if (IsUsbSettings())
             {
                 EnsureAudioCaptureIsEnabled();
-                if (AudioCaptureStatus != AudioCaptureState.Capturing) _frameGrabber.StartAudioCapture();
+                if (AudioCaptureStatus != AudioCaptureState.Capturing && _frameGrabber != null) _frameGrabber.StartAudioCapture();
             }
 
             if (IsAudioPlaybackEnabled) RaiseAudioPlaybackStarted();

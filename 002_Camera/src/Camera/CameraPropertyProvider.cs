@@ -111,12 +111,20 @@ namespace Camera
             // attach capture graph to the graph
             lastResult = graph.AddFilter(device, "source");
             // On failure this returns before the try block, so the graph and builder created above
-            // are not released on this path.
+            // are released here.
             if (lastResult < 0)
+            {
+                ReleaseComObject(ref graph);
+                ReleaseComObject(ref captureGraph);
                 return;
+            }
             lastResult = captureGraph.SetFiltergraph(graph);
             if (lastResult < 0)
+            {
+                ReleaseComObject(ref graph);
+                ReleaseComObject(ref captureGraph);
                 return;
+            }
             // With no stored resolution, 640x480 is requested; if the device lists no exact match,
             // the current format is left unchanged.
             SetResolution(captureGraph, device, captureSettings.VideoResolution ?? new Size(640, 480));

@@ -3,7 +3,7 @@ using System;
 namespace Camera
 {
     /// <summary>
-    /// Only the file name is public; the start and end times are kept in private properties.
+    /// The recorded file with the times its recording started and ended.
     /// </summary>
     public sealed class RecordingCompletedEventArgs : EventArgs
     {
@@ -20,28 +20,25 @@ namespace Camera
 
         private DateTime _startTime;
         private DateTime _endTime;
-        /// <summary>
-        /// Private, so callers outside this class cannot read the recording start time.
-        /// </summary>
-        private DateTime StartTime
+        public DateTime StartTime
         {
             get
             {
                 return _startTime;
             }
-            set
+            private set
             {
                 _startTime = value;
             }
         }
 
-        private DateTime EndTime
+        public DateTime EndTime
         {
             get
             {
                 return _endTime;
             }
-            set
+            private set
             {
                 _endTime = value;
             }

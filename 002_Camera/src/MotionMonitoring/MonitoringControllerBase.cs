@@ -589,7 +589,9 @@ namespace MotionMonitoring
                 // unsubscribes PhotoTaken.
                 if (photoTimer != null) StopTakePhotoAction();
                 StopAlerts();
-                if (camera.IsAudioAlarmRunning) StopAudioAlarmAction();
+                // A non-null alarm timer marks the sound alarm as initialised, whether or not it
+                // is playing now.
+                if (audioAlarmTimer != null) StopAudioAlarmAction();
                 // This depends on the current flag, so a launcher created under earlier settings
                 // is disposed only if launching is still enabled.
                 if (IsLaunchProgramEnabled()) StopLaunchProgram();
@@ -712,11 +714,9 @@ namespace MotionMonitoring
                 // This comparison is ordinal and case-sensitive, so a path that differs only in
                 // case counts as changed and re-arms the launch.
                 bool fileChanged = !oldSettings.FileFullName.Equals(CurrentSettings.LaunchProgramSettings.FileFullName);
-                // The | binds tighter than &&, so this reads as wasNotBringToFront &&
-                // (isBringToFront | fileChanged). A launch is re-armed only when the old settings
-                // had bring-to-front off and either bring-to-front is now on or the file path
+                // A launch is re-armed when bring-to-front is switched on or the file path
                 // changed.
-                if (wasNotBringToFront && isBringToFront | fileChanged) canLaunchProgram = true;
+                if ((wasNotBringToFront && isBringToFront) || fileChanged) canLaunchProgram = true;
                 programLauncher.ApplySettings(CurrentSettings.LaunchProgramSettings);
             }
         }

@@ -221,10 +221,12 @@ _suppressMotionDetectionTimer.Elapsed 			+= SuppressMotionDetectionTimerTicks;
 		
 		    public void OnFilterSettingsSet(IFilterSettings theSettings)
 			{					
-				_filterSettings = theSettings;
-				// The new labels take effect only when the next processed frame rebuilds the
-				// masks.
-				_toCreateNewMotionDetector = true;
+				lock (syncLock) {
+					_filterSettings = theSettings;
+					// The new labels take effect only when the next processed frame rebuilds the
+					// masks.
+					_toCreateNewMotionDetector = true;
+				}
 			}
 			
         public override void ApplySettings(ICameraSettings theSettings) {

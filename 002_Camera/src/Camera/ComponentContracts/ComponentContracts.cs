@@ -21,7 +21,7 @@ namespace Camera.ComponentContracts
         
     public sealed class FrameGrabbedEventArgs : EventArgs
     {
-        public Image Frame { get; private set; }
+        public Image Frame { get; internal set; }
 
         /// <summary>
         /// Frame is stored as given, with no null check.
