@@ -133,5 +133,22 @@ namespace Tests.Audio
 				Assert.Equal(0, SoundCard.OpenInputs + SoundCard.OpenOutputs);
 			}
 		}
+
+		[Fact]
+		public void APlayerFromTheFactoryIsHeard()
+		{
+			var player = new AudioUtilities.AudioPlayer.AudioPlayerFactory().CreateAudioPlayer(44100, 16, 1);
+			try {
+				SoundCard.TakePlayedPeak();
+				// A tenth of a second of a square wave at half the loudest level.
+				var samples = new byte[8820];
+				for (int i = 0; i < samples.Length; i += 2)
+					BitConverter.GetBytes((short)(i % 200 < 100 ? 16384 : -16384)).CopyTo(samples, i);
+				player.Play(samples);
+				Assert.True(Within(() => SoundCard.TakePlayedPeak() > 0));
+			} finally {
+				player.Dispose();
+			}
+		}
 	}
 }

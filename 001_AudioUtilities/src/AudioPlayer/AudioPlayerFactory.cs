@@ -6,8 +6,8 @@ namespace AudioUtilities.AudioPlayer
     {
         public IAudioPlayer CreateAudioPlayer(int sampleRate, int bitsPerSample, int channels)
         {
-            // Players start at volume 0, so callers must set Volume before anything is heard.
-            return new AudioPlayer(sampleRate, bitsPerSample, channels, 0);
+            // IAudioPlayer has no volume, so players play at full volume.
+            return new AudioPlayer(sampleRate, bitsPerSample, channels, 100);
         }
     }
 }

@@ -68,9 +68,8 @@ namespace ThumbnailLayoutControls
         protected override void OnResize(EventArgs e)
         {
             base.OnResize(e);
-            // Index 0 is skipped; only an in-range index above zero gets focus back after a
-            // resize.
-            if (SelectedIndex > 0 && SelectedIndex < Controls.Count)
+            // The selected control, when its index is in range, gets focus back after a resize.
+            if (SelectedIndex >= 0 && SelectedIndex < Controls.Count)
                 Controls[SelectedIndex].Select();
         }
 
@@ -79,6 +78,16 @@ namespace ThumbnailLayoutControls
             base.OnPaint(e);
 
             DrawEdgeMarker(e.Graphics);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                markerPen.Dispose();
+                markerBrush.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         private void DrawEdgeMarker(Graphics graph)

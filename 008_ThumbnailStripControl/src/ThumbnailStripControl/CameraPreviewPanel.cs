@@ -904,6 +904,13 @@ namespace ThumbnailStripControl
                     DisposeFrameStream();
                     RemoveCameraEventHandlers(_camera);
                 }
+                // The filters are released under the lock a frame holds while it uses them.
+                lock (_syncLock)
+                {
+                    DisposeObj(ref _rotationFilter);
+                    if (_maskAreaFilter.IsValueCreated)
+                        _maskAreaFilter.Value.Dispose();
+                }
                 DisposeTryAgainLinkLabel();
                 DisposeShortMessageLabel();
             }

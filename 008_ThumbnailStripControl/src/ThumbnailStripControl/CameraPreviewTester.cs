@@ -96,6 +96,7 @@ namespace ThumbnailStripControl
                 if (RotationAngle != 0)
                 {
                     graphics.TranslateTransform(image.Width / 2f, image.Height / 2f);
+                    graphics.RotateTransform(RotationAngle);
                     graphics.TranslateTransform(-image.Width / 2f, -image.Height / 2f);
                 }
 

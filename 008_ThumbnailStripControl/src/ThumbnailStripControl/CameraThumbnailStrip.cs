@@ -316,7 +316,7 @@ namespace ThumbnailStripControl
 			ColorInformation colorInformation = this.scrollRightButton.ColorInformation;
 			colorInformation.DisabledBorderColor = Color.Transparent;
 			this.scrollRightButton.ColorInformation = colorInformation;
-			ColorInformation colorInformation2 = this.scrollRightButton.ColorInformation;
+			ColorInformation colorInformation2 = this.scrollLeftButton.ColorInformation;
 			colorInformation2.DisabledBorderColor = Color.Transparent;
 			this.scrollLeftButton.ColorInformation = colorInformation2;
 		}
@@ -525,14 +525,14 @@ namespace ThumbnailStripControl
 			{
 				this.scrollRepeatTimer.Enabled = false;
 				this.scrollRepeatTimer.Stop();
-				this.scrollRepeatTimer.Tick -= this.OnScrollDelayTimerTick;
+				this.scrollRepeatTimer.Tick -= this.OnScrollRepeatTimerTick;
 				CameraThumbnailStrip.DisposeAndClear<Timer>(ref this.scrollRepeatTimer);
 			}
 			if (this.cycleTimer != null)
 			{
 				this.cycleTimer.Enabled = false;
 				this.cycleTimer.Stop();
-				this.cycleTimer.Tick -= this.OnScrollDelayTimerTick;
+				this.cycleTimer.Tick -= this.OnCycleTimerTick;
 				CameraThumbnailStrip.DisposeAndClear<Timer>(ref this.cycleTimer);
 			}
 		}
@@ -2080,7 +2080,7 @@ namespace ThumbnailStripControl
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnThumbnailStripVisibilityChanged(ThumbnailStripVisibilityChangedEventArgs e)
 		{
-			lock (this.thumbnailsSwappedLock)
+			lock (CameraThumbnailStrip.visibilityChangedLock)
 			{
 				if (CameraThumbnailStrip.thumbnailStripVisibilityChanged != null)
 				{
