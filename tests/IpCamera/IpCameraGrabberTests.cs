@@ -52,6 +52,32 @@ namespace Tests.IpCamera
 		}
 
 		[Fact]
+		public void TheJpegGrabberReportsAnAnswerThatIsNoPictureAndStartsAgainRightAfterAStop()
+		{
+			using (var standIn = IpCameras.Start())
+			{
+				var url = "http://127.0.0.1:" + standIn.HttpPort + "/";
+				using (var notAPicture = Factory.CreateJpegFrameGrabber(url + "setup.htm", IpCameras.Settings(standIn)))
+				{
+					var events = Start(notAPicture);
+					Assert.True(events.Failed.WaitOne(Wait));
+					Assert.Equal(CaptureFailureReason.HttpResponseInvalid, events.Reason);
+				}
+
+				using (var grabber = Factory.CreateJpegFrameGrabber(url + "snapshot.jpg", IpCameras.Settings(standIn)))
+				{
+					var events = Start(grabber);
+					Assert.True(events.Framed.WaitOne(Wait));
+					grabber.Stop();
+					grabber.Start();
+					events.Framed.Reset();
+					// one picture may still come from before the stop
+					Assert.True(events.Framed.WaitOne(Wait) && events.Framed.WaitOne(Wait));
+				}
+			}
+		}
+
+		[Fact]
 		public void TheMjpegGrabberSplitsTheStreamIntoFramesAndReportsItsEnd()
 		{
 			using (var standIn = IpCameras.Start())

@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using Camera.ComponentContracts;
 using Camera.Settings2;
+using CameraComponents.FrameGrabber;
 using CameraComponents.FrameGrabber.WorkingImageUrlRetriever;
+using CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlReaders;
+using CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlTesters;
+using CameraComponents.FrameGrabber.WorkingImageUrlRetriever.IpCameraXmlReader;
 using Xunit;
 
 namespace Tests.IpCamera
@@ -152,7 +157,46 @@ namespace Tests.IpCamera
 				var onvif = IpCameras.Settings(standIn);
 				onvif.IsOnvifCamera = true;
 				Assert.Equal(Tuple.Create("rtsp://127.0.0.1:" + standIn.RtspPort + "/live.sdp", VideoFormats.H264), find(onvif));
+
+				// a retriever built with its factories finds the same
+				var built = new WorkingImageUrlRetriever(ImageUrlSourceFactory.Instance, new ImageUrlTesterFactory());
+				Assert.Equal("live.sdp", built.GetWorkingImageUrl(IpCameras.Settings(standIn, "Acme", "AC-100")).Command);
 			}
+		}
+
+		[Fact]
+		public void ACameraNumberOrResolutionThatTheModelDoesNotListLeavesOutTheCommandsThatNeedIt()
+		{
+			using (var standIn = IpCameras.Start())
+			{
+				Func<string, Size?, Tuple<string, VideoFormats>> find = (cameraNumber, resolution) =>
+				{
+					var settings = IpCameras.Settings(standIn, "Bolt", "BV-4");
+					settings.CameraNumber = cameraNumber;
+					settings.VideoResolution = resolution;
+					var command = new WorkingImageUrlRetriever().GetWorkingImageUrl(settings);
+					return Tuple.Create(command.Command, command.VideoFormat);
+				};
+				// the video server has four cameras: a fifth has no command of its own
+				Assert.Equal(Tuple.Create("live.sdp", VideoFormats.H264), find("5", null));
+				Assert.Equal(Tuple.Create("live.sdp", VideoFormats.H264), find("5", new Size(320, 240)));
+				// a size it does not list is left out of the camera's command
+				Assert.Equal(Tuple.Create("live.sdp?camera=1&resolution=", VideoFormats.H264), find("2", new Size(800, 600)));
+			}
+
+			// a model that lists neither camera numbers nor sizes
+			var reader = new XmlImageUrlReader(new IpCameraXmlData
+			{
+				ModelName = "X-1",
+				H264CustomCmd = "live.sdp?resolution=[DIMENSION]",
+				H264DefaultCmd = new List<string> { "live.sdp" }
+			});
+			var capture = SettingsFactory.Instance.CreateIPCameraCaptureSettings();
+			capture.CameraNumber = "2";
+			Assert.Equal(new[] { "live.sdp" }, reader.ReadImageUrls(capture).Select(command => command.Command));
+			capture.CameraNumber = null;
+			capture.VideoResolution = new Size(320, 240);
+			Assert.Equal(new[] { "live.sdp?resolution=", "live.sdp" }, reader.ReadImageUrls(capture).Select(command => command.Command));
 		}
 	}
 }

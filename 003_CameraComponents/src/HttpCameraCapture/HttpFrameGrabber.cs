@@ -113,6 +113,13 @@ namespace HttpCameraCapture
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Start()
         {
+            Thread thread;
+            lock (_threadLock)
+                thread = _thread;
+            // A worker still finishing after Stop would end on the stop flag that this start
+            // clears, so it is waited for and a new one is started.
+            if (_stopSignal && thread != null)
+                thread.Join();
             if (IsRunning())
             {
                 return;
@@ -193,6 +200,11 @@ namespace HttpCameraCapture
             catch (Exception ex)
             {
                 HandleException(ex);
+                // An answer with an error status such as 503 comes with a response of its own,
+                // which is closed so that its connection is not held.
+                var webException = ex as WebException;
+                if (webException != null && webException.Response != null)
+                    webException.Response.Close();
             }
             finally
             {
@@ -315,11 +327,10 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
             if (exception is IOException)
             {
                 // An IOException while the network is down stops the run quietly; any other
-                // IOException is ignored and the loop retries.
+                // IOException is ignored and the loop retries, and the next request tells
+                // whether the camera is still there.
                 if (!NetworkInterface.GetIsNetworkAvailable())
                     HandleIOException();
-                else
-                    HandleUnknownException(exception);
                 return;
             }
             HandleUnknownException(exception);
@@ -403,9 +414,19 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
             GetFramesFromWebRequest();
         }
 
+        /// <summary>
+        /// An answer that is no image, or any other failure that is no web or IO error, is
+        /// reported once and stops the loop, as a web error does.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void HandleUnknownException(Exception exception)
+        private void HandleUnknownException(Exception exception)
         {
+            if (_networkUnavailable)
+                return;
+            _networkUnavailable = true;
+            if (!_stopSignal)
+                RaiseFrameGrabbingErrorEvent(new CaptureFailedEventArgs(CaptureFailureReason.HttpResponseInvalid, "Http response invalid."));
+            _stopSignal = true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -481,8 +502,9 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
             _stopSignal = true;
             // Aborting the request makes a blocked GetResponse or Read on the worker thread throw,
             // so the loop sees the stop flag without waiting for the timeout.
-            if (_webRequest != null)
-                _webRequest.Abort();
+            var webRequest = _webRequest;
+            if (webRequest != null)
+                webRequest.Abort();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -15,22 +15,24 @@ namespace CameraComponents.FrameGrabber
         public string GetParams(IIPCameraCaptureSettings captureSettings)
         {
             var webRequest = GetWebRequest(captureSettings);
-            var response = GetWebResponse(webRequest);
-            if (response == null)
+            // The response is closed on every way out, so its connection is not held.
+            using (var response = GetWebResponse(webRequest))
             {
-                return null;
-            }
+                if (response == null)
+                {
+                    return null;
+                }
 
-            var responseStream = GetResponseStream(response);
-            if (responseStream == null)
-            {
-                return null;
-            }
+                var responseStream = GetResponseStream(response);
+                if (responseStream == null)
+                {
+                    return null;
+                }
 
-            var responseString = GetResponseString(responseStream);
-            responseStream.Dispose();
-            response.Close();
-            return responseString;
+                var responseString = GetResponseString(responseStream);
+                responseStream.Dispose();
+                return responseString;
+            }
         }
 
         private static Stream GetResponseStream(WebResponse response)

@@ -60,6 +60,8 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
         {
             _instance = instance;
             _injectedImageUrlTesterFactory = imageUrlTesterFactory;
+            _ipCameraXmlReader = new IpCameraXmlReader.IpCameraXmlReader();
+            _imageUrlTesterFactory = imageUrlTesterFactory;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ImageCommand GetWorkingImageUrl(IIPCameraCaptureSettings cs)

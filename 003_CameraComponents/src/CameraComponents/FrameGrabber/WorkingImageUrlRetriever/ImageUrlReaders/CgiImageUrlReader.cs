@@ -53,24 +53,24 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlReaders
 		{
 			var urlRequest = CreateUrlRequest(ipCameraCaptureSettings);
 
-			WebResponse webResponse = GetWebResponse(urlRequest);
-			if (webResponse == null)
+			// The response is closed on every way out, so its connection is not held.
+			using (WebResponse webResponse = GetWebResponse(urlRequest))
 			{
-				return null;
-			}
+				if (webResponse == null)
+				{
+					return null;
+				}
 
-			Stream responseStream = GetResponseStream(webResponse);
-			if (responseStream == null)
-			{
-				return null;
-			}
+				Stream responseStream = GetResponseStream(webResponse);
+				if (responseStream == null)
+				{
+					return null;
+				}
 
-			string contentString = ReadContentFromStream(responseStream);
-			// The stream is disposed before the response is closed. Both are skipped when an
-			// earlier step returned null.
-			responseStream.Dispose();
-			webResponse.Close();
-			return contentString;
+				string contentString = ReadContentFromStream(responseStream);
+				responseStream.Dispose();
+				return contentString;
+			}
 		}
 
 		private static Stream GetResponseStream(WebResponse webResponse)

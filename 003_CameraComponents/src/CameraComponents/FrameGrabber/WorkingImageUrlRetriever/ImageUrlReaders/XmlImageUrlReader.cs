@@ -227,11 +227,11 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlReaders
         }
 
         /// <summary>
-        /// Throws if SupportedDimensions is null or resolution is null.
+        /// Null when the model lists no dimensions or not this one; throws if resolution is null.
         /// </summary>
         private string getDimensionValue(string resolution) {
             string dimension;
-            return ipCameraXmlData.SupportedDimensions.TryGetValue(resolution, out dimension)
+            return ipCameraXmlData.SupportedDimensions != null && ipCameraXmlData.SupportedDimensions.TryGetValue(resolution, out dimension)
                 ? dimension
                 : null;
         }
@@ -290,22 +290,25 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlReaders
         /// template is used.
         /// </summary>
         private string getCommandWithCameraId(VideoFormats videoFormat, string id) {
+            // An unknown camera number gives a null id, and no command is built for it.
+            string cameraId = getCameraIdValue(id);
+            if (cameraId == null)
+                return null;
+
             ICollection<string> dimensions = ipCameraXmlData.SupportedDimensions == null
                 ? null
                 : ipCameraXmlData.SupportedDimensions.Keys;
             if (dimensions != null && dimensions.Count > 0) {
                 string command = getCustomCameraIdCommand(videoFormat);
                 if (command != null) {
-                    // An unknown camera number gives a null id, and calling ToString on it throws
-                    // NullReferenceException.
-                    return command.Replace("[CAMERA_ID]", getCameraIdValue(id).ToString(CultureInfo.InvariantCulture));
+                    return command.Replace("[CAMERA_ID]", cameraId);
                 }
                 return null;
             }
 
             string customCmd = getCustomCommand(videoFormat);
             if (customCmd != null)
-                return customCmd.Replace("[CAMERA_ID]", getCameraIdValue(id).ToString());
+                return customCmd.Replace("[CAMERA_ID]", cameraId);
             return null;
         }
 
@@ -323,11 +326,12 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlReaders
         }
 
         /// <summary>
-        /// Keys are invariant-culture strings of the camera number, e.g. 2 becomes "2".
+        /// Keys are invariant-culture strings of the camera number, e.g. 2 becomes "2". Null when
+        /// the model lists no camera numbers or not this one.
         /// </summary>
         private string getCameraIdValue(string idKey) {
             string id;
-            return ipCameraXmlData.SupportedCameraNumbers.TryGetValue(idKey, out id)
+            return ipCameraXmlData.SupportedCameraNumbers != null && ipCameraXmlData.SupportedCameraNumbers.TryGetValue(idKey, out id)
                 ? id
                 : null;
         }
@@ -365,15 +369,17 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlReaders
         }
 
         /// <summary>
-        /// Both placeholders are filled in one template; an unknown camera number or resolution
-        /// throws NullReferenceException when ToString is called.
+        /// Both placeholders are filled in one template; an unknown camera number gives no
+        /// command, and an unknown resolution removes the [DIMENSION] placeholder as in
+        /// getCommandWithDimension.
         /// </summary>
         private string getCommand(VideoFormats videoFormat, string id, string resolution) {
             string command = getCustomCommand(videoFormat);
-            if (command != null)
+            string cameraId = getCameraIdValue(id);
+            if (command != null && cameraId != null)
                 return command
-                    .Replace("[CAMERA_ID]", getCameraIdValue(id).ToString(CultureInfo.InvariantCulture))
-                    .Replace("[DIMENSION]", getDimensionValue(resolution).ToString(CultureInfo.InvariantCulture));
+                    .Replace("[CAMERA_ID]", cameraId)
+                    .Replace("[DIMENSION]", getDimensionValue(resolution));
             return null;
         }
 
