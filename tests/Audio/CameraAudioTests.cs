@@ -70,5 +70,42 @@ namespace Tests.Audio
 			}
 			Assert.Equal(0, SoundCard.OpenInputs + SoundCard.OpenOutputs);
 		}
+
+		/// <summary>
+		/// A microphone unplugged while the camera listens fails its capture; listening again once it
+		/// is back starts a capture in place of the failed one, and stopping leaves no input open.
+		/// </summary>
+		[Fact]
+		public void ListeningAgainAfterTheMicrophoneFailedLeavesNoInputOpenOnceStopped()
+		{
+			var capture = SettingsFactory.Instance.CreateUsbCameraCaptureSettings();
+			capture.VideoDeviceMoniker = StandInWebcam.Webcam.DevicePath;
+			capture.AudioDeviceSettings.ID = AudioVideoMapper.FindAudioDeviceFor(capture.VideoDeviceMoniker).devicePath;
+			var settings = SettingsFactory.Instance.CreateCameraSettings();
+			settings.CaptureSettings = capture;
+			var started = new ManualResetEvent(false);
+			var failed = new ManualResetEvent(false);
+			using (var camera = new Camera.Camera(settings, new CameraComponents.Factory())) {
+				camera.CaptureStarted += (s, e) => started.Set();
+				camera.AudioCaptureFailed += (s, e) => failed.Set();
+				camera.Start();
+				Assert.True(started.WaitOne(TimeSpan.FromSeconds(10)));
+
+				camera.StartAudioPlayback();
+				Assert.True(Within(() => SoundCard.OpenInputs == 1));
+				try {
+					SoundCard.Unplug(SoundCard.WebcamMicrophone);
+					Assert.True(failed.WaitOne(TimeSpan.FromSeconds(5)));
+				} finally {
+					SoundCard.Plug(SoundCard.WebcamMicrophone);
+				}
+
+				SoundCard.TakePlayedPeak();
+				camera.StartAudioPlayback();
+				Assert.True(Within(() => SoundCard.TakePlayedPeak() > 0));
+				camera.StopAudioPlayback();
+				Assert.Equal(0, SoundCard.OpenInputs);
+			}
+		}
 	}
 }

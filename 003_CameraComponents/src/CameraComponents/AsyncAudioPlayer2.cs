@@ -8,8 +8,9 @@ using Timer = System.Timers.Timer;
 
 namespace CameraComponents {
     /// <summary>
-    /// Loops one audio file on the UI thread until a timer ends it or StopAudio is called. All
-    /// shared state is guarded by _LOCK.
+    /// Loops one audio file on the UI thread until a timer ends it or StopAudio is called.
+    /// _isPlaying and the timer are guarded by _LOCK; the player is driven on the UI thread alone,
+    /// by work queued under _LOCK, so it runs in the order the calls were made.
     /// </summary>
     public class AsyncAudioPlayer2 : IDisposable {
         private bool _isPlaying;
@@ -36,17 +37,21 @@ namespace CameraComponents {
                 // MediaPlayer must be created and driven on a dispatcher thread, so the first open
                 // form is used to marshal the work. At least one form must be open.
                 var mainForm = Application.OpenForms[0];
-                // BeginInvoke does not wait for the delegate. PlayingStarted can fire, and the
-                // lock can be released, before _isPlaying becomes true, so a StopAudio in that gap
-                // returns without stopping anything.
+                // BeginInvoke does not wait for the delegate, so _isPlaying and the timer are set
+                // here: a StopAudio right after finds the sound playing, and the stop it queues
+                // runs after this delegate. A sound still playing is closed first, and its timer
+                // disposed, so neither outlives its call.
+                DisposeTimer();
                 mainForm.BeginInvoke((MethodInvoker) delegate() {
+                    if (_mediaPlayer != null)
+                        _mediaPlayer.Close();
                     _mediaPlayer = CreateMediaPlayer(audioFilePath);
                     _mediaPlayer.Play();
-
-                    _timer = CreateTimer(duration);
-                    _timer.Start();
-                    _isPlaying = true;
                 });
+
+                _timer = CreateTimer(duration);
+                _timer.Start();
+                _isPlaying = true;
             }
 
             OnPlayingStarted();
@@ -112,21 +117,21 @@ namespace CameraComponents {
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread. The _isPlaying check skips the work if StopAudio has
-        /// already finished playback.
+        /// Runs on a thread-pool thread. The checks skip the work if StopAudio has already
+        /// finished playback, or if the timer belongs to an earlier sound.
         /// </summary>
         private void _timer_Elapsed(object sender, ElapsedEventArgs e) {
             lock (_LOCK) {
-                if (!_isPlaying)
+                if (!_isPlaying || sender != _timer)
                     return;
 
                 DisposeTimer();
 
                 var mainForm = Application.OpenForms[0];
-                // Invoke blocks until the player is closed, so _isPlaying is cleared only after
-                // the sound has stopped. The MediaEnded handler is removed so it cannot restart
+                // BeginInvoke does not wait for the UI thread, which may itself be waiting on
+                // _LOCK in StopAudio. The MediaEnded handler is removed so it cannot restart
                 // playback.
-                mainForm.Invoke((MethodInvoker) delegate() {
+                mainForm.BeginInvoke((MethodInvoker) delegate() {
                     _mediaPlayer.Stop();
                     _mediaPlayer.MediaEnded -= _mediaPlayer_MediaEnded;
                     _mediaPlayer.Close();
@@ -167,7 +172,7 @@ namespace CameraComponents {
                 DisposeTimer();
 
                 var mainForm = Application.OpenForms[0];
-                mainForm.Invoke((MethodInvoker) delegate() {
+                mainForm.BeginInvoke((MethodInvoker) delegate() {
                     _mediaPlayer.Stop();
                     _mediaPlayer.MediaEnded -= _mediaPlayer_MediaEnded;
                     _mediaPlayer.Close();

@@ -40,8 +40,9 @@ namespace CameraComponents
 
       private void AudioPlayerPlaybackFailed(object sender, EventArgs args)
       {
-         if (PlaybackFailed != null)
-            PlaybackFailed(this, EventArgs.Empty);
+         var handler = PlaybackFailed;
+         if (handler != null)
+            handler(this, EventArgs.Empty);
       }
 
       public void Play(byte[] audioSample)

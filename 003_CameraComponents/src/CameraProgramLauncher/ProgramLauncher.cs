@@ -85,11 +85,14 @@ namespace CameraProgramLauncher
 
         public void LaunchProgramAsync(string detectedLicense)
         {
-            if (this.settings.IsToPassDetectedLicenseAsParameter)
+            lock (this.syncRoot)
             {
-                // Overwrites Parameters in the private clone, so the plate also stays as the
-                // arguments for later parameterless launches until settings are reapplied.
-                this.settings.Parameters = detectedLicense;
+                if (this.settings.IsToPassDetectedLicenseAsParameter)
+                {
+                    // Overwrites Parameters in the private clone, so the plate also stays as the
+                    // arguments for later parameterless launches until settings are reapplied.
+                    this.settings.Parameters = detectedLicense;
+                }
             }
             this.LaunchProgramAsync();
         }
@@ -177,7 +180,8 @@ namespace CameraProgramLauncher
 
         private Process FindProcessWithWindow()
         {
-            foreach (Process process in Process.GetProcessesByName(this.processName))
+            Process[] processes = Process.GetProcessesByName(this.processName);
+            foreach (Process process in processes)
             {
                 try
                 {
@@ -187,14 +191,14 @@ namespace CameraProgramLauncher
                     {
                         continue;
                     }
-                    return process;
+                    return DisposeOthers(processes, process);
                 }
                 catch (Exception)
                 {
                     continue;
                 }
             }
-            return null;
+            return DisposeOthers(processes, null);
         }
 
         private void BringToFront(Process process)
@@ -241,9 +245,8 @@ namespace CameraProgramLauncher
         {
             string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.System);
             string path = Path.Combine(folderPath, "ObdalorHelp.exe");
-            // The doubled quote in the verbatim string adds one literal quote before the process
-            // name.
-            string arguments = path + @" /d """ + this.processName;
+            // The doubled quotes in the verbatim strings put the file's path in quotes.
+            string arguments = path + @" /d """ + this.settings.FileFullName + @"""";
             this.launchedProcess = Process.Start("control", arguments);
         }
 
@@ -251,7 +254,22 @@ namespace CameraProgramLauncher
         {
             Process[] src = Process.GetProcesses();
             Process process = FindByProcessName(programName, src);
-            return ((process == null) ? FindByModuleName(programName, src) : process);
+            return DisposeOthers(src, (process == null) ? FindByModuleName(programName, src) : process);
+        }
+
+        /// <summary>
+        /// Releases every listed process except the one kept, which is returned.
+        /// </summary>
+        private static Process DisposeOthers(IEnumerable<Process> processes, Process kept)
+        {
+            foreach (Process process in processes)
+            {
+                if (process != kept)
+                {
+                    process.Dispose();
+                }
+            }
+            return kept;
         }
 
         private static Process FindByProcessName(string programName, IEnumerable<Process> processes)

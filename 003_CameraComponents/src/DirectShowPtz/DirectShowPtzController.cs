@@ -193,9 +193,9 @@ namespace DirectShowPtz {
             int min, max, step, defaultValue;
             CameraControlFlags cameraControlFlags;
             camControl.GetRange(CameraControlProperty.Zoom, out min, out max, out step, out defaultValue, out cameraControlFlags);
-            // The flags returned by GetRange are passed straight to Set, unlike pan and tilt,
-            // which are forced to Manual.
-            camControl.Set(CameraControlProperty.Zoom, min, cameraControlFlags);
+            // GetRange reports capabilities, not a mode, so zoom is set to Manual like pan and
+            // tilt.
+            camControl.Set(CameraControlProperty.Zoom, min, CameraControlFlags.Manual);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -33,8 +33,7 @@ namespace MaskFilters
                 FillRegions(g, regions);
             }
 
-            // When inverted, only the inverted region is disposed here; the union built first is
-            // left to the finalizer.
+            // When inverted, the union built first was disposed by InvertRegions.
             regions.Dispose();
         }
 
@@ -83,6 +82,7 @@ namespace MaskFilters
         {
             var invertedRegions = new Region(GetRectangle(mapSize));
             invertedRegions.Exclude(regions);
+            regions.Dispose();
 
             return invertedRegions;
         }

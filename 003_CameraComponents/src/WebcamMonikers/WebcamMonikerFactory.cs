@@ -35,9 +35,11 @@ namespace WebcamMonikers {
             System.Runtime.InteropServices.ComTypes.IMoniker imoniker;
             int pchEaten = 0;
             num = OleInterop.MkParseDisplayName(ibindCtx, devicePath, ref pchEaten, out imoniker);
-            // On this early return the bind context is not released.
-            if (num != 0)
+            // On this early return only the bind context has been created, so only it is released.
+            if (num != 0) {
+                release(ref ibindCtx);
                 return null;
+            }
 
             object captureDevice = getCaptureDevice(imoniker);
 

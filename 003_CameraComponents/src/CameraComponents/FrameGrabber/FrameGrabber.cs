@@ -8,8 +8,8 @@ namespace CameraComponents.FrameGrabber {
 
     /// <summary>
     /// Base for grabbers that must stop and report NoImageCaptured once 30 seconds pass without a
-    /// frame. The watchdog is armed only by the first frame after construction or Start, so a
-    /// grabber that never delivers any frame is never timed out here.
+    /// frame. The watchdog is armed only by the first frame after construction, Start or a
+    /// frame-grabbing error, so a grabber that never delivers any frame is never timed out here.
     /// </summary>
     public abstract class FrameGrabber : IFrameGrabber {
         private Timer checkerTimer;
@@ -82,8 +82,8 @@ namespace CameraComponents.FrameGrabber {
             // time under the lock.
             this.lastImageCaptureTime = DateTime.Now;
             this.isFrameCaptureFailed = false;
-            // Only the first frame after Start arms the timer; later frames just refresh the
-            // timestamp.
+            // Only the first frame after Start or an error arms the timer; later frames just
+            // refresh the timestamp.
             if (this.isFirstCheck) {
                 this.CheckIfFrameIsCaptured();
             }
@@ -91,6 +91,8 @@ namespace CameraComponents.FrameGrabber {
 
         private void FrameGrabErrorHandlerEventHandler(object sender, CaptureFailedEventArgs e) {
             this.isFrameCaptureFailed = true;
+            // The error ends the watchdog loop, so the next frame arms it again.
+            this.isFirstCheck = true;
         }
 
         private void CheckIfFrameIsCaptured() {

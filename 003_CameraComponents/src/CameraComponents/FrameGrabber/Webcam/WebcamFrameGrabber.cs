@@ -117,6 +117,10 @@ namespace CameraComponents.FrameGrabber.Webcam
                     AudioCaptureState == AudioCaptureState.Starting)
                     return;
 
+                // A grabber left by a failed or stopped capture is released before its successor
+                // is made.
+                StopAudioCapturingInternal();
+
                 // Stays Starting until the grabber raises AudioCapturingStarted, which moves the
                 // state to Capturing.
                 AudioCaptureState = AudioCaptureState.Starting;
