@@ -25,14 +25,20 @@ namespace Tests.Audio
 			return true;
 		}
 
-		[Fact]
-		public void AWebcamPlaysItsMicrophoneUntilStoppedAndRefusesWithoutServiceSpeakersOrMicrophone()
+		static ICameraSettings WebcamWithItsMicrophone()
 		{
 			var capture = SettingsFactory.Instance.CreateUsbCameraCaptureSettings();
 			capture.VideoDeviceMoniker = StandInWebcam.Webcam.DevicePath;
 			capture.AudioDeviceSettings.ID = AudioVideoMapper.FindAudioDeviceFor(capture.VideoDeviceMoniker).devicePath;
 			var settings = SettingsFactory.Instance.CreateCameraSettings();
 			settings.CaptureSettings = capture;
+			return settings;
+		}
+
+		[Fact]
+		public void AWebcamPlaysItsMicrophoneUntilStoppedAndRefusesWithoutServiceSpeakersOrMicrophone()
+		{
+			var settings = WebcamWithItsMicrophone();
 			var events = new List<string>();
 			var started = new ManualResetEvent(false);
 			using (var camera = new Camera.Camera(settings, new CameraComponents.Factory())) {
@@ -74,11 +80,7 @@ namespace Tests.Audio
 		[Fact]
 		public void PlaybackAskedForBeforeCaptureStartsPlaysOnceItRuns()
 		{
-			var capture = SettingsFactory.Instance.CreateUsbCameraCaptureSettings();
-			capture.VideoDeviceMoniker = StandInWebcam.Webcam.DevicePath;
-			capture.AudioDeviceSettings.ID = AudioVideoMapper.FindAudioDeviceFor(capture.VideoDeviceMoniker).devicePath;
-			var settings = SettingsFactory.Instance.CreateCameraSettings();
-			settings.CaptureSettings = capture;
+			var settings = WebcamWithItsMicrophone();
 			using (var camera = new Camera.Camera(settings, new CameraComponents.Factory())) {
 				camera.StartAudioPlayback();
 				Assert.True(camera.IsAudioPlaybackEnabled);
@@ -97,11 +99,7 @@ namespace Tests.Audio
 		[Fact]
 		public void ListeningAgainAfterTheMicrophoneFailedLeavesNoInputOpenOnceStopped()
 		{
-			var capture = SettingsFactory.Instance.CreateUsbCameraCaptureSettings();
-			capture.VideoDeviceMoniker = StandInWebcam.Webcam.DevicePath;
-			capture.AudioDeviceSettings.ID = AudioVideoMapper.FindAudioDeviceFor(capture.VideoDeviceMoniker).devicePath;
-			var settings = SettingsFactory.Instance.CreateCameraSettings();
-			settings.CaptureSettings = capture;
+			var settings = WebcamWithItsMicrophone();
 			var started = new ManualResetEvent(false);
 			var failed = new ManualResetEvent(false);
 			using (var camera = new Camera.Camera(settings, new CameraComponents.Factory())) {

@@ -366,13 +366,12 @@ namespace Camera.Settings2.IPCameraModels
             {
                 string cmd = GetCustomCameraIdCmd(videoFormat);
 
-                if (cmd == null)
+                // A camera number that is not listed gives no command.
+                if (cmd == null || GetCameraNumberValue(cameraNumber) == null)
                 {
                     return null;
                 }
 
-                // Throws NullReferenceException when the camera number is not listed, because the
-                // looked-up value is null.
                 return cmd.Replace(Properties.AxuUaE3mMdznsbGWV2.OBywCwLU6n,
                     GetCameraNumberValue(cameraNumber).ToString(CultureInfo.InvariantCulture));
             }
@@ -380,7 +379,7 @@ namespace Camera.Settings2.IPCameraModels
             {
                 string cmd = GetCustomCmd(videoFormat);
 
-                if (cmd == null)
+                if (cmd == null || GetCameraNumberValue(cameraNumber) == null)
                 {
                     return null;
                 }
@@ -422,18 +421,18 @@ namespace Camera.Settings2.IPCameraModels
         public string GetCustomCameraNumberAndResolutionImageUrl(VideoFormats videoFormat, string cameraNumber,
             string resolution)
         {
-            // Camera number is substituted first, then resolution; both lookups must succeed or
-            // ToString on null throws.
+            // Camera number is substituted first, then resolution; an unlisted camera number gives
+            // no command, and an unlisted resolution removes its placeholder.
             string cmd = GetCustomCmd(videoFormat);
 
-            if (cmd == null)
+            if (cmd == null || GetCameraNumberValue(cameraNumber) == null)
             {
                 return null;
             }
 
             return cmd.Replace(Properties.AxuUaE3mMdznsbGWV2.OBywCwLU6n,
                     GetCameraNumberValue(cameraNumber).ToString(CultureInfo.InvariantCulture)).Replace(Properties.AxuUaE3mMdznsbGWV2.btOoAlTny9,
-                    GetDimensionValue(resolution).ToString(CultureInfo.InvariantCulture));
+                    GetDimensionValue(resolution));
         }
 
         public string GetChannelCmd(string cameraNumber)
