@@ -366,26 +366,28 @@ namespace Camera.Settings2.IPCameraModels
             {
                 string cmd = GetCustomCameraIdCmd(videoFormat);
 
-                // A camera number that is not listed gives no command.
-                if (cmd == null || GetCameraNumberValue(cameraNumber) == null)
+                if (cmd == null)
                 {
                     return null;
                 }
 
-                return cmd.Replace(Properties.AxuUaE3mMdznsbGWV2.OBywCwLU6n,
-                    GetCameraNumberValue(cameraNumber).ToString(CultureInfo.InvariantCulture));
+                // A camera number that is not listed gives no command.
+                string cameraNumberValue = GetCameraNumberValue(cameraNumber);
+                return cameraNumberValue == null ? null : cmd.Replace(Properties.AxuUaE3mMdznsbGWV2.OBywCwLU6n,
+                    cameraNumberValue);
             }
             else
             {
                 string cmd = GetCustomCmd(videoFormat);
 
-                if (cmd == null || GetCameraNumberValue(cameraNumber) == null)
+                if (cmd == null)
                 {
                     return null;
                 }
 
-                return cmd.Replace(Properties.AxuUaE3mMdznsbGWV2.OBywCwLU6n,
-                    GetCameraNumberValue(cameraNumber).ToString(CultureInfo.InvariantCulture));
+                string cameraNumberValue = GetCameraNumberValue(cameraNumber);
+                return cameraNumberValue == null ? null : cmd.Replace(Properties.AxuUaE3mMdznsbGWV2.OBywCwLU6n,
+                    cameraNumberValue);
             }
         }
 
@@ -425,13 +427,14 @@ namespace Camera.Settings2.IPCameraModels
             // no command, and an unlisted resolution removes its placeholder.
             string cmd = GetCustomCmd(videoFormat);
 
-            if (cmd == null || GetCameraNumberValue(cameraNumber) == null)
+            if (cmd == null)
             {
                 return null;
             }
 
-            return cmd.Replace(Properties.AxuUaE3mMdznsbGWV2.OBywCwLU6n,
-                    GetCameraNumberValue(cameraNumber).ToString(CultureInfo.InvariantCulture)).Replace(Properties.AxuUaE3mMdznsbGWV2.btOoAlTny9,
+            string cameraNumberValue = GetCameraNumberValue(cameraNumber);
+            return cameraNumberValue == null ? null : cmd.Replace(Properties.AxuUaE3mMdznsbGWV2.OBywCwLU6n,
+                    cameraNumberValue).Replace(Properties.AxuUaE3mMdznsbGWV2.btOoAlTny9,
                     GetDimensionValue(resolution));
         }
 
