@@ -36,15 +36,15 @@ namespace IPCameraViewer
 
 		public void Dispose()
 		{
-			// Do not change this code. Put cleanup code in Dispose(bool e).
+			// Do not change this code. Put cleanup code in Dispose(bool disposing).
 			Dispose(true);
 		}
 
 		/// <summary>
 		/// IDispose implementation to clean up unmanaged resources (but not managed ones during garbage collection).
 		/// </summary>
-		/// <param name="e">If set to <c>true</c> dispose is being called by user code, if set to <c>false</c> dispose is being called by garbage collection.</param>
-		void Dispose(bool e)
+		/// <param name="disposing">If set to <c>true</c> dispose is being called by user code, if set to <c>false</c> dispose is being called by garbage collection.</param>
+		void Dispose(bool disposing)
 		{
 			// Later Dispose calls return here and do nothing.
 			if (disposedValue) {
@@ -52,7 +52,7 @@ namespace IPCameraViewer
 			}
 			// The grabber is disposed only when called from user code, and only if Start has
 			// created one.
-			if (e && audioGrabber != null) {
+			if (disposing && audioGrabber != null) {
 				audioGrabber.Dispose();
 			}
 			disposedValue = true;
