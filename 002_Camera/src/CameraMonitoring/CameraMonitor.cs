@@ -13,8 +13,8 @@ namespace CameraMonitoring
         private Timer _photoTimer;
         private Timer _recordingTimer;
         private Timer _emailTimer;
-        private CaptureState2 _recordingState;
-        private CaptureState2 _photoState;
+        private IntervalCaptureState _recordingState;
+        private IntervalCaptureState _photoState;
         private int _photosTaken;
         private bool _emailResetRequested;
 
@@ -69,9 +69,9 @@ namespace CameraMonitoring
         /// </summary>
         private void ScheduleNextRecording()
         {
-            if (_recordingState != CaptureState2.RecordingCamera)
+            if (_recordingState != IntervalCaptureState.RecordingCamera)
                 return;
-            _recordingState = CaptureState2.WaitingBeforeNextRecording;
+            _recordingState = IntervalCaptureState.WaitingBeforeNextRecording;
             _recordingTimer.Interval = GetRegularInterval();
             _recordingTimer.Start();
         }
@@ -111,11 +111,11 @@ namespace CameraMonitoring
         {
             switch (_recordingState)
             {
-                case CaptureState2.Undefined: break;
-                case CaptureState2.WaitingBeforeNextRecording:
+                case IntervalCaptureState.Undefined: break;
+                case IntervalCaptureState.WaitingBeforeNextRecording:
                     StartRecording();
                     break;
-                case CaptureState2.RecordingCamera:
+                case IntervalCaptureState.RecordingCamera:
                     StopRecording();
                     break;
             }
@@ -129,7 +129,7 @@ namespace CameraMonitoring
             _camera.StartRecording(Camera.RecordingStartReason.Explicit);
             // State must be RecordingCamera before the stop or completed event arrives, otherwise
             // ScheduleNextRecording would ignore it and the cycle would halt.
-            _recordingState = CaptureState2.RecordingCamera;
+            _recordingState = IntervalCaptureState.RecordingCamera;
             _recordingTimer.Interval = GetRecordingDuration();
             _recordingTimer.Start();
         }
@@ -175,11 +175,11 @@ namespace CameraMonitoring
         {
             switch (_photoState)
             {
-                case CaptureState2.Undefined: break;
-                case CaptureState2.WaitingBeforeNextRecording:
+                case IntervalCaptureState.Undefined: break;
+                case IntervalCaptureState.WaitingBeforeNextRecording:
                     StartPhotoSeries();
                     break;
-                case CaptureState2.RecordingCamera:
+                case IntervalCaptureState.RecordingCamera:
                     if (_photosTaken < GetPhotosPerSeries())
                         TakeNextPhoto();
                     else
@@ -196,7 +196,7 @@ namespace CameraMonitoring
             _photosTaken = 0;
             _camera.TakePhoto(Camera.PhotoCaptureReason.RegularInterval);
             _camera.RaiseTakePhotoActionStartedEvent(CreatePhotoActionStartedArgs());
-            _photoState = CaptureState2.RecordingCamera;
+            _photoState = IntervalCaptureState.RecordingCamera;
             _photoTimer.Interval = GetPhotoInterval();
             _photoTimer.Start();
         }
@@ -231,7 +231,7 @@ namespace CameraMonitoring
         private void CompletePhotoSeries()
         {
             _camera.RaiseTakePhotoActionCompletedEvent(new Camera.TakePhotoActionCompletedEventArgs(_photosTaken));
-            _photoState = CaptureState2.WaitingBeforeNextRecording;
+            _photoState = IntervalCaptureState.WaitingBeforeNextRecording;
             _photoTimer.Interval = GetRegularInterval();
             _photoTimer.Start();
         }
@@ -345,11 +345,11 @@ namespace CameraMonitoring
         {
             _camera.RecordingStopped -= OnRecordingStopped;
             _camera.RecordingCompleted -= OnRecordingCompleted;
-            if (_recordingState == CaptureState2.RecordingCamera)
+            if (_recordingState == IntervalCaptureState.RecordingCamera)
                 _camera.StopRecording(Camera.RecordingStopReason.DueToStopMonitoring);
             // State is cleared before the timer is disposed so that a tick already in flight falls
             // into the Undefined branch.
-            _recordingState = CaptureState2.Undefined;
+            _recordingState = IntervalCaptureState.Undefined;
             if (_recordingTimer != null)
             {
                 _recordingTimer.Elapsed -= OnRecordingTimerElapsed;
@@ -373,10 +373,10 @@ namespace CameraMonitoring
             _camera.PhotoTaken -= OnPhotoTaken;
             // A stopped event is raised only for a series that had taken at least one counted
             // photo.
-            if (_photoState == CaptureState2.RecordingCamera)
+            if (_photoState == IntervalCaptureState.RecordingCamera)
                 if (_photosTaken != 0)
                     _camera.RaiseTakePhotoActionStoppedEvent(new Camera.TakePhotoActionStoppedEventArgs(_photosTaken));
-            _photoState = CaptureState2.Undefined;
+            _photoState = IntervalCaptureState.Undefined;
             if (_photoTimer == null)
                 return;
             _photoTimer.Elapsed -= OnPhotoTimerElapsed;

@@ -5,7 +5,7 @@ namespace CameraMonitoring
         /// <summary>
         /// Where a timed recording or photo series stands between its timer ticks.
         /// </summary>
-        private enum CaptureState2
+        private enum IntervalCaptureState
         {
             Undefined,
             RecordingCamera,
