@@ -5,7 +5,7 @@ namespace Platform.Interop.Locale
         /// <summary>
         /// Geographic classes of GetUserGeoID; Nation is GEOCLASS_NATION.
         /// </summary>
-        private enum GeoId
+        private enum GeoClass
         {
             Nation = 16
         }
