@@ -1127,7 +1127,7 @@ namespace Camera
 
         private void CreateAndSendEmailManually(FrameGrabbedEventArgs frameGrabbedEventArgs)
         {
-            _emailSender.Save(frameGrabbedEventArgs.Frame);
+            _emailSender.Send(frameGrabbedEventArgs.Frame);
         }
 
         private void CreateAndSendSmsManually()

@@ -26,7 +26,7 @@ namespace CameraAlerts
 
         #region Public
 
-        public void Save(Image image)
+        public void Send(Image image)
         {
             // Works on a deep copy so the caller's image can change or be disposed while the mail
             // is built; the copy is disposed when the switch ends.
