@@ -125,19 +125,18 @@ namespace LicensePlateMonitoring
                 throw new UnauthorizedAccessException();
             }
 		        
-		    var d = new DirectoryInfo(directoryPath);
+		    var directory = new DirectoryInfo(directoryPath);
 		    // Appends to the most recently written .txt file; with none, an empty path leads to a
 		    // new file.
-		    FileInfo file = d.GetFiles("*.txt").OrderByDescending(f=>f.LastWriteTime).FirstOrDefault();
+		    FileInfo file = directory.GetFiles("*.txt").OrderByDescending(f=>f.LastWriteTime).FirstOrDefault();
 		    
             return file != null ? file.FullName : string.Empty;
 		}
 
         static bool CheckWriteAccess(string directoryPath)
         {
-            IDirectoryValidator dv = IOFactory.Instance.CreateDirectoryValidator();
-            bool canWrite = dv.IsWritePermissionAvailable(directoryPath);
-            return canWrite;
+            IDirectoryValidator directoryValidator = IOFactory.Instance.CreateDirectoryValidator();
+            return directoryValidator.IsWritePermissionAvailable(directoryPath);
         }
 
         void HandleFileWriteFailureIssue(Exception ex)
@@ -246,13 +245,13 @@ namespace LicensePlateMonitoring
 		{
 			// Old settings are taken before base.ApplySettings replaces CurrentSettings, so the
 			// change check compares old with new.
-			ICameraSettings p = CurrentSettings;
+			ICameraSettings oldSettings = CurrentSettings;
 			ILicensePlateDetectionSettings oldLicensePlateDetectionSettings = licensePlateDetectionSettings;
 			ILicensePlateDetectionSettings newLicensePlateDetectionSettings = updatedSettings.MonitoringSettings.LicensePlateDetectionSettings;
 			base.ApplySettings(updatedSettings);
 			licensePlateDetectionSettings = newLicensePlateDetectionSettings;
 
-			bool locationChanged = IsLicenseFileUpdationRequired(p, updatedSettings);
+			bool locationChanged = IsLicenseFileUpdationRequired(oldSettings, updatedSettings);
 
 			if (locationChanged)
 				CloseLicenseFileStream();
