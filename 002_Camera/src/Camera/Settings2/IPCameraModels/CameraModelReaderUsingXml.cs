@@ -335,14 +335,14 @@ namespace Camera.Settings2.IPCameraModels
             {
                 // Each streaming command element must carry a "type" attribute. A missing
                 // attribute makes the indexer return null and the access throw.
-                string d = xmlNodeList[i].Attributes["type"].InnerText;
+                string streamType = xmlNodeList[i].Attributes["type"].InnerText;
                 IList<string> values = GetList(xmlNodeList[i].ChildNodes);
 
                 // The type is kept when it contains any codec token, so names such as "JPEGCustom"
                 // pass. Types that pass this check but match no case in
                 // PopulateCameraModelCommands are stored in the dictionary and then ignored. A
                 // repeated valid type makes Add throw.
-                if (CheckIfStreamTypeIsValid(d)) streamModes.Add(d, values);
+                if (CheckIfStreamTypeIsValid(streamType)) streamModes.Add(streamType, values);
             }
             return streamModes;
         }

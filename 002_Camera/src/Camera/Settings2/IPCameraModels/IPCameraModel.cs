@@ -44,14 +44,14 @@ namespace Camera.Settings2.IPCameraModels
         {
             // Throws ArgumentNullException when movementCmds is null, which happens when the
             // direction has no commands.
-            List<string> l = movementCmds.ToList();
+            List<string> commands = movementCmds.ToList();
 
             // Throws NullReferenceException when cameraNumberValue is null, which is the case for
             // a camera number missing from SupportedCameraNumbers.
-            for (int i = 0; i < l.Count; i++)
-                l[i] = l[i].Replace(Properties.AxuUaE3mMdznsbGWV2.OBywCwLU6n, cameraNumberValue.ToString(CultureInfo.InvariantCulture));
+            for (int i = 0; i < commands.Count; i++)
+                commands[i] = commands[i].Replace(Properties.AxuUaE3mMdznsbGWV2.OBywCwLU6n, cameraNumberValue.ToString(CultureInfo.InvariantCulture));
 
-            return l;
+            return commands;
         }
 
         private string GetCustomCameraIdCmd(VideoFormats videoFormat)
@@ -77,15 +77,15 @@ namespace Camera.Settings2.IPCameraModels
         /// </summary>
         private string GetCameraNumberValue(string cameraNumber)
         {
-            string r;
+            string cameraNumberValue;
             // Throws when SupportedCameraNumbers is null, as it is for models that are not video
             // servers.
-            if (!_ipCameraModelData.SupportedCameraNumbers.TryGetValue(cameraNumber, out r))
+            if (!_ipCameraModelData.SupportedCameraNumbers.TryGetValue(cameraNumber, out cameraNumberValue))
             {
                 return null;
             }
 
-            return r;
+            return cameraNumberValue;
         }
 
         private string GetCustomCmd(VideoFormats videoFormat)
@@ -245,29 +245,29 @@ namespace Camera.Settings2.IPCameraModels
         {
             get
             {
-                VideoFormats vi = VideoFormats.Unknown;
+                VideoFormats videoFormats = VideoFormats.Unknown;
 
                 if (_ipCameraModelData.MjpegDefaultCmd != null)
                 {
-                    vi |= VideoFormats.Mjpeg;
+                    videoFormats |= VideoFormats.Mjpeg;
                 }
 
                 if (_ipCameraModelData.JpegDefaultCmd != null)
                 {
-                    vi |= VideoFormats.Jpeg;
+                    videoFormats |= VideoFormats.Jpeg;
                 }
 
                 if (_ipCameraModelData.Mpeg4DefaultCmd != null)
                 {
-                    vi |= VideoFormats.Mpeg4;
+                    videoFormats |= VideoFormats.Mpeg4;
                 }
 
                 if (_ipCameraModelData.H264DefaultCmd != null)
                 {
-                    vi |= VideoFormats.H264;
+                    videoFormats |= VideoFormats.H264;
                 }
 
-                return vi;
+                return videoFormats;
             }
         }
 
