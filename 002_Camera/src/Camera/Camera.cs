@@ -396,9 +396,9 @@ namespace Camera
         /// Bitrates below 500 are taken as an older unit and converted by RecordingBitRateMapper.
         /// Values of 500 or more are left as they are.
         /// </summary>
-        private static void UpgradeRecordingSettings(ICameraSettings f)
+        private static void UpgradeRecordingSettings(ICameraSettings settings)
         {
-            var recordingSettings = f.RecordingSettings;
+            var recordingSettings = settings.RecordingSettings;
 
             if (recordingSettings.Bitrate < 500)
             {
@@ -1760,8 +1760,8 @@ namespace Camera
 
         private ulong GetFreeDiscSpaceInBytes()
         {
-            var dirExtractor = IOFactory.Instance.CreateDirectoryValidator();
-            return dirExtractor.GetFreeDiskSpace(Settings.RecordingFolder);
+            var directoryValidator = IOFactory.Instance.CreateDirectoryValidator();
+            return directoryValidator.GetFreeDiskSpace(Settings.RecordingFolder);
         }
 
         private bool ShouldCaptureAudio()

@@ -27,21 +27,21 @@ namespace Camera
 
 		public event EventHandler<NewFrameArrivedEventArgs> NewFrameArrived;
 
-		internal void HandleFrame(Image f)
+		internal void HandleFrame(Image frame)
 		{
 			// Once disposed, nobody takes ownership of the frame, so it is released here.
 			if (IsDisposed)
 			{
-				f.Dispose();
+				frame.Dispose();
 				return;
 			}
-			RaiseNewFrameArrivedEvent(f);
+			RaiseNewFrameArrivedEvent(frame);
 		}
 
-		private void RaiseNewFrameArrivedEvent(Image f)
+		private void RaiseNewFrameArrivedEvent(Image frame)
 		{
 			if (NewFrameArrived != null)
-				NewFrameArrived(this, new NewFrameArrivedEventArgs(f));
+				NewFrameArrived(this, new NewFrameArrivedEventArgs(frame));
 		}
 
 		public void Dispose()
