@@ -61,7 +61,7 @@ namespace Camera
         /// Holds the rotation filter, built lazily on the first frame and dropped by
         /// ClearFrameFilters so it is rebuilt from the current settings.
         /// </summary>
-        private IFrameFilter _digitalPtzFilter;
+        private IFrameFilter _rotationFilter;
         private IAudioPlayer _audioPlayer;
         private MotionDetectionTask _motionDetector;
         private CameraMonitor _regularIntervalMonitor;
@@ -707,9 +707,9 @@ namespace Camera
 
         private void ApplyRotationFilter(FrameGrabbedEventArgs e)
         {
-            if (_digitalPtzFilter == null) _digitalPtzFilter = CreateRotationFilterIfNeeded();
+            if (_rotationFilter == null) _rotationFilter = CreateRotationFilterIfNeeded();
 
-            if (_digitalPtzFilter != null) _digitalPtzFilter.Apply(e.Frame);
+            if (_rotationFilter != null) _rotationFilter.Apply(e.Frame);
         }
 
         private IFrameFilter CreateRotationFilterIfNeeded()
@@ -1644,21 +1644,21 @@ namespace Camera
         /// </summary>
         private void ClearFrameFilters()
         {
-            if (_digitalPtzFilter == null && _additionalFilters == null) return;
+            if (_rotationFilter == null && _additionalFilters == null) return;
 
             lock (_globalLock)
             {
-                DestroyDigitalPtzFilter();
+                DestroyRotationFilter();
                 DestroyOtherFilters();
             }
         }
 
-        private void DestroyDigitalPtzFilter()
+        private void DestroyRotationFilter()
         {
-            if (_digitalPtzFilter == null) return;
+            if (_rotationFilter == null) return;
 
-            _digitalPtzFilter.Dispose();
-            _digitalPtzFilter = null;
+            _rotationFilter.Dispose();
+            _rotationFilter = null;
         }
 
         private void DestroyOtherFilters()
