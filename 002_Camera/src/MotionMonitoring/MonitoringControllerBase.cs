@@ -250,10 +250,10 @@ namespace MotionMonitoring
             // a successful start or a new interval.
             if (launchFailureReported) return;
             launchFailureReported = true;
-            Camera.StartingLaunchProgramEventArgs StartingLaunchProgramEventArgs = new Camera.StartingLaunchProgramEventArgs(CurrentSettings.LaunchProgramSettings.FileFullName, CurrentSettings.LaunchProgramSettings.Parameters);
-            Camera.LaunchProgramFailedEventArgs LaunchProgramFailedEventArgs = new Camera.LaunchProgramFailedEventArgs(Localization2.StringTable.G74FyjEUog(362), CurrentSettings.LaunchProgramSettings.FileFullName);
-            OnStartingLaunchProgram(this, StartingLaunchProgramEventArgs);
-            OnLaunchProgramFailed(this, LaunchProgramFailedEventArgs);
+            Camera.StartingLaunchProgramEventArgs startingLaunchProgramEventArgs = new Camera.StartingLaunchProgramEventArgs(CurrentSettings.LaunchProgramSettings.FileFullName, CurrentSettings.LaunchProgramSettings.Parameters);
+            Camera.LaunchProgramFailedEventArgs launchProgramFailedEventArgs = new Camera.LaunchProgramFailedEventArgs(Localization2.StringTable.G74FyjEUog(362), CurrentSettings.LaunchProgramSettings.FileFullName);
+            OnStartingLaunchProgram(this, startingLaunchProgramEventArgs);
+            OnLaunchProgramFailed(this, launchProgramFailedEventArgs);
             if (HasProgramInterval()) StartLaunchProgramTimer();
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -270,13 +270,13 @@ namespace MotionMonitoring
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ReportInvalidExecutable()
         {
-            Camera.StartingLaunchProgramEventArgs StartingLaunchProgramEventArgs = new Camera.StartingLaunchProgramEventArgs(CurrentSettings.LaunchProgramSettings.FileFullName, CurrentSettings.LaunchProgramSettings.Parameters);
-            Camera.LaunchProgramFailedEventArgs LaunchProgramFailedEventArgs = new Camera.LaunchProgramFailedEventArgs(Localization2.StringTable.G74FyjEUog(516), CurrentSettings.LaunchProgramSettings.FileFullName);
+            Camera.StartingLaunchProgramEventArgs startingLaunchProgramEventArgs = new Camera.StartingLaunchProgramEventArgs(CurrentSettings.LaunchProgramSettings.FileFullName, CurrentSettings.LaunchProgramSettings.Parameters);
+            Camera.LaunchProgramFailedEventArgs launchProgramFailedEventArgs = new Camera.LaunchProgramFailedEventArgs(Localization2.StringTable.G74FyjEUog(516), CurrentSettings.LaunchProgramSettings.FileFullName);
             // The invalid-executable case always disables launching. Only a positive interval or a
             // settings change re-enables it.
             canLaunchProgram = false;
-            OnStartingLaunchProgram(this, StartingLaunchProgramEventArgs);
-            OnLaunchProgramFailed(this, LaunchProgramFailedEventArgs);
+            OnStartingLaunchProgram(this, startingLaunchProgramEventArgs);
+            OnLaunchProgramFailed(this, launchProgramFailedEventArgs);
             if (HasProgramInterval()) StartLaunchProgramTimer();
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
