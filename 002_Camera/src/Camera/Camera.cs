@@ -1450,7 +1450,7 @@ namespace Camera
 
             if (captureSettings is IIPCameraCaptureSettings) return FetchFrameGrabberForIpCamera(captureSettings);
 
-            return _componentFactory.CreateWebcamFrameGrabber(((IWebcamCaptureSettings) captureSettings));
+            return _componentFactory.CreateWebcamFrameGrabber((IWebcamCaptureSettings) captureSettings);
         }
 
         /// <summary>
@@ -1481,7 +1481,7 @@ namespace Camera
         /// </summary>
         private IFrameGrabber BuildFrameGrabber(ImageCommand imageCommand)
         {
-            var ipSettings = ((IIPCameraCaptureSettings) Settings.CaptureSettings);
+            var ipSettings = (IIPCameraCaptureSettings) Settings.CaptureSettings;
 
             var command = ipSettings.IsOnvifCamera ? imageCommand.Command : BuildImageCommandForNonOnvifCamera(imageCommand, ipSettings);
 
@@ -2464,8 +2464,7 @@ namespace Camera
         /// </summary>
         private bool ISuggestCriticalSettingsChangedForCommunicationWithCamera(ICameraSettings prevSettings)
         {
-            var result = !_settings.CaptureSettings.CriticalSettingsEquals(prevSettings.CaptureSettings) || HasSomeAudioSettingsChanged(prevSettings);
-            return result;
+            return !_settings.CaptureSettings.CriticalSettingsEquals(prevSettings.CaptureSettings) || HasSomeAudioSettingsChanged(prevSettings);
         }
 
         private static bool IsResolutionNull(Size? resolution)

@@ -20,11 +20,11 @@ namespace CameraMonitoring
 
         public CameraMonitor(Camera.ICamera camera)
         {
-            _camera = ((Camera.Camera)(camera));
-            ICameraSettings settings = (camera.Settings);
-            _monitoringSettings = (settings.MonitoringSettings);
-            _recordingSettings = (settings.RecordingSettings);
-            _photoSettings = (settings.PhotoSettings);
+            _camera = (Camera.Camera)camera;
+            ICameraSettings settings = camera.Settings;
+            _monitoringSettings = settings.MonitoringSettings;
+            _recordingSettings = settings.RecordingSettings;
+            _photoSettings = settings.PhotoSettings;
             _camera.MonitoringStarted += OnMonitoringStarted;
         }
 

@@ -67,7 +67,7 @@ namespace LicensePlateMonitoring
 				m_LicensePlateDetector = ComponentFactory.CreateLicensePlateDetector(licensePlateDetectionSettings.Country, licensePlateDetectionSettings.NeighboringCountries);
 				m_LicensePlateDetector.DetectionArea = licensePlateDetectionSettings.LicenseDetectionArea;
 				m_LicensePlateDetector.ShowDetectionAreaBorder = licensePlateDetectionSettings.ShowDetectionAreaBorder;
-				m_LicensePlateDetector.LicensePlateHighlightColor = (licensePlateDetectionSettings.LicensePlateHighlightColor);
+				m_LicensePlateDetector.LicensePlateHighlightColor = licensePlateDetectionSettings.LicensePlateHighlightColor;
 				m_LicensePlateDetector.ShowLicensePlateBorder = licensePlateDetectionSettings.IsToShowLicensePlateBorder;
 				m_LicensePlateDetector.OverlayLicenseNumber = licensePlateDetectionSettings.IsToOverlayLicenseNumber;
 				m_LicensePlateDetector.OverlayAccuracyLevel = licensePlateDetectionSettings.IsToOverlayAccuracyLevel;
@@ -272,7 +272,7 @@ namespace LicensePlateMonitoring
 			m_LicensePlateDetector.DetectionArea = newLicensePlateDetectionSettings.LicenseDetectionArea;
 			m_LicensePlateDetector.ShowDetectionAreaBorder = newLicensePlateDetectionSettings.ShowDetectionAreaBorder;
 			m_LicensePlateDetector.LicensePlateHighlightColor =
-				(newLicensePlateDetectionSettings.LicensePlateHighlightColor);
+				newLicensePlateDetectionSettings.LicensePlateHighlightColor;
 			m_LicensePlateDetector.ShowLicensePlateBorder = newLicensePlateDetectionSettings.IsToShowLicensePlateBorder;
 			m_LicensePlateDetector.OverlayLicenseNumber = newLicensePlateDetectionSettings.IsToOverlayLicenseNumber;
 			m_LicensePlateDetector.OverlayAccuracyLevel = newLicensePlateDetectionSettings.IsToOverlayAccuracyLevel;
@@ -384,7 +384,7 @@ namespace LicensePlateMonitoring
 		public override void OnFrameGrabbed(FrameGrabbedEventArgs e)
 		{
 			lock (syncLock)
-				m_LicensePlateDetector.Recognize((Bitmap) (e.Frame));
+				m_LicensePlateDetector.Recognize((Bitmap) e.Frame);
 		}
 
 		protected override void SendEmail()

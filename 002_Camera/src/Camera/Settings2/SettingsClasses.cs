@@ -362,7 +362,7 @@ namespace Camera.Settings2
         {
             // The division is done in double, so no truncation occurs: alpha 170 gives 66.67%
             // opaque.
-            var percentOpaque = (double) ((alphaValue*100)/(double) 255);
+            var percentOpaque = (alphaValue*100)/(double) 255;
             return percentOpaque;
         }
 
