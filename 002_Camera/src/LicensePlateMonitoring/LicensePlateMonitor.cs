@@ -32,8 +32,8 @@ namespace LicensePlateMonitoring
 
 		#region Constructor
 
-		public LicensePlateMonitor(Camera.Camera camera, IFactory Factory)
-			: base(camera, Factory)
+		public LicensePlateMonitor(Camera.Camera camera, IFactory factory)
+			: base(camera, factory)
 		{
 			licensePlateDetectionSettings = CurrentSettings.MonitoringSettings.LicensePlateDetectionSettings;
 			EmailIntervalMs = 100d;
@@ -371,8 +371,8 @@ namespace LicensePlateMonitoring
 
 		protected override double GetPhotoIntervalMs()
 		{
-			const double emailInterval = 1000d;
-			return emailInterval;
+			const double photoInterval = 1000d;
+			return photoInterval;
 		}
 
 		protected override int GetRequiredPhotoCount()
