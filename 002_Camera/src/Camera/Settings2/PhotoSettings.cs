@@ -119,13 +119,13 @@ namespace Camera.Settings2
         /// </summary>
         public override int GetHashCode()
         {
-            int num = FileNamePrefix != null
+            int hashCode = FileNamePrefix != null
                           ? FileNamePrefix.GetHashCode()
                           : 0;
-            num = (num*397) ^ (int) PhotoInterval.TotalSeconds;
-            num = (num*397) ^ (int) Duration.TotalSeconds;
-            num = (num*397) ^ JpegQuality;
-            return (num*97) ^ IsToUseCameraNameAsPrefix.GetHashCode();
+            hashCode = (hashCode*397) ^ (int) PhotoInterval.TotalSeconds;
+            hashCode = (hashCode*397) ^ (int) Duration.TotalSeconds;
+            hashCode = (hashCode*397) ^ JpegQuality;
+            return (hashCode*97) ^ IsToUseCameraNameAsPrefix.GetHashCode();
         }
 
         /// <summary>
