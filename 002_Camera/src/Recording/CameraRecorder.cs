@@ -25,8 +25,8 @@ namespace Recording
         private static DateTime _lastSplitTime;
         private Timer _splitTimer;
         private readonly INetworkUtilities _networkUtilities;
-        private bool _splitDurationReached;
-        private RecordingStopReason _splitReason;
+        private bool _stopRequested;
+        private RecordingStopReason _stopReason;
         private RecordingStartReason _startReason;
         private bool _networkLocationNotAccessible;
         private RecordingFailureReason _notAccessibleReason;
@@ -51,7 +51,7 @@ namespace Recording
             // The split interval starts counting as soon as the recorder for this file has been
             // created.
             StartSplitTimer();
-            _splitDurationReached = false;
+            _stopRequested = false;
             _networkLocationNotAccessible = false;
             _networkUtilities = new NetworkUtilities();
             _networkUtilities.NetworkAvailabilityChanged += OnNetworkAvailabilityChanged;
@@ -184,9 +184,9 @@ namespace Recording
         {
             lock (_lock)
             {
-                _splitReason = stopReason;
+                _stopReason = stopReason;
                 _startReason = startReason;
-                _splitDurationReached = true;
+                _stopRequested = true;
             }
         }
 
@@ -204,15 +204,15 @@ namespace Recording
                     return;
                 // A pending split is handled before the network check. The frame that finds it is
                 // not recorded.
-                if (_splitDurationReached)
+                if (_stopRequested)
                 {
-                    _splitDurationReached = false;
+                    _stopRequested = false;
                     // While monitoring, a stop for any reason other than a split ends the
                     // recording. A split always continues the recording in a new file.
-                    if (_camera.IsMonitoring && _splitReason != RecordingStopReason.SplitDurationReached)
-                        _camera.StopRecording(_splitReason);
+                    if (_camera.IsMonitoring && _stopReason != RecordingStopReason.SplitDurationReached)
+                        _camera.StopRecording(_stopReason);
                     else
-                        _camera.RestartRecording(_splitReason, _startReason);
+                        _camera.RestartRecording(_stopReason, _startReason);
                     return;
                 }
                 if (_networkLocationNotAccessible)
