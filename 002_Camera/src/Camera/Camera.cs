@@ -2759,10 +2759,10 @@ namespace Camera
             if (!_ptzResetEvent.WaitOne(5000, true)) return;
             _ptzHelper.Pan(panDirection);
             _ptzResetEvent.Set();
-            ApplySettingsToMonitoringIfNeeded();
+            SuppressMotionDetectionIfMonitoring();
         }
 
-        private void ApplySettingsToMonitoringIfNeeded()
+        private void SuppressMotionDetectionIfMonitoring()
         {
             if (IsMonitoring && ShouldPerformMotionDetection()) _motionDetector.SuppressMotionDetection();
         }
@@ -2772,7 +2772,7 @@ namespace Camera
             if (!_ptzResetEvent.WaitOne(5000, true)) return;
             _ptzHelper.Tilt(tiltDirection);
             _ptzResetEvent.Set();
-            ApplySettingsToMonitoringIfNeeded();
+            SuppressMotionDetectionIfMonitoring();
         }
 
         public void Zoom(ZoomDirection zoomDirection)
@@ -2780,7 +2780,7 @@ namespace Camera
             if (!_ptzResetEvent.WaitOne(5000, true)) return;
             _ptzHelper.Zoom(zoomDirection);
             _ptzResetEvent.Set();
-            ApplySettingsToMonitoringIfNeeded();
+            SuppressMotionDetectionIfMonitoring();
         }
 
         public void ResetPtz()
@@ -2788,7 +2788,7 @@ namespace Camera
             if (!_ptzResetEvent.WaitOne(5000, true)) return;
             _ptzHelper.Reset();
             _ptzResetEvent.Set();
-            ApplySettingsToMonitoringIfNeeded();
+            SuppressMotionDetectionIfMonitoring();
         }
 
         public void StopPanTiltAction()
@@ -2796,7 +2796,7 @@ namespace Camera
             if (!_ptzResetEvent.WaitOne(5000, true)) return;
             _ptzHelper.StopPanTiltAction();
             _ptzResetEvent.Set();
-            ApplySettingsToMonitoringIfNeeded();
+            SuppressMotionDetectionIfMonitoring();
         }
 
         internal void RestartRecording(RecordingStopReason stopRecordingReason, RecordingStartReason reason)
