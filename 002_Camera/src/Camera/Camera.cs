@@ -61,7 +61,7 @@ namespace Camera
         /// Holds the rotation filter, built lazily on the first frame and dropped by
         /// ClearFrameFilters so it is rebuilt from the current settings.
         /// </summary>
-        private IFrameFilter _digitalPtzFilter;
+        private IFrameFilter _rotationFilter;
         private IAudioPlayer _audioPlayer;
         private MotionDetectionTask _motionDetector;
         private CameraMonitor _regularIntervalMonitor;
@@ -396,9 +396,9 @@ namespace Camera
         /// Bitrates below 500 are taken as an older unit and converted by RecordingBitRateMapper.
         /// Values of 500 or more are left as they are.
         /// </summary>
-        private static void UpgradeRecordingSettings(ICameraSettings f)
+        private static void UpgradeRecordingSettings(ICameraSettings settings)
         {
-            var recordingSettings = f.RecordingSettings;
+            var recordingSettings = settings.RecordingSettings;
 
             if (recordingSettings.Bitrate < 500)
             {
@@ -707,9 +707,9 @@ namespace Camera
 
         private void ApplyRotationFilter(FrameGrabbedEventArgs e)
         {
-            if (_digitalPtzFilter == null) _digitalPtzFilter = CreateRotationFilterIfNeeded();
+            if (_rotationFilter == null) _rotationFilter = CreateRotationFilterIfNeeded();
 
-            if (_digitalPtzFilter != null) _digitalPtzFilter.Apply(e.Frame);
+            if (_rotationFilter != null) _rotationFilter.Apply(e.Frame);
         }
 
         private IFrameFilter CreateRotationFilterIfNeeded()
@@ -1127,7 +1127,7 @@ namespace Camera
 
         private void CreateAndSendEmailManually(FrameGrabbedEventArgs frameGrabbedEventArgs)
         {
-            _emailSender.Save(frameGrabbedEventArgs.Frame);
+            _emailSender.Send(frameGrabbedEventArgs.Frame);
         }
 
         private void CreateAndSendSmsManually()
@@ -1450,7 +1450,7 @@ namespace Camera
 
             if (captureSettings is IIPCameraCaptureSettings) return FetchFrameGrabberForIpCamera(captureSettings);
 
-            return _componentFactory.CreateWebcamFrameGrabber(((IWebcamCaptureSettings) captureSettings));
+            return _componentFactory.CreateWebcamFrameGrabber((IWebcamCaptureSettings) captureSettings);
         }
 
         /// <summary>
@@ -1481,7 +1481,7 @@ namespace Camera
         /// </summary>
         private IFrameGrabber BuildFrameGrabber(ImageCommand imageCommand)
         {
-            var ipSettings = ((IIPCameraCaptureSettings) Settings.CaptureSettings);
+            var ipSettings = (IIPCameraCaptureSettings) Settings.CaptureSettings;
 
             var command = ipSettings.IsOnvifCamera ? imageCommand.Command : BuildImageCommandForNonOnvifCamera(imageCommand, ipSettings);
 
@@ -1644,21 +1644,21 @@ namespace Camera
         /// </summary>
         private void ClearFrameFilters()
         {
-            if (_digitalPtzFilter == null && _additionalFilters == null) return;
+            if (_rotationFilter == null && _additionalFilters == null) return;
 
             lock (_globalLock)
             {
-                DestroyDigitalPtzFilter();
+                DestroyRotationFilter();
                 DestroyOtherFilters();
             }
         }
 
-        private void DestroyDigitalPtzFilter()
+        private void DestroyRotationFilter()
         {
-            if (_digitalPtzFilter == null) return;
+            if (_rotationFilter == null) return;
 
-            _digitalPtzFilter.Dispose();
-            _digitalPtzFilter = null;
+            _rotationFilter.Dispose();
+            _rotationFilter = null;
         }
 
         private void DestroyOtherFilters()
@@ -1760,8 +1760,8 @@ namespace Camera
 
         private ulong GetFreeDiscSpaceInBytes()
         {
-            var dirExtractor = IOFactory.Instance.CreateDirectoryValidator();
-            return dirExtractor.GetFreeDiskSpace(Settings.RecordingFolder);
+            var directoryValidator = IOFactory.Instance.CreateDirectoryValidator();
+            return directoryValidator.GetFreeDiskSpace(Settings.RecordingFolder);
         }
 
         private bool ShouldCaptureAudio()
@@ -2464,8 +2464,7 @@ namespace Camera
         /// </summary>
         private bool ISuggestCriticalSettingsChangedForCommunicationWithCamera(ICameraSettings prevSettings)
         {
-            var result = !_settings.CaptureSettings.CriticalSettingsEquals(prevSettings.CaptureSettings) || HasSomeAudioSettingsChanged(prevSettings);
-            return result;
+            return !_settings.CaptureSettings.CriticalSettingsEquals(prevSettings.CaptureSettings) || HasSomeAudioSettingsChanged(prevSettings);
         }
 
         private static bool IsResolutionNull(Size? resolution)
@@ -2760,10 +2759,10 @@ namespace Camera
             if (!_ptzResetEvent.WaitOne(5000, true)) return;
             _ptzHelper.Pan(panDirection);
             _ptzResetEvent.Set();
-            ApplySettingsToMonitoringIfNeeded();
+            SuppressMotionDetectionIfMonitoring();
         }
 
-        private void ApplySettingsToMonitoringIfNeeded()
+        private void SuppressMotionDetectionIfMonitoring()
         {
             if (IsMonitoring && ShouldPerformMotionDetection()) _motionDetector.SuppressMotionDetection();
         }
@@ -2773,7 +2772,7 @@ namespace Camera
             if (!_ptzResetEvent.WaitOne(5000, true)) return;
             _ptzHelper.Tilt(tiltDirection);
             _ptzResetEvent.Set();
-            ApplySettingsToMonitoringIfNeeded();
+            SuppressMotionDetectionIfMonitoring();
         }
 
         public void Zoom(ZoomDirection zoomDirection)
@@ -2781,7 +2780,7 @@ namespace Camera
             if (!_ptzResetEvent.WaitOne(5000, true)) return;
             _ptzHelper.Zoom(zoomDirection);
             _ptzResetEvent.Set();
-            ApplySettingsToMonitoringIfNeeded();
+            SuppressMotionDetectionIfMonitoring();
         }
 
         public void ResetPtz()
@@ -2789,7 +2788,7 @@ namespace Camera
             if (!_ptzResetEvent.WaitOne(5000, true)) return;
             _ptzHelper.Reset();
             _ptzResetEvent.Set();
-            ApplySettingsToMonitoringIfNeeded();
+            SuppressMotionDetectionIfMonitoring();
         }
 
         public void StopPanTiltAction()
@@ -2797,7 +2796,7 @@ namespace Camera
             if (!_ptzResetEvent.WaitOne(5000, true)) return;
             _ptzHelper.StopPanTiltAction();
             _ptzResetEvent.Set();
-            ApplySettingsToMonitoringIfNeeded();
+            SuppressMotionDetectionIfMonitoring();
         }
 
         internal void RestartRecording(RecordingStopReason stopRecordingReason, RecordingStartReason reason)

@@ -32,8 +32,8 @@ namespace LicensePlateMonitoring
 
 		#region Constructor
 
-		public LicensePlateMonitor(Camera.Camera camera, IFactory Factory)
-			: base(camera, Factory)
+		public LicensePlateMonitor(Camera.Camera camera, IFactory factory)
+			: base(camera, factory)
 		{
 			licensePlateDetectionSettings = CurrentSettings.MonitoringSettings.LicensePlateDetectionSettings;
 			EmailIntervalMs = 100d;
@@ -67,7 +67,7 @@ namespace LicensePlateMonitoring
 				m_LicensePlateDetector = ComponentFactory.CreateLicensePlateDetector(licensePlateDetectionSettings.Country, licensePlateDetectionSettings.NeighboringCountries);
 				m_LicensePlateDetector.DetectionArea = licensePlateDetectionSettings.LicenseDetectionArea;
 				m_LicensePlateDetector.ShowDetectionAreaBorder = licensePlateDetectionSettings.ShowDetectionAreaBorder;
-				m_LicensePlateDetector.LicensePlateHighlightColor = (licensePlateDetectionSettings.LicensePlateHighlightColor);
+				m_LicensePlateDetector.LicensePlateHighlightColor = licensePlateDetectionSettings.LicensePlateHighlightColor;
 				m_LicensePlateDetector.ShowLicensePlateBorder = licensePlateDetectionSettings.IsToShowLicensePlateBorder;
 				m_LicensePlateDetector.OverlayLicenseNumber = licensePlateDetectionSettings.IsToOverlayLicenseNumber;
 				m_LicensePlateDetector.OverlayAccuracyLevel = licensePlateDetectionSettings.IsToOverlayAccuracyLevel;
@@ -125,19 +125,18 @@ namespace LicensePlateMonitoring
                 throw new UnauthorizedAccessException();
             }
 		        
-		    var d = new DirectoryInfo(directoryPath);
+		    var directory = new DirectoryInfo(directoryPath);
 		    // Appends to the most recently written .txt file; with none, an empty path leads to a
 		    // new file.
-		    FileInfo file = d.GetFiles("*.txt").OrderByDescending(f=>f.LastWriteTime).FirstOrDefault();
+		    FileInfo file = directory.GetFiles("*.txt").OrderByDescending(f=>f.LastWriteTime).FirstOrDefault();
 		    
             return file != null ? file.FullName : string.Empty;
 		}
 
         static bool CheckWriteAccess(string directoryPath)
         {
-            IDirectoryValidator dv = IOFactory.Instance.CreateDirectoryValidator();
-            bool canWrite = dv.IsWritePermissionAvailable(directoryPath);
-            return canWrite;
+            IDirectoryValidator directoryValidator = IOFactory.Instance.CreateDirectoryValidator();
+            return directoryValidator.IsWritePermissionAvailable(directoryPath);
         }
 
         void HandleFileWriteFailureIssue(Exception ex)
@@ -246,13 +245,13 @@ namespace LicensePlateMonitoring
 		{
 			// Old settings are taken before base.ApplySettings replaces CurrentSettings, so the
 			// change check compares old with new.
-			ICameraSettings p = CurrentSettings;
+			ICameraSettings oldSettings = CurrentSettings;
 			ILicensePlateDetectionSettings oldLicensePlateDetectionSettings = licensePlateDetectionSettings;
 			ILicensePlateDetectionSettings newLicensePlateDetectionSettings = updatedSettings.MonitoringSettings.LicensePlateDetectionSettings;
 			base.ApplySettings(updatedSettings);
 			licensePlateDetectionSettings = newLicensePlateDetectionSettings;
 
-			bool locationChanged = IsLicenseFileUpdationRequired(p, updatedSettings);
+			bool locationChanged = IsLicenseFileUpdationRequired(oldSettings, updatedSettings);
 
 			if (locationChanged)
 				CloseLicenseFileStream();
@@ -273,7 +272,7 @@ namespace LicensePlateMonitoring
 			m_LicensePlateDetector.DetectionArea = newLicensePlateDetectionSettings.LicenseDetectionArea;
 			m_LicensePlateDetector.ShowDetectionAreaBorder = newLicensePlateDetectionSettings.ShowDetectionAreaBorder;
 			m_LicensePlateDetector.LicensePlateHighlightColor =
-				(newLicensePlateDetectionSettings.LicensePlateHighlightColor);
+				newLicensePlateDetectionSettings.LicensePlateHighlightColor;
 			m_LicensePlateDetector.ShowLicensePlateBorder = newLicensePlateDetectionSettings.IsToShowLicensePlateBorder;
 			m_LicensePlateDetector.OverlayLicenseNumber = newLicensePlateDetectionSettings.IsToOverlayLicenseNumber;
 			m_LicensePlateDetector.OverlayAccuracyLevel = newLicensePlateDetectionSettings.IsToOverlayAccuracyLevel;
@@ -372,8 +371,8 @@ namespace LicensePlateMonitoring
 
 		protected override double GetPhotoIntervalMs()
 		{
-			const double emailInterval = 1000d;
-			return emailInterval;
+			const double photoInterval = 1000d;
+			return photoInterval;
 		}
 
 		protected override int GetRequiredPhotoCount()
@@ -385,7 +384,7 @@ namespace LicensePlateMonitoring
 		public override void OnFrameGrabbed(FrameGrabbedEventArgs e)
 		{
 			lock (syncLock)
-				m_LicensePlateDetector.Recognize((Bitmap) (e.Frame));
+				m_LicensePlateDetector.Recognize((Bitmap) e.Frame);
 		}
 
 		protected override void SendEmail()
