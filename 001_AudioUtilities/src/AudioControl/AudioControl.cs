@@ -148,7 +148,7 @@ namespace AudioUtilities.AudioControl
 		{
 			set
 			{
-				((Control)infoTip).Visible = value.Visible;
+				infoTip.Visible = value.Visible;
 				if (value.Visible)
 				{
 					infoTip.InfoTipText = value.Text;
@@ -569,7 +569,7 @@ namespace AudioUtilities.AudioControl
 			string noPlaybackDeviceFoundDialog = StringResources.Strings.PlaybackDeviceNotFound;
 			using (EnableDeviceCancelMsgBox enableDeviceCancelMsgBox = new EnableDeviceCancelMsgBox(messageText, noPlaybackDeviceFoundDialog, MessageBoxIcon.Hand))
 			{
-				return ((CustomMessageBoxBase)enableDeviceCancelMsgBox).ShowDialog();
+				return enableDeviceCancelMsgBox.ShowDialog();
 			}
 		}
 
@@ -828,18 +828,18 @@ namespace AudioUtilities.AudioControl
 			audioDevicesDropDownBtn.TextAlign = ContentAlignment.MiddleLeft;
 			audioDevicesDropDownBtn.ToolTipText = StringKeys.GetString(1336);
 			audioDevicesDropDownBtn.DropDownItemClicked += this.AudioDevicesToolBar_DropDownItemClicked;
-			((PictureBox)infoTip).ErrorImage = null;
-			((PictureBox)infoTip).Image = (Image)componentResourceManager.GetObject(StringKeys.GetString(1360));
+			infoTip.ErrorImage = null;
+			infoTip.Image = (Image)componentResourceManager.GetObject(StringKeys.GetString(1360));
 			infoTip.InfoTipText = "";
 			infoTip.InfoTipTitle = "";
-			((PictureBox)infoTip).InitialImage = null;
-			((Control)infoTip).Location = new Point(102, 42);
-			((Control)infoTip).Margin = new Padding(0);
-			((Control)infoTip).Name = StringKeys.GetString(1390);
-			((Control)infoTip).Size = new Size(16, 16);
-			((PictureBox)infoTip).SizeMode = PictureBoxSizeMode.StretchImage;
-			((PictureBox)infoTip).TabIndex = 146;
-			((PictureBox)infoTip).TabStop = false;
+			infoTip.InitialImage = null;
+			infoTip.Location = new Point(102, 42);
+			infoTip.Margin = new Padding(0);
+			infoTip.Name = StringKeys.GetString(1390);
+			infoTip.Size = new Size(16, 16);
+			infoTip.SizeMode = PictureBoxSizeMode.StretchImage;
+			infoTip.TabIndex = 146;
+			infoTip.TabStop = false;
 			speakersIcon.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
 			speakersIcon.BackColor = Color.Transparent;
 			speakersIcon.Image = (Image)componentResourceManager.GetObject(StringKeys.GetString(1408));

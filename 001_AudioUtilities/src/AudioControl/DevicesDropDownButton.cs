@@ -137,7 +137,7 @@ namespace AudioUtilities.AudioControl
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Add(DeviceInfo device) => DropDownItems.Add((ToolStripItem)DeviceInfoToToolStripMenuItem(device));
+        public void Add(DeviceInfo device) => DropDownItems.Add(DeviceInfoToToolStripMenuItem(device));
 
         /// <summary>
         /// An unknown path passes null to Remove.
