@@ -566,8 +566,8 @@ namespace AudioUtilities.AudioControl
 		private static CustomDialogResult NoPlaybackDeviceFoundDialog()
 		{
 			string messageText = string.Format(StringKeys.GetString(1154), StringResources.Strings.UnableToPlayAudio, Environment.NewLine, StringResources.Strings.PleaseEnablePlaybackDeviceOrInstallUpdatedSoundDrivers);
-			string noPlaybackDeviceFoundDialog = StringResources.Strings.PlaybackDeviceNotFound;
-			using (EnableDeviceCancelMsgBox enableDeviceCancelMsgBox = new EnableDeviceCancelMsgBox(messageText, noPlaybackDeviceFoundDialog, MessageBoxIcon.Hand))
+			string caption = StringResources.Strings.PlaybackDeviceNotFound;
+			using (EnableDeviceCancelMsgBox enableDeviceCancelMsgBox = new EnableDeviceCancelMsgBox(messageText, caption, MessageBoxIcon.Hand))
 			{
 				return enableDeviceCancelMsgBox.ShowDialog();
 			}

@@ -45,23 +45,23 @@ namespace AudioUtilities.AudioControl
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool TryStartAudioServiceCore()
         {
-            var serviceController2 = new DsServiceController.ServiceController();
+            var serviceController = new DsServiceController.ServiceController();
 
-            serviceController2.Start(DsServiceController.ServiceType.Audio);
+            serviceController.Start(DsServiceController.ServiceType.Audio);
 
             // Start can return before the service is up, so the status is polled rather than
             // assumed.
-            return IsAudioServicesRunningCore(serviceController2);
+            return IsAudioServicesRunningCore(serviceController);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool IsAudioServicesRunningCore(DsServiceController.ServiceController serviceController2)
+        private static bool IsAudioServicesRunningCore(DsServiceController.ServiceController serviceController)
         {
             try
             {
                 // Waits at most one second; a slower start is reported as failure even if the
                 // service comes up later.
-                serviceController2.WaitForStatus(DsServiceController.ServiceType.Audio, ServiceControllerStatus.Running, TimeSpan.FromSeconds(1.0));
+                serviceController.WaitForStatus(DsServiceController.ServiceType.Audio, ServiceControllerStatus.Running, TimeSpan.FromSeconds(1.0));
             }
             catch (System.ServiceProcess.TimeoutException)
             {

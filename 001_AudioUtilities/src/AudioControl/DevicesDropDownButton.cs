@@ -34,7 +34,7 @@ namespace AudioUtilities.AudioControl
         private IEnumerable<ToolStripMenuItem> DropDownItemsAsTsmiCollection() => DropDownItems.Cast<ToolStripMenuItem>();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static DeviceInfo ToolStripItemToDeviceInfo(ToolStripItem e) => (DeviceInfo)e.Tag;
+        private static DeviceInfo ToolStripItemToDeviceInfo(ToolStripItem item) => (DeviceInfo)item.Tag;
 
         public override string Text
         {
@@ -77,7 +77,7 @@ namespace AudioUtilities.AudioControl
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private ToolStripMenuItem CheckedToolStripItem() => DropDownItemsAsTsmiCollection().FirstOrDefault(item1 => item1.Checked);
+        private ToolStripMenuItem CheckedToolStripItem() => DropDownItemsAsTsmiCollection().FirstOrDefault(item => item.Checked);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsSelectedDeviceUnplugged()
@@ -92,18 +92,18 @@ namespace AudioUtilities.AudioControl
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnDropDownItemClicked(ToolStripItemClickedEventArgs e)
         {
-            var toolStripMenuItem1 = (ToolStripMenuItem)e.ClickedItem;
+            var clickedItem = (ToolStripMenuItem)e.ClickedItem;
 
             // Clicking the already selected device raises no click event, so listeners only see
             // real changes.
-            if (toolStripMenuItem1.CheckState == CheckState.Checked)
+            if (clickedItem.CheckState == CheckState.Checked)
                 return;
 
             UncheckAll();
 
-            toolStripMenuItem1.Checked = true;
+            clickedItem.Checked = true;
 
-            Text = toolStripMenuItem1.Text;
+            Text = clickedItem.Text;
 
             // The base call comes last so handlers see the new check state and caption.
             base.OnDropDownItemClicked(e);
@@ -119,8 +119,8 @@ namespace AudioUtilities.AudioControl
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void AddRange(IEnumerable<DeviceInfo> devices)
         {
-            foreach (DeviceInfo key in devices)
-                DropDownItems.Add(DeviceInfoToToolStripMenuItem(key));
+            foreach (DeviceInfo device in devices)
+                DropDownItems.Add(DeviceInfoToToolStripMenuItem(device));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
