@@ -10,9 +10,9 @@ namespace ThumbnailDragging
         /// <summary>
         /// Wraps a hosted control.
         /// </summary>
-        public ControlHolder(Control e)
+        public ControlHolder(Control control)
         {
-            HostedControl = e;
+            HostedControl = control;
         }
 
         public Control HostedControl { get; private set; }

@@ -603,13 +603,13 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Processes the image.
         /// </summary>
-        /// <param name="e">The <see cref="Image"/> to process.</param>
+        /// <param name="image">The <see cref="Image"/> to process.</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void RotateImage(ref System.Drawing.Image e)
+        private void RotateImage(ref System.Drawing.Image image)
         {
             // The filter rotates the image in place. Called under _syncLock so the filter cannot be
             // swapped mid-frame.
-            _rotationFilter.Apply(e);
+            _rotationFilter.Apply(image);
         }
 
         #endregion ---------------------- ProcessImage ------------------------
@@ -684,12 +684,12 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Processes and displays the preview by creating mask area and overlay color.
         /// </summary>
-        /// <param name="e">The <see cref="Image"/> to process.</param>
+        /// <param name="image">The <see cref="Image"/> to process.</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ApplyMaskArea(ref System.Drawing.Image e)
+        private void ApplyMaskArea(ref System.Drawing.Image image)
         {
             // The first call creates the filter from MonitoringSettings; see _maskAreaFilter.
-            _maskAreaFilter.Value.Apply(e);
+            _maskAreaFilter.Value.Apply(image);
         }
 
         #endregion ---------------------- ProcessImage ------------------------

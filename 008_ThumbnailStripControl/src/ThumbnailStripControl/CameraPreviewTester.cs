@@ -415,9 +415,9 @@ namespace ThumbnailStripControl
 
         static void ApplyCameraCaptureSettings(Camera.ICamera camera, Camera.Settings2.ICaptureSettings cameraCaptureSettings)
         {
-            var captureSettings = camera.Settings;
-            captureSettings.CaptureSettings = cameraCaptureSettings;
-            camera.ApplySettings(captureSettings);
+            var cameraSettings = camera.Settings;
+            cameraSettings.CaptureSettings = cameraCaptureSettings;
+            camera.ApplySettings(cameraSettings);
         }
 
         void OnCameraCaptureFailed(object sender, CaptureFailedEventArgs e)
