@@ -1619,9 +1619,9 @@ namespace ThumbnailStripControl
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnScrollRepeatTimerTick(object sender, EventArgs e)
 		{
-			// Sends message 276 to the panel, with scrollDirection as wParam (0 left, 1 right) on
+			// Sends WM_HSCROLL to the panel, with scrollDirection as wParam (0 left, 1 right) on
 			// each repeat tick.
-			NativeMethods.SendScrollMessage(this.thumbnailsPanel.Handle, 276, new IntPtr(this.scrollDirection), IntPtr.Zero);
+			NativeMethods.SendScrollMessage(this.thumbnailsPanel.Handle, NativeMethods.WM_HSCROLL, new IntPtr(this.scrollDirection), IntPtr.Zero);
 			this.scrollLeftButton.Enabled = (this.thumbnailsPanel.HorizontalScroll.Value != 0);
 			// Repeating stops once the edge in the current direction is reached.
 			if (!this.scrollLeftButton.Enabled && this.scrollDirection == 0)

@@ -11,7 +11,7 @@ namespace ThumbnailStripControl.Utilities
     /// </summary>
     internal static class NativeMethods
     {
-        private const int WM_HSCROLL = 0x114;
+        internal const int WM_HSCROLL = 0x114;
         private const int SB_LINELEFT = 0;
         private const int SB_LINERIGHT = 1;
 
