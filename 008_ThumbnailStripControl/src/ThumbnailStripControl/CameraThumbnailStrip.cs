@@ -23,7 +23,7 @@ namespace ThumbnailStripControl
 			this.InitializeComponent();
 			// scrollStep is readonly and can be scaled only here. For example, 50 at a scale
 			// factor of 1.5 gives 75 px.
-			this.scrollStep = (int)((double)this.scrollStep * GeneralUtilities.ScaleFactorX);
+			this.scrollStep = (int)(this.scrollStep * GeneralUtilities.ScaleFactorX);
 			this.ConfigureControls();
 			this.scrollDelayTimer.Tick += new EventHandler(this.OnScrollDelayTimerTick);
 			this.scrollRepeatTimer.Tick += new EventHandler(this.OnScrollRepeatTimerTick);
@@ -610,8 +610,7 @@ namespace ThumbnailStripControl
 			this.UpdateInViewIndicator();
 			if (raiseSwapped)
 			{
-				ThumbnailsSwappedEventArgs e = new ThumbnailsSwappedEventArgs(firstIndex, secondIndex);
-				this.OnThumbnailsSwapped(e);
+				this.OnThumbnailsSwapped(new ThumbnailsSwappedEventArgs(firstIndex, secondIndex));
 			}
 			// Selection is always reported at secondIndex, because SwapThumbnailsCore moves the
 			// selection there.
@@ -1044,10 +1043,9 @@ namespace ThumbnailStripControl
 		{
 			for (int i = 0; i < this.imagesTableLayoutPanel.Controls.Count; i++)
 			{
-				CameraThumbnail cameraThumbnail = (CameraThumbnail)this.imagesTableLayoutPanel.Controls[i];
 				// Thumbnails are 4:3 at the full client height. For example, a height of 90 gives
 				// 119 x 90.
-				cameraThumbnail.Size = new Size((int)((double)base.ClientRectangle.Height * 1.33333), base.ClientRectangle.Height);
+				this.imagesTableLayoutPanel.Controls[i].Size = new Size((int)(base.ClientRectangle.Height * 1.33333), base.ClientRectangle.Height);
 			}
 		}
 
@@ -1055,15 +1053,12 @@ namespace ThumbnailStripControl
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ResizeColumns()
 		{
-			TableLayoutColumnStyleCollection columnStyles = this.imagesTableLayoutPanel.ColumnStyles;
-			foreach (object obj in columnStyles)
+			foreach (ColumnStyle columnStyle in this.imagesTableLayoutPanel.ColumnStyles)
 			{
-				ColumnStyle columnStyle = (ColumnStyle)obj;
 				columnStyle.SizeType = SizeType.Absolute;
 				// Column width is (height - 20) * 1.333 + 20. For example, a height of 100 gives
 				// about 126.6 px. This overrides the width set in AddThumbnail.
-				double num = (double)(base.ClientRectangle.Height - 20) * 1.333 + 20.0;
-				columnStyle.Width = (float)num;
+				columnStyle.Width = (float)((base.ClientRectangle.Height - 20) * 1.333 + 20.0);
 			}
 		}
 
@@ -1080,11 +1075,11 @@ namespace ThumbnailStripControl
 				// With one or two thumbnails the last one's width is height + height / (3 *
 				// scale). For example, 90 at a scale of 1 gives 120. With three or more it copies
 				// the previous thumbnail's width.
-				this.imagesTableLayoutPanel.Controls[this.imagesTableLayoutPanel.Controls.Count - 1].Width = (int)((double)base.ClientRectangle.Height + (double)base.ClientRectangle.Height / (3.0 * GeneralUtilities.ScaleFactorX));
+				this.imagesTableLayoutPanel.Controls[this.imagesTableLayoutPanel.Controls.Count - 1].Width = (int)(base.ClientRectangle.Height + base.ClientRectangle.Height / (3.0 * GeneralUtilities.ScaleFactorX));
 			}
 			if (this.imagesTableLayoutPanel.Controls.Count == 2)
 			{
-				this.imagesTableLayoutPanel.Controls[this.imagesTableLayoutPanel.Controls.Count - 1].Width = (int)((double)base.ClientRectangle.Height + (double)base.ClientRectangle.Height / (3.0 * GeneralUtilities.ScaleFactorX));
+				this.imagesTableLayoutPanel.Controls[this.imagesTableLayoutPanel.Controls.Count - 1].Width = (int)(base.ClientRectangle.Height + base.ClientRectangle.Height / (3.0 * GeneralUtilities.ScaleFactorX));
 			}
 		}
 
@@ -1592,8 +1587,7 @@ namespace ThumbnailStripControl
 			{
 				this.imagesTableLayoutPanel.Controls[this.selectedIndex].Select();
 			}
-			ThumbnailStripVisibilityChangedEventArgs e2 = new ThumbnailStripVisibilityChangedEventArgs(this.Visible);
-			this.OnThumbnailStripVisibilityChanged(e2);
+			this.OnThumbnailStripVisibilityChanged(new ThumbnailStripVisibilityChangedEventArgs(this.Visible));
 		}
 
 		
@@ -1651,10 +1645,9 @@ namespace ThumbnailStripControl
 		{
 			// Cycling wraps: past the last thumbnail it goes to 0, and before 0 it goes to the
 			// last.
-			int num = this.navigationDirection;
-			if (num != 0)
+			if (this.navigationDirection != 0)
 			{
-				if (num == 1)
+				if (this.navigationDirection == 1)
 				{
 					if (this.selectedIndex == this.imagesTableLayoutPanel.Controls.Count - 1)
 					{
