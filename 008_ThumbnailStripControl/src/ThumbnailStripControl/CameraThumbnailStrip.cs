@@ -223,7 +223,7 @@ namespace ThumbnailStripControl
 			{
 				return;
 			}
-			int num = this.imagesTableLayoutPanel.Controls.IndexOf(thumbnail);
+			int index = this.imagesTableLayoutPanel.Controls.IndexOf(thumbnail);
 			this.UnhookThumbnailEvents(thumbnail);
 			// Checked again after unhooking. If the thumbnail is no longer in the panel, it is
 			// neither released nor removed.
@@ -234,17 +234,17 @@ namespace ThumbnailStripControl
 			thumbnail.ReleaseResources();
 			// The control and its column style are removed at the same index, keeping the
 			// one-to-one pairing.
-			this.imagesTableLayoutPanel.Controls.RemoveAt(num);
-			this.imagesTableLayoutPanel.ColumnStyles.RemoveAt(num);
+			this.imagesTableLayoutPanel.Controls.RemoveAt(index);
+			this.imagesTableLayoutPanel.ColumnStyles.RemoveAt(index);
 			this.imagesTableLayoutPanel.ColumnCount--;
 			// When the removed thumbnail sat immediately before the selected one, the selection is
 			// rebuilt at the removed position. Other removals only shift the indexes.
-			if (num + 1 == this.selectedIndex)
+			if (index + 1 == this.selectedIndex)
 			{
-				this.ReselectAfterRemoval(num);
+				this.ReselectAfterRemoval(index);
 				return;
 			}
-			this.RefreshAfterRemoval(num);
+			this.RefreshAfterRemoval(index);
 		}
 
 		
@@ -614,9 +614,9 @@ namespace ThumbnailStripControl
 			}
 			// Selection is always reported at secondIndex, because SwapThumbnailsCore moves the
 			// selection there.
-			ThumbnailSelectionChangedEventArgs e2 = new ThumbnailSelectionChangedEventArgs(secondIndex);
-			this.imagesTableLayoutPanel.SelectedIndex = e2.CurrentSelectionIndex;
-			this.OnThumbnailSelectionChanged(e2);
+			ThumbnailSelectionChangedEventArgs thumbnailSelectionChangedEventArgs = new ThumbnailSelectionChangedEventArgs(secondIndex);
+			this.imagesTableLayoutPanel.SelectedIndex = thumbnailSelectionChangedEventArgs.CurrentSelectionIndex;
+			this.OnThumbnailSelectionChanged(thumbnailSelectionChangedEventArgs);
 			this.imagesTableLayoutPanel.Controls[secondIndex].PerformLayout();
 			this.imagesTableLayoutPanel.Controls[firstIndex].PerformLayout();
 			// ResumeLayout is called only after both thumbnails have performed layout, and
@@ -678,9 +678,9 @@ namespace ThumbnailStripControl
 			}
 			// The number of slots the group moves left. It is at least 1, because this path runs
 			// only when the selection is left of the start.
-			int num = this.controlInViewIndicatorStartIndex - this.selectedIndex;
+			int shift = this.controlInViewIndicatorStartIndex - this.selectedIndex;
 			int i = this.controlInViewIndicatorStartIndex + (this.controlInViewCount - 1);
-			while (i > this.controlInViewIndicatorStartIndex + (this.controlInViewCount - 1) - num)
+			while (i > this.controlInViewIndicatorStartIndex + (this.controlInViewCount - 1) - shift)
 			{
 				if (this.IsValidIndex(i))
 				{
@@ -689,7 +689,7 @@ namespace ThumbnailStripControl
 				i--;
 			}
 			int j;
-			for (j = this.controlInViewIndicatorStartIndex - num; j < this.controlInViewIndicatorStartIndex; j++)
+			for (j = this.controlInViewIndicatorStartIndex - shift; j < this.controlInViewIndicatorStartIndex; j++)
 			{
 				if (this.IsValidIndex(j))
 				{
@@ -707,8 +707,8 @@ namespace ThumbnailStripControl
 			// The number of slots needed so the group's last slot lands on the selection. For
 			// example, a start of 5 with a group of 3 and a selection of 9 gives 2, and a new
 			// start of 7.
-			int num = this.selectedIndex - (this.controlInViewIndicatorStartIndex + (this.controlInViewCount - 1));
-			for (int i = this.controlInViewIndicatorStartIndex; i < this.controlInViewIndicatorStartIndex + num; i++)
+			int shift = this.selectedIndex - (this.controlInViewIndicatorStartIndex + (this.controlInViewCount - 1));
+			for (int i = this.controlInViewIndicatorStartIndex; i < this.controlInViewIndicatorStartIndex + shift; i++)
 			{
 				if (this.IsValidIndex(i))
 				{
@@ -723,7 +723,7 @@ namespace ThumbnailStripControl
 					this.imagesTableLayoutPanel.Controls[j].Select();
 				}
 			}
-			this.controlInViewIndicatorStartIndex += num;
+			this.controlInViewIndicatorStartIndex += shift;
 		}
 
 		
@@ -737,8 +737,8 @@ namespace ThumbnailStripControl
 				this.ResetInViewIndicator(this.selectedIndex - (this.controlInViewCount - 1));
 				return;
 			}
-			int num = this.selectedIndex - (this.controlInViewIndicatorStartIndex + (this.controlInViewCount - 1));
-			for (int i = this.controlInViewIndicatorStartIndex; i < this.controlInViewIndicatorStartIndex + num; i++)
+			int shift = this.selectedIndex - (this.controlInViewIndicatorStartIndex + (this.controlInViewCount - 1));
+			for (int i = this.controlInViewIndicatorStartIndex; i < this.controlInViewIndicatorStartIndex + shift; i++)
 			{
 				if (this.IsValidIndex(i))
 				{
@@ -753,7 +753,7 @@ namespace ThumbnailStripControl
 					this.imagesTableLayoutPanel.Controls[j].Select();
 				}
 			}
-			this.controlInViewIndicatorStartIndex += num;
+			this.controlInViewIndicatorStartIndex += shift;
 		}
 
 		
@@ -796,18 +796,18 @@ namespace ThumbnailStripControl
 			// the left by moving the start back one. With neither, only the count changes.
 			if (this.imagesTableLayoutPanel.Controls.Count - 1 >= this.controlInViewIndicatorStartIndex + (newCount - 1))
 			{
-				int num = this.controlInViewIndicatorStartIndex + (newCount - 1);
-				if (this.IsValidIndex(num))
+				int index = this.controlInViewIndicatorStartIndex + (newCount - 1);
+				if (this.IsValidIndex(index))
 				{
-					((CameraThumbnail)this.imagesTableLayoutPanel.Controls[num]).IsThumbnailInView = true;
+					((CameraThumbnail)this.imagesTableLayoutPanel.Controls[index]).IsThumbnailInView = true;
 				}
 			}
 			else if (this.controlInViewIndicatorStartIndex - 1 >= 0)
 			{
-				int num2 = this.controlInViewIndicatorStartIndex - 1;
-				if (this.IsValidIndex(num2))
+				int index = this.controlInViewIndicatorStartIndex - 1;
+				if (this.IsValidIndex(index))
 				{
-					((CameraThumbnail)this.imagesTableLayoutPanel.Controls[num2]).IsThumbnailInView = true;
+					((CameraThumbnail)this.imagesTableLayoutPanel.Controls[index]).IsThumbnailInView = true;
 				}
 				this.controlInViewIndicatorStartIndex--;
 			}
@@ -823,10 +823,10 @@ namespace ThumbnailStripControl
 			// end. For a group of 3 with the selection in the middle, the start is dropped.
 			if (this.selectedIndex == this.controlInViewIndicatorStartIndex)
 			{
-				int num = this.controlInViewIndicatorStartIndex + (this.controlInViewCount - 1);
-				if (this.IsValidIndex(num))
+				int lastIndex = this.controlInViewIndicatorStartIndex + (this.controlInViewCount - 1);
+				if (this.IsValidIndex(lastIndex))
 				{
-					((CameraThumbnail)this.imagesTableLayoutPanel.Controls[num]).IsThumbnailInView = false;
+					((CameraThumbnail)this.imagesTableLayoutPanel.Controls[lastIndex]).IsThumbnailInView = false;
 				}
 			}
 			else if (this.selectedIndex == this.controlInViewIndicatorStartIndex + (this.controlInViewCount - 1))
@@ -857,18 +857,18 @@ namespace ThumbnailStripControl
 			// afterwards.
 			if (this.imagesTableLayoutPanel.Controls.Count - 1 >= this.controlInViewIndicatorStartIndex + (newCount - offset))
 			{
-				int num = this.controlInViewIndicatorStartIndex + (newCount - offset);
-				if (this.IsValidIndex(num))
+				int index = this.controlInViewIndicatorStartIndex + (newCount - offset);
+				if (this.IsValidIndex(index))
 				{
-					((CameraThumbnail)this.imagesTableLayoutPanel.Controls[num]).IsThumbnailInView = true;
+					((CameraThumbnail)this.imagesTableLayoutPanel.Controls[index]).IsThumbnailInView = true;
 				}
 			}
 			else if (this.controlInViewIndicatorStartIndex - offset >= 0)
 			{
-				int num2 = this.controlInViewIndicatorStartIndex - offset;
-				if (this.IsValidIndex(num2))
+				int index = this.controlInViewIndicatorStartIndex - offset;
+				if (this.IsValidIndex(index))
 				{
-					((CameraThumbnail)this.imagesTableLayoutPanel.Controls[num2]).IsThumbnailInView = true;
+					((CameraThumbnail)this.imagesTableLayoutPanel.Controls[index]).IsThumbnailInView = true;
 				}
 				return this.controlInViewIndicatorStartIndex - offset;
 			}
@@ -914,8 +914,8 @@ namespace ThumbnailStripControl
 			// moves the start onto the selection.
 			if (this.selectedIndex == this.controlInViewIndicatorStartIndex)
 			{
-				int num = this.controlInViewIndicatorStartIndex + (this.controlInViewCount - 1);
-				this.HideThumbnailsOnShrink(num, 1, false);
+				int lastIndex = this.controlInViewIndicatorStartIndex + (this.controlInViewCount - 1);
+				this.HideThumbnailsOnShrink(lastIndex, 1, false);
 			}
 			else if (this.selectedIndex == this.controlInViewIndicatorStartIndex + (this.controlInViewCount - 1))
 			{
@@ -972,20 +972,20 @@ namespace ThumbnailStripControl
 				{
 					return;
 				}
-				// Moving down clears the first num slots and marks the num slots just past the old
+				// Moving down clears the first shift slots and marks the shift slots just past the old
 				// end. For example, a start of 2 with a group of 3 moving to 4 clears 2 to 3 and
 				// marks 5 to 6.
-				int num = startIndex - this.controlInViewIndicatorStartIndex;
-				this.SetThumbnailsInViewRange(this.controlInViewIndicatorStartIndex, this.controlInViewIndicatorStartIndex + num - 1, false, false);
-				this.SetThumbnailsInViewRange(this.controlInViewIndicatorStartIndex + this.controlInViewCount, this.controlInViewIndicatorStartIndex + this.controlInViewCount + num - 1, true, true);
+				int shift = startIndex - this.controlInViewIndicatorStartIndex;
+				this.SetThumbnailsInViewRange(this.controlInViewIndicatorStartIndex, this.controlInViewIndicatorStartIndex + shift - 1, false, false);
+				this.SetThumbnailsInViewRange(this.controlInViewIndicatorStartIndex + this.controlInViewCount, this.controlInViewIndicatorStartIndex + this.controlInViewCount + shift - 1, true, true);
 			}
 			else
 			{
-				// Moving up clears the last num slots and marks the slots from the new start. That
+				// Moving up clears the last shift slots and marks the slots from the new start. That
 				// range runs up to and including the old start.
-				int num2 = this.controlInViewIndicatorStartIndex - startIndex;
-				this.SetThumbnailsInViewRange(this.controlInViewIndicatorStartIndex + (this.controlInViewCount - 1) - num2 + 1, this.controlInViewIndicatorStartIndex + (this.controlInViewCount - 1), false, false);
-				this.SetThumbnailsInViewRange(this.controlInViewIndicatorStartIndex - num2, this.controlInViewIndicatorStartIndex, true, true);
+				int shift = this.controlInViewIndicatorStartIndex - startIndex;
+				this.SetThumbnailsInViewRange(this.controlInViewIndicatorStartIndex + (this.controlInViewCount - 1) - shift + 1, this.controlInViewIndicatorStartIndex + (this.controlInViewCount - 1), false, false);
+				this.SetThumbnailsInViewRange(this.controlInViewIndicatorStartIndex - shift, this.controlInViewIndicatorStartIndex, true, true);
 			}
 			this.controlInViewIndicatorStartIndex = startIndex;
 		}
@@ -1382,8 +1382,8 @@ namespace ThumbnailStripControl
 			// Pointer X relative to this thumbnail's left edge inside the table panel. The left
 			// half means "drop before", the right half "drop after". For example, with a width of
 			// 120, an offset below 60 counts as before.
-			int num = this.imagesTableLayoutPanel.PointToClient(new Point(e.X, e.Y)).X - x;
-			if (num < cameraThumbnail.Width / 2)
+			int offset = this.imagesTableLayoutPanel.PointToClient(new Point(e.X, e.Y)).X - x;
+			if (offset < cameraThumbnail.Width / 2)
 			{
 				this.dropBeforeTarget = true;
 				cameraThumbnail.ShowLeftDropMarker = false;
@@ -1494,15 +1494,15 @@ namespace ThumbnailStripControl
 			}
 			CameraThumbnail cameraThumbnail = (CameraThumbnail)sender;
 			int sourceIndex = this.imagesTableLayoutPanel.Controls.IndexOf(controlHolder.HostedControl);
-			int num = this.imagesTableLayoutPanel.Controls.IndexOf(cameraThumbnail);
-			this.ClearDropMarkers(sourceIndex, num);
-			if (sourceIndex == num)
+			int targetIndex = this.imagesTableLayoutPanel.Controls.IndexOf(cameraThumbnail);
+			this.ClearDropMarkers(sourceIndex, targetIndex);
+			if (sourceIndex == targetIndex)
 			{
 				return;
 			}
 			// Passing true raises ThumbnailsSwapped. The public SwapThumbnails passes false and
 			// raises only the selection change.
-			this.SwapThumbnailsCore(sourceIndex, num, true);
+			this.SwapThumbnailsCore(sourceIndex, targetIndex, true);
 			this.UpdateStateOfNavigationButtons();
 			this.ShowEndMarkerIfLast(false);
 		}
@@ -1605,8 +1605,8 @@ namespace ThumbnailStripControl
 				this.mouseWheelStep = ((e.Delta < 0) ? (-1 * e.Delta) : e.Delta);
 			}
 			this.scrollLeftButton.Enabled = (e.Delta < 0 || (this.thumbnailsPanel.HorizontalScroll.Value != 0 && this.thumbnailsPanel.HorizontalScroll.Value > this.mouseWheelStep));
-			int num = this.thumbnailsPanel.HorizontalScroll.Maximum - (this.thumbnailsPanel.HorizontalScroll.Value + this.thumbnailsPanel.HorizontalScroll.LargeChange);
-			this.scrollRightButton.Enabled = (e.Delta >= 0 || (num <= e.Delta || num >= this.mouseWheelStep));
+			int remaining = this.thumbnailsPanel.HorizontalScroll.Maximum - (this.thumbnailsPanel.HorizontalScroll.Value + this.thumbnailsPanel.HorizontalScroll.LargeChange);
+			this.scrollRightButton.Enabled = (e.Delta >= 0 || (remaining <= e.Delta || remaining >= this.mouseWheelStep));
 		}
 
 		
@@ -1623,8 +1623,8 @@ namespace ThumbnailStripControl
 				this.scrollRepeatTimer.Enabled = false;
 				this.scrollDelayTimer.Enabled = false;
 			}
-			int num = this.thumbnailsPanel.HorizontalScroll.Maximum - (this.thumbnailsPanel.HorizontalScroll.Value + this.thumbnailsPanel.HorizontalScroll.LargeChange);
-			this.scrollRightButton.Enabled = (num > 0);
+			int remaining = this.thumbnailsPanel.HorizontalScroll.Maximum - (this.thumbnailsPanel.HorizontalScroll.Value + this.thumbnailsPanel.HorizontalScroll.LargeChange);
+			this.scrollRightButton.Enabled = (remaining > 0);
 			if (!this.scrollRightButton.Enabled && this.scrollDirection == 1)
 			{
 				this.scrollRepeatTimer.Enabled = false;
