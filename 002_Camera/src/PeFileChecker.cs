@@ -2,7 +2,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System;
 internal static class PeFileChecker {
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public static bool IsStandaloneExecutable(string path) {
         if (!File.Exists(path)) {
             return false;
@@ -52,41 +51,34 @@ internal static class PeFileChecker {
         }
         return true;
     }
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     private static bool HasPe32OptionalHeader(NtHeaders32 headers) {
         // 0x10B marks a PE32 optional header; a mismatch means the machine type and header layout
         // disagree.
         return headers.OptionalHeader.Magic == 0x10B;
     }
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     private static bool HasPe64OptionalHeader(NtHeaders64 headers) {
         // 0x20B marks a PE32+ optional header, the layout used by 64-bit images.
         return headers.OptionalHeader.Magic == 0x20B;
     }
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     private static DosHeader ReadDosHeader(Stream stream) {
         const SeekOrigin origin = SeekOrigin.Begin;
         stream.Seek(0L, origin);
         return ReadStructure<DosHeader>(stream);
     }
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     private static PeSignatureHeader ReadSignatureHeader(Stream stream, DosHeader dosHeader) {
         // A negative or out-of-range offset leads to a seek error or a short read rather than a
         // false match.
         stream.Seek(dosHeader.NewHeaderOffset, SeekOrigin.Begin);
         return ReadStructure<PeSignatureHeader>(stream);
     }
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     private static NtHeaders32 ReadNtHeaders32(Stream stream, DosHeader dosHeader) {
         stream.Seek(dosHeader.NewHeaderOffset, SeekOrigin.Begin);
         return ReadStructure<NtHeaders32>(stream);
     }
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     private static NtHeaders64 ReadNtHeaders64(Stream stream, DosHeader dosHeader) {
         stream.Seek(dosHeader.NewHeaderOffset, SeekOrigin.Begin);
         return ReadStructure<NtHeaders64>(stream);
     }
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     private static T ReadStructure<T>(Stream stream) {
         int size = Marshal.SizeOf(typeof(T));
         IntPtr buffer = IntPtr.Zero;

@@ -18,7 +18,6 @@ namespace BroadcastingControl {
         private readonly ManualResetEvent broadcasterStoppedEvent;
         private readonly object syncRoot;
         private IBroadcastingSettings settings;
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public BroadcastingController(Camera.Camera camera, IFactory factory) {
             this.camera = camera;
             // Starts signalled because no broadcasting has begun yet; a stop wait before the
@@ -29,7 +28,6 @@ namespace BroadcastingControl {
             NetworkChange.NetworkAvailabilityChanged += OnNetworkAvailabilityChanged;
             StartBroadcaster(factory);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnNetworkAvailabilityChanged(object sender, NetworkAvailabilityEventArgs e) {
             // Only a loss of network stops anything; regaining it does not restart broadcasting
             // here.
@@ -42,11 +40,9 @@ namespace BroadcastingControl {
                 camera.StopBroadcasting(ReasonForStoppingBroadcasting.NetworkFailure);
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static bool IsWebcamCapture(Camera.ICamera camera) {
             return camera.Settings.CaptureSettings is IWebcamCaptureSettings;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StartBroadcaster(IFactory factory) {
             // create a fresh broadcaster with the most recent settings
             broadcaster = factory.CreateBroadcaster(settings);
@@ -56,7 +52,6 @@ namespace BroadcastingControl {
             // leave the stop handle signalled.
             broadcaster.StartBroadcasting(5);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void SubscribeToBroadcasterEvents(IFrameBroadcaster frameBroadcaster) {
             frameBroadcaster.BroadcastingStarted += OnBroadcastingStarted;
             frameBroadcaster.BroadcastingStopped += OnBroadcastingStopped;
@@ -64,42 +59,34 @@ namespace BroadcastingControl {
             frameBroadcaster.BroadcastingPortSwitched += OnBroadcastingPortSwitched;
             frameBroadcaster.BroadcastingIpAddressChanged += OnBroadcastingIpAddressChanged;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnBroadcastingStarted(object sender, EventArgs e) {
             broadcasterStoppedEvent.Reset();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnBroadcastingStopped(object sender, EventArgs e) {
             broadcasterStoppedEvent.Set();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnBroadcastingFailed(object sender, BroadcastingFailedEventArgs e) {
             camera.RaiseBroadcastingFailedEvent(e);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnBroadcastingPortSwitched(object sender, BroadcastingPortSwitchedEventArgs e) {
             // The new port is written back into the settings so a later broadcaster created from
             // them uses the port actually in use.
             settings.Port = e.NewBroadcastingPort;
             camera.RaiseBroadcastingPortSwitchedEvent(e);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnBroadcastingIpAddressChanged(object sender, Camera.BroadcastingIPAddressChangedEventArgs e) {
             settings.BroadcastingIpAddress = e.IPAddress;
             camera.RaiseIpAddressChangeEvent(e.IPAddress);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void BroadcastFrame(Image frame) {
             // Frames are dropped unless the camera reports the Broadcasting state.
             if (IsBroadcasting()) {
                 broadcaster.BroadcastFrame(frame);
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool IsBroadcasting() {
             return camera.BroadcastingStatus == BroadcastingState.Broadcasting;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void ApplySettings(IBroadcastingSettings newSettings) {
             IBroadcastingSettings currentSettings = broadcaster.Settings;
             // newSettings must implement ICriticalSettingsEquatable or the cast throws
@@ -116,7 +103,6 @@ namespace BroadcastingControl {
                 camera.RaiseIpAddressChangeEvent(newSettings.BroadcastingIpAddress);
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void Dispose() {
             // Held so GetActiveViewers never sees a broadcaster that is half-disposed.
             lock (syncRoot) {
@@ -127,19 +113,16 @@ namespace BroadcastingControl {
                 DisposeBroadcaster();
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StopBroadcaster() {
             broadcaster.StopBroadcasting();
             broadcasterStoppedEvent.WaitOne();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void DisposeBroadcaster() {
             UnsubscribeFromBroadcasterEvents();
             broadcaster.Dispose();
             // Null marks the controller as disposed, which GetActiveViewers checks.
             broadcaster = null;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void UnsubscribeFromBroadcasterEvents() {
             // unsubscribe from broadcaster events
             broadcaster.BroadcastingStarted -= OnBroadcastingStarted;
@@ -148,7 +131,6 @@ namespace BroadcastingControl {
             broadcaster.BroadcastingPortSwitched -= OnBroadcastingPortSwitched;
             broadcaster.BroadcastingIpAddressChanged -= OnBroadcastingIpAddressChanged;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public IEnumerable<BroadcastViewerInfo> GetActiveViewers() {
             lock (syncRoot) {
                 // Returns null after disposal rather than an empty sequence.

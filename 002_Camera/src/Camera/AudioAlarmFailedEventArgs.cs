@@ -1,7 +1,6 @@
 namespace Camera
 {
 	using System;
-    using System.Runtime.CompilerServices;
 
     /// <summary>
     /// Contains the event parameters of the AudioAlarmFailed events.
@@ -19,9 +18,6 @@ namespace Camera
         /// </summary>
         public Exception Exception
         {
-            // NoInlining keeps this getter as its own method rather than folding it into callers,
-            // as on every member in these files.
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _exception; }
         }
 
@@ -29,7 +25,6 @@ namespace Camera
         /// Initializes a new instance of the <see cref="AudioAlarmFailedEventArgs"/> class.
         /// </summary>
         /// <param name="exception">The exception that caused the alarm to fail.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public AudioAlarmFailedEventArgs(Exception exception)
         {
             // No null check: the exception is passed through unchanged, so handlers must allow for

@@ -1,7 +1,6 @@
 namespace Camera
 {
 	using System;
-    using System.Runtime.CompilerServices;
 
     /// <summary>
     /// Contains the event parameters of the AudioCapturingFailed events.
@@ -13,7 +12,7 @@ namespace Camera
         /// <summary>
         /// Gets the reason why capturing of audio samples has failed.
         /// </summary>
-        public AudioCaptureFailureReason Reason { [MethodImpl(MethodImplOptions.NoInlining)]get; [MethodImpl(MethodImplOptions.NoInlining)]private set; }
+        public AudioCaptureFailureReason Reason { get; private set; }
 
         #endregion
 
@@ -23,7 +22,6 @@ namespace Camera
         /// Initializes a new instance of the <see cref="Camera.AudioCapturingFailedEventArgs"/> class.
         /// </summary>
         /// <param name="reason">The reason why the capturing of the samples could not be started.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public AudioCapturingFailedEventArgs(AudioCaptureFailureReason reason)
         {
             // The private setter means the reason can only be set here, so it stays fixed for the

@@ -1,6 +1,5 @@
 namespace Camera
 {
-    using System.Runtime.CompilerServices;
 
     /// <summary>
     /// Contains the information of a broadcast of the camera video to web clients.
@@ -12,7 +11,7 @@ namespace Camera
         /// <summary>
         /// Gets the URL of the broadcast.
         /// </summary>
-        public string BroadcastUrl { [MethodImpl(MethodImplOptions.NoInlining)]get; [MethodImpl(MethodImplOptions.NoInlining)]private set; }
+        public string BroadcastUrl { get; private set; }
 
         #endregion
 
@@ -22,7 +21,6 @@ namespace Camera
         /// Initializes a new instance of the <see cref="Camera.BroadcastInfo"/> class.
         /// </summary>
         /// <param name="broadcastUrl">The URL of the broadcast.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public BroadcastInfo(string broadcastUrl)
         {
             // Stored as given with no validation; a null or malformed URL reaches readers

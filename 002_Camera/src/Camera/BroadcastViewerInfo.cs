@@ -1,6 +1,5 @@
 namespace Camera
 {
-    using System.Runtime.CompilerServices;
 
     /// <summary>
     /// Contains the information about a computer that is watching the broadcast.
@@ -24,7 +23,6 @@ namespace Camera
         /// <param name="ipAddress">The IP Address of the computer.</param>
         /// <param name="port">The port used for broadcasting.</param>
         /// <param name="dnsName">The Name of the computer on the DNS.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public BroadcastViewerInfo(string ipAddress, int port, string dnsName)
         {
             // Values are stored exactly as given: no parsing of the address and no DNS lookup, so
@@ -39,7 +37,6 @@ namespace Camera
         /// </summary>
         public string IPAddress
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return _ipAddress;
@@ -51,7 +48,6 @@ namespace Camera
         /// </summary>
         public int Port
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return _port;
@@ -63,7 +59,6 @@ namespace Camera
         /// </summary>
         public string DnsName
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return _dnsName;

@@ -1,7 +1,6 @@
 namespace Camera
 {
 	using System;
-    using System.Runtime.CompilerServices;
 
     /// <summary>
     /// Contains the event parameters of the BroadcastingIPAddressChanged events.
@@ -13,12 +12,12 @@ namespace Camera
         /// <summary>
         /// Gets the new IP address of the computer to use for broadcasting.
         /// </summary>
-        public string IPAddress { [MethodImpl(MethodImplOptions.NoInlining)]get; [MethodImpl(MethodImplOptions.NoInlining)]private set; }
+        public string IPAddress { get; private set; }
 
         /// <summary>
         /// Gets the new broadcasting URL.
         /// </summary>
-        public string BroadcastingUrl { [MethodImpl(MethodImplOptions.NoInlining)]get; [MethodImpl(MethodImplOptions.NoInlining)]private set; }
+        public string BroadcastingUrl { get; private set; }
 
         #endregion
 
@@ -27,7 +26,6 @@ namespace Camera
         /// </summary>
         /// <param name="newIPAddress">The new IP address of the computer to use for broadcasting.</param>
         /// <param name="newBroadcastingUrl">The new broadcasting URL.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public BroadcastingIPAddressChangedEventArgs(string newIPAddress, string newBroadcastingUrl)
         {
             // Both values are stored as given; nothing here checks that the URL actually contains

@@ -1,7 +1,6 @@
 namespace Camera
 {
 	using System;
-    using System.Runtime.CompilerServices;
 
     /// <summary>
     /// Contains the event parameters of the BroadcastingStarted events.
@@ -17,14 +16,13 @@ namespace Camera
         /// <summary>
         /// Gets the reason that triggered the start of the broadcast.
         /// </summary>
-        public ReasonForStartingBroadcasting Reason { [MethodImpl(MethodImplOptions.NoInlining)]get; [MethodImpl(MethodImplOptions.NoInlining)]private set; }
+        public ReasonForStartingBroadcasting Reason { get; private set; }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="Camera.BroadcastingStartedEventArgs"/> class.
         /// </summary>
         /// <param name="broadcastingUrl">The URL that is being broadcasted.</param>
         /// <param name="startReason">The reason that triggered the broadcast.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public BroadcastingStartedEventArgs(string broadcastingUrl, ReasonForStartingBroadcasting startReason)
         {
             // Stored without checks; a null URL is passed through to handlers unchanged.
@@ -37,7 +35,6 @@ namespace Camera
         /// </summary>
         public string BroadcastingUrl
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // Returns the value captured at construction, so later changes to the broadcast

@@ -1,7 +1,6 @@
 namespace Camera
 {
 	using System;
-    using System.Runtime.CompilerServices;
 
     /// <summary>
     /// Contains the event parameters of the BroadcastingStopped events.
@@ -12,7 +11,6 @@ namespace Camera
         /// Initializes a new instance of the <see cref="Camera.BroadcastingStoppedEventArgs"/> class.
         /// </summary>
         /// <param name="reasonForStoppingBroadcasting">The reason For Stopping Broadcasting.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public BroadcastingStoppedEventArgs(ReasonForStoppingBroadcasting reasonForStoppingBroadcasting)
         {
             // Assigned through the private setter, so the reason stays fixed once the event object
@@ -23,6 +21,6 @@ namespace Camera
         /// <summary>
         /// Gets the reason, why the broadcasting was stopped.
         /// </summary>
-        public ReasonForStoppingBroadcasting Reason { [MethodImpl(MethodImplOptions.NoInlining)]get; [MethodImpl(MethodImplOptions.NoInlining)]private set; }
+        public ReasonForStoppingBroadcasting Reason { get; private set; }
     }
 }

@@ -9,7 +9,6 @@ namespace Camera
     using System.Runtime.InteropServices;
     using System.Runtime.InteropServices.ComTypes;
     using System.Security;
-    using System.Runtime.CompilerServices;
     using global::Camera.Settings2;
     using Interop2;
 
@@ -31,7 +30,6 @@ namespace Camera
         /// </summary>
         /// <param name="parentWindow">A reference to the handle of the parent window for the property page UI.</param>
         /// <param name="captureSettings">The camera capture settings that contain the device moniker.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void DisplayCameraProperties(IntPtr parentWindow, IWebcamCaptureSettings captureSettings)
         {
             // CreateFilter returns null when the moniker cannot be parsed or bound;
@@ -48,7 +46,6 @@ namespace Camera
         /// </summary>
         /// <param name="parentWindow">A reference to the handle of the parent window for the property page UI.</param>
         /// <param name="captureSettings">The camera capture settings that contain the device moniker.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void DisplayCameraVideoProperties(IntPtr parentWindow, IWebcamCaptureSettings captureSettings)
         {
             // The video page path has no null check of its own, so it must return early here
@@ -67,7 +64,6 @@ namespace Camera
         /// <returns>
         /// True if the camera property page could be displayed, otherwise false.
         /// </returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool DisplayCameraProperties(IIPCameraCaptureSettings captureSettings)
         {
             try
@@ -99,7 +95,6 @@ namespace Camera
         /// </remarks>
         [HandleProcessCorruptedStateExceptions]
 		[SecurityCritical]
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void DisplayVideoPropertyPage(IBaseFilter device, IntPtr parentWindow, IWebcamCaptureSettings captureSettings)
         {
             // create capture graph builder
@@ -195,7 +190,6 @@ namespace Camera
         /// <param name="device">The device to display the camera control page for.</param>
         /// <param name="parentWindow">A reference to the handle of the parent window for the property page UI.</param>
         /// <param name="deviceName">The name of the device.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void DisplayCameraControlPage(IBaseFilter device, IntPtr parentWindow, string deviceName)
         {
             // Covers a null result from CreateFilter in DisplayCameraProperties.
@@ -241,7 +235,6 @@ namespace Camera
         /// </summary>
         /// <param name="captureGraph">The object that constructs the capture graph.</param>
         /// <param name="device">The device to know the resolution for.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static Size? GetCurrentResolution(ICaptureGraphBuilder2 captureGraph, IBaseFilter device)
         {
             object streamConfigObject;
@@ -298,7 +291,6 @@ namespace Camera
         /// <param name="captureGraph">The object that constructs the capture graph.</param>
         /// <param name="device">The device to set the resolution for.</param>
         /// <param name="resolution">The resolution to set.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void SetResolution(ICaptureGraphBuilder2 captureGraph, IBaseFilter device, Size resolution)
         {
             // retrieve the stream config interface
@@ -394,7 +386,6 @@ namespace Camera
         /// </summary>
         /// <param name="devicePath">The device path to create</param>
         /// <returns>An object representing the newly created filter, or null if it cannot be created.</returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
         private static object CreateFilter(string devicePath)
         {
 	        // Null stays the result whenever any step fails, and callers check for it.
@@ -444,7 +435,6 @@ namespace Camera
         /// </summary>
         /// <typeparam name="T">Type that represents the COM object to release.</typeparam>
         /// <param name="obj">The object to release.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ReleaseComObject<T>(ref T obj) where T : class
         {
             // Objects that are not COM objects are left alone, so passing a plain managed value

@@ -1,7 +1,6 @@
 namespace Camera
 {
 	using System;
-    using System.Runtime.CompilerServices;
 
     /// <summary>
     /// Contains the event parameters of the CaptureStarted events.
@@ -13,7 +12,7 @@ namespace Camera
         /// <summary>
         /// Gets the reason that triggered the push of the capture button.
         /// </summary>
-        public CaptureStartReason Reason { [MethodImpl(MethodImplOptions.NoInlining)]get; [MethodImpl(MethodImplOptions.NoInlining)]private set; }
+        public CaptureStartReason Reason { get; private set; }
 
         #endregion
 
@@ -23,7 +22,6 @@ namespace Camera
         /// Initializes a new instance of the <see cref="Camera.CaptureStartedEventArgs"/> class.
         /// </summary>
         /// <param name="reason">The reason that triggered the push of the capture button.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public CaptureStartedEventArgs(CaptureStartReason reason)
         {
             // Fixed once constructed through the private setter, so every handler reads the same

@@ -2,7 +2,6 @@ namespace Camera
 {
 	using ComponentContracts;
     using System;
-    using System.Runtime.CompilerServices;
 
     /// <summary>
     /// Contains the event parameters of the CaptureStoped events.
@@ -14,7 +13,7 @@ namespace Camera
         /// <summary>
         /// Gets the reason which triggered the last release of the capture button.
         /// </summary>
-        public CaptureStopReason Reason { [MethodImpl(MethodImplOptions.NoInlining)]get; [MethodImpl(MethodImplOptions.NoInlining)]private set; }
+        public CaptureStopReason Reason { get; private set; }
         
         #endregion
 
@@ -24,7 +23,6 @@ namespace Camera
         /// Initializes a new instance of the <see cref="Camera.CaptureStoppedEventArgs"/> class.
         /// </summary>
         /// <param name="reason">The reason which triggered the last release of the capture button.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public CaptureStoppedEventArgs(CaptureStopReason reason)
         {
             // Fixed once constructed through the private setter; the class is not sealed, so

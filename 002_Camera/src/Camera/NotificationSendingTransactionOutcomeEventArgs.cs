@@ -8,7 +8,6 @@ namespace Camera {
         public EmailType EmailType { get; private set; }
         public string Description { get; private set; }
         public EmailFailureReason Reason { get; private set; }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public NotificationSendingFailedEventArgs(EmailType emailType, string description, EmailFailureReason reason) {
             EmailType = emailType;
             Description = description;
@@ -20,7 +19,6 @@ namespace Camera {
     /// </summary>
     public class NotificationSendingStartedEventArgs: EventArgs {
         public EmailType EmailType { get; private set; }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public NotificationSendingStartedEventArgs(EmailType emailType) {
             EmailType = emailType;
         }
@@ -30,7 +28,6 @@ namespace Camera {
     /// </summary>
     public class NotificationSentEventArgs: EventArgs {
         public EmailType EmailType { get; private set; }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public NotificationSentEventArgs(EmailType emailType) {
             EmailType = emailType;
         }

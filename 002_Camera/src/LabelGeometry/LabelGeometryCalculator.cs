@@ -2,12 +2,10 @@ using System.Drawing;
 using System.Windows.Forms;
 namespace LabelGeometry {
     internal static class LabelGeometryCalculator {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static PointF[] GetImageLabelCorners(Camera.Settings2.IImageLabelSettings settings) {
             var bounds = GetImageLabelBounds(settings);
             return GetCorners(bounds);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static PointF[] GetCorners(RectangleF rectangle) {
             Point topLeft = new Point((int)rectangle.X, (int)rectangle.Y);
             Point topRight = new Point((int)(rectangle.X + rectangle.Width), (int)rectangle.Y);
@@ -19,15 +17,12 @@ namespace LabelGeometry {
                 bottomRight,
                 bottomLeft};
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static RectangleF GetImageLabelBounds(Camera.Settings2.IImageLabelSettings settings) {
             return new RectangleF((float)settings.X, (float)settings.Y, (float)settings.Width, (float)settings.Height);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static PointF[] GetGenericTextLabelCorners(Camera.Settings2.IGenericTextLabelSettings settings, Image image) {
             return GetCorners(GetGenericTextLabelBounds(settings, image));
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static RectangleF GetGenericTextLabelBounds(Camera.Settings2.IGenericTextLabelSettings settings, Image image) {
             RectangleF bounds;
             using (RichTextBox textBox = new RichTextBox()) {
@@ -43,7 +38,6 @@ namespace LabelGeometry {
             }
             return bounds;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static RectangleF MeasureTextBounds(string text, Font font, PointF location, Image image) {
             SizeF size;
             using (var graphics = Graphics.FromImage(image)) {

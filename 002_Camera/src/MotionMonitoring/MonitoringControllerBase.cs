@@ -43,7 +43,6 @@ namespace MotionMonitoring
         protected abstract void SendEmail();
         protected abstract void SendSms();
         protected abstract void LaunchProgramAsync();
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected MonitoringControllerBase(Camera.Camera cameraDevice, Camera.ComponentContracts.IFactory factory)
         {
             // The lock is created first, so it exists before any subclass or timer can use it.
@@ -57,7 +56,6 @@ namespace MotionMonitoring
             EmailIntervalMs = settings.AlertSettings.EmailSettings.IntervalBetweenConsecutiveEmails.TotalMilliseconds;
             SmsIntervalMs = settings.AlertSettings.SmsSettings.IntervalBetweenConsecutiveSms.TotalMilliseconds;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected void StartMonitoring()
         {
             if (IsVideoRecordingEnabled()) HandleRecording();
@@ -66,7 +64,6 @@ namespace MotionMonitoring
             if (IsAudioAlarmEnabled()) HandleAudioAlarm();
             if (IsLaunchProgramEnabled()) HandleLaunchProgram();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void HandleRecording()
         {
             // While recording, each new motion pushes the stop time back by a full interval,
@@ -84,13 +81,11 @@ namespace MotionMonitoring
                 recordingTimer.Start();
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void RestartRecordingTimer()
         {
             recordingTimer.Stop();
             recordingTimer.Start();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void HandleTakePhoto()
         {
             // A series already under way is not restarted by new motion. The flag clears only on
@@ -106,23 +101,19 @@ namespace MotionMonitoring
             camera.RaiseTakePhotoActionStartedEvent(CreateTakePhotoStartedArgs());
             photoTimer.Start();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void HandleAlerts()
         {
             if (IsEmailAlertEnabled()) HandleEmailAlert();
             if (IsSmsAlertEnabled()) HandleSmsAlert();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool IsEmailAlertEnabled()
         {
             return IncludesEmail(CurrentSettings.MonitoringSettings.AlertType);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static bool IncludesEmail(AlertTypes alertType)
         {
             return alertType == AlertTypes.EmailAlert || alertType == AlertTypes.Both;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void HandleEmailAlert()
         {
             // canSendEmail is false from a send until the timer elapses. This keeps emails at
@@ -141,7 +132,6 @@ namespace MotionMonitoring
             canSendEmail = false;
             StartEmailTimer();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StartEmailTimer()
         {
             // EmailIntervalMs is read from the constructor's settings. It is re-read here at each
@@ -149,17 +139,14 @@ namespace MotionMonitoring
             emailTimer.Interval = EmailIntervalMs;
             emailTimer.Start();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool IsSmsAlertEnabled()
         {
             return IncludesSms(CurrentSettings.MonitoringSettings.AlertType);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static bool IncludesSms(AlertTypes alertType)
         {
             return alertType == AlertTypes.SmsAlert || alertType == AlertTypes.Both;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void HandleSmsAlert()
         {
             // SMS follows the same gating as email, using its own flag, timer and interval.
@@ -173,18 +160,15 @@ namespace MotionMonitoring
             canSendSms = false;
             StartSmsTimer();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StartSmsTimer()
         {
             smsTimer.Interval = SmsIntervalMs;
             smsTimer.Start();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool IsAudioAlarmEnabled()
         {
             return CurrentSettings.MonitoringSettings.EnableAudioAlarm;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void HandleAudioAlarm()
         {
             // A running alarm is never restarted. canPlayAudioAlarm additionally blocks plays
@@ -197,18 +181,15 @@ namespace MotionMonitoring
             if (AudioAlarmSettingsChanged()) UpdateAudioAlarmSettings();
             camera.StartAudioAlarm();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool AudioAlarmSettingsChanged()
         {
             return !camera.Settings.AudioAlarmSettings.Equals(CurrentSettings.AudioAlarmSettings);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void UpdateAudioAlarmSettings()
         {
             CurrentSettings.AudioAlarmSettings = (IAudioAlarmSettings)camera.Settings.AudioAlarmSettings.Clone();
             audioAlarmTimer.Interval = CurrentSettings.AudioAlarmSettings.IntervalToWaitBetweenSoundAlerts.TotalMilliseconds;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void HandleLaunchProgram()
         {
             if (!canLaunchProgram) return;
@@ -230,7 +211,6 @@ namespace MotionMonitoring
                 if (HasProgramInterval()) StartLaunchProgramTimer();
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StartLaunchProgramTimer()
         {
             // The launch timer is created lazily on first use, so it may be null when
@@ -243,7 +223,6 @@ namespace MotionMonitoring
             canLaunchProgram = false;
             launchFailureReported = false;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ReportProgramFileMissing()
         {
             // Only the first missing-file failure is reported until the latch is reset by a timer,
@@ -256,18 +235,15 @@ namespace MotionMonitoring
             OnLaunchProgramFailed(this, launchProgramFailedEventArgs);
             if (HasProgramInterval()) StartLaunchProgramTimer();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool HasExecutableExtension()
         {
             string extension = Path.GetExtension(CurrentSettings.LaunchProgramSettings.FileFullName) ?? string.Empty;
             return extension.Equals(Localization2.StringTable.G74FyjEUog(504), StringComparison.OrdinalIgnoreCase);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool IsNotStandaloneExecutable()
         {
             return !PeFileChecker.IsStandaloneExecutable(CurrentSettings.LaunchProgramSettings.FileFullName);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ReportInvalidExecutable()
         {
             Camera.StartingLaunchProgramEventArgs startingLaunchProgramEventArgs = new Camera.StartingLaunchProgramEventArgs(CurrentSettings.LaunchProgramSettings.FileFullName, CurrentSettings.LaunchProgramSettings.Parameters);
@@ -279,13 +255,11 @@ namespace MotionMonitoring
             OnLaunchProgramFailed(this, launchProgramFailedEventArgs);
             if (HasProgramInterval()) StartLaunchProgramTimer();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool HasProgramInterval()
         {
             // A zero or negative interval means no repeat timer.
             return CurrentSettings.LaunchProgramSettings.ProgramInterval > TimeSpan.Zero;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected virtual void StartMonitoringCore()
         {
             if (IsVideoRecordingEnabled()) InitRecording();
@@ -294,42 +268,35 @@ namespace MotionMonitoring
             if (IsAudioAlarmEnabled()) InitAudioAlarm();
             if (IsLaunchProgramEnabled()) InitLaunchProgram();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnStartingLaunchProgram(object sender, Camera.StartingLaunchProgramEventArgs e)
         {
             camera.RaiseStartingLaunchProgramEvent(e);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnLaunchProgramStarted(object sender, EventArgs e)
         {
             // A successful start clears the latch so the next failure is reported.
             launchFailureReported = false;
             camera.RaiseLaunchProgramStartedEvent();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnLaunchProgramFailed(object sender, Camera.LaunchProgramFailedEventArgs e)
         {
             launchFailureReported = true;
             camera.RaiseLaunchProgramFailedEvent(e);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void CreateLaunchProgramTimer()
         {
             launchProgramTimer = CreateTimer();
             launchProgramTimer.Elapsed += OnLaunchProgramTimerElapsed;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private double GetProgramIntervalMs()
         {
             return CurrentSettings.LaunchProgramSettings.ProgramInterval.TotalMilliseconds;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnLaunchProgramTimerElapsed(object sender, ElapsedEventArgs e)
         {
             canLaunchProgram = true;
             launchFailureReported = false;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void InitAudioAlarm()
         {
             SubscribeAudioAlarmEvents();
@@ -338,7 +305,6 @@ namespace MotionMonitoring
             // UpdateAudioAlarmSettings replaces it when those settings change.
             CreateAudioAlarmTimer();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void SubscribeAudioAlarmEvents()
         {
             camera.AudioAlarmCompleted += OnAudioAlarmCompleted;
@@ -346,7 +312,6 @@ namespace MotionMonitoring
             camera.AudioAlarmFailed += OnAudioAlarmFailed;
             camera.AudioAlarmStarted += OnAudioAlarmStarted;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnAudioAlarmStopped(object sender, EventArgs e)
         {
             // Whether the alarm is stopped or completes, a wait is enforced only when the settings
@@ -354,98 +319,82 @@ namespace MotionMonitoring
             if (CurrentSettings.AudioAlarmSettings.IsToWaitBetweenSoundAlerts) StartAudioAlarmWait();
             else canPlayAudioAlarm = true;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StartAudioAlarmWait()
         {
             canPlayAudioAlarm = false;
             audioAlarmTimer.Start();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnAudioAlarmCompleted(object sender, EventArgs e)
         {
             if (CurrentSettings.AudioAlarmSettings.IsToWaitBetweenSoundAlerts) StartAudioAlarmWait();
             else canPlayAudioAlarm = true;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnAudioAlarmFailed(object sender, Camera.AudioAlarmFailedEventArgs e)
         {
             // A failed play re-enables the alarm at once, with no wait period.
             canPlayAudioAlarm = true;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnAudioAlarmStarted(object sender, EventArgs e)
         {
             // This also blocks a second play while the alarm is sounding, in addition to the
             // IsAudioAlarmRunning check.
             canPlayAudioAlarm = false;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void CreateAudioAlarmTimer()
         {
             audioAlarmTimer = CreateTimer();
             audioAlarmTimer.Interval = CurrentSettings.AudioAlarmSettings.IntervalToWaitBetweenSoundAlerts.TotalMilliseconds;
             audioAlarmTimer.Elapsed += OnAudioAlarmTimerElapsed;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnAudioAlarmTimerElapsed(object sender, ElapsedEventArgs e)
         {
             canPlayAudioAlarm = true;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool IsVideoRecordingEnabled()
         {
             return CurrentSettings.MonitoringSettings.EnableVideoRecording;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void InitRecording()
         {
             recordingTimer = CreateTimer();
             recordingTimer.Interval = GetRecordingIntervalMs();
             recordingTimer.Elapsed += OnRecordingTimerElapsed;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected static Timer CreateTimer()
         {
             // AutoReset is false on every timer: each one fires once and must be restarted
             // explicitly. The gating flags depend on this single firing.
             return new Timer { AutoReset = false };
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private double GetRecordingIntervalMs()
         {
             return CurrentSettings.RecordingSettings.AfterMotionDetectedRecordingInterval.TotalMilliseconds;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnRecordingTimerElapsed(object sender, ElapsedEventArgs e)
         {
             camera.StopRecording(Camera.RecordingStopReason.DurationReached);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool IsTakePhotoEnabled()
         {
             return CurrentSettings.MonitoringSettings.EnableTakePhoto;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void InitTakePhoto()
         {
             camera.PhotoTaken += OnPhotoTaken;
             CreatePhotoTimer();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnPhotoTaken(object sender, Camera.PhotoTakenEventArgs e)
         {
             // Only motion-triggered photos count toward the series. Photos taken for other reasons
             // while a series runs do not shorten it.
             if (e.PhotoCaptureReason == Camera.PhotoCaptureReason.MotionDetected) photosTakenCount++;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void CreatePhotoTimer()
         {
             photoTimer = CreateTimer();
             photoTimer.Interval = GetPhotoIntervalMs();
             photoTimer.Elapsed += OnPhotoTimerElapsed;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnPhotoTimerElapsed(object sender, ElapsedEventArgs e)
         {
             // The first photo is taken in HandleTakePhoto, so the count is checked before each
@@ -458,60 +407,50 @@ namespace MotionMonitoring
                 isTakingPhotos = false;
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void TakeNextPhoto()
         {
             camera.TakePhoto(Camera.PhotoCaptureReason.MotionDetected);
             photoTimer.Start();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void InitAlerts()
         {
             if (IsEmailAlertEnabled()) InitEmailAlert();
             if (IsSmsAlertEnabled()) InitSmsAlert();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void InitEmailAlert()
         {
             canSendEmail = true;
             CreateEmailTimer();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void CreateEmailTimer()
         {
             emailTimer = CreateTimer();
             emailTimer.Interval = EmailIntervalMs;
             emailTimer.Elapsed += OnEmailTimerElapsed;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnEmailTimerElapsed(object sender, ElapsedEventArgs e)
         {
             canSendEmail = true;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void InitSmsAlert()
         {
             canSendSms = true;
             CreateSmsTimer();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void CreateSmsTimer()
         {
             smsTimer = CreateTimer();
             smsTimer.Interval = SmsIntervalMs;
             smsTimer.Elapsed += OnSmsTimerElapsed;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnSmsTimerElapsed(object sender, ElapsedEventArgs e)
         {
             canSendSms = true;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool IsLaunchProgramEnabled()
         {
             return CurrentSettings.MonitoringSettings.EnableLaunchProgram;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void InitLaunchProgram()
         {
             // Launch settings are taken from the camera at init, and the launcher is built from
@@ -523,14 +462,12 @@ namespace MotionMonitoring
             SubscribeProgramLauncherEvents();
             canLaunchProgram = true;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void SubscribeProgramLauncherEvents()
         {
             programLauncher.StartingLaunchProgram += OnStartingLaunchProgram;
             programLauncher.LaunchProgramStarted += OnLaunchProgramStarted;
             programLauncher.LaunchProgramFailed += OnLaunchProgramFailed;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public virtual void ApplySettings(ICameraSettings settings)
         {
             lock (syncLock)
@@ -549,7 +486,6 @@ namespace MotionMonitoring
                 StartEnabledActions(oldMonitoring, newMonitoring);
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StopDisabledActions(IMonitoringSettings oldSettings, IMonitoringSettings newSettings)
         {
             if (oldSettings.EnableAudioAlarm && !newSettings.EnableAudioAlarm) StopAudioAlarmAction();
@@ -561,7 +497,6 @@ namespace MotionMonitoring
             if (IncludesSms(oldSettings.AlertType) && !IncludesSms(newSettings.AlertType)) StopSmsAlert();
             if (oldSettings.EnableLaunchProgram && !newSettings.EnableLaunchProgram) StopLaunchProgram();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StartEnabledActions(IMonitoringSettings oldSettings, IMonitoringSettings newSettings)
         {
             if (newSettings.EnableVideoRecording && !oldSettings.EnableVideoRecording) InitRecording();
@@ -572,12 +507,10 @@ namespace MotionMonitoring
             if (newSettings.EnableAudioAlarm && !oldSettings.EnableAudioAlarm) InitAudioAlarm();
             if (newSettings.EnableLaunchProgram && !oldSettings.EnableLaunchProgram) InitLaunchProgram();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public virtual void Dispose()
         {
             StopMonitoring();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StopMonitoring()
         {
             lock (syncLock)
@@ -597,7 +530,6 @@ namespace MotionMonitoring
                 if (IsLaunchProgramEnabled()) StopLaunchProgram();
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StopRecordingAction()
         {
             camera.StopRecording(Camera.RecordingStopReason.DueToStopMonitoring);
@@ -606,7 +538,6 @@ namespace MotionMonitoring
             recordingTimer.Elapsed -= OnRecordingTimerElapsed;
             DisposeTimer(ref recordingTimer);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected static void DisposeTimer(ref Timer timer)
         {
             // Null is accepted so that stop paths can run on timers that were never created. The
@@ -616,7 +547,6 @@ namespace MotionMonitoring
             timer.Dispose();
             timer = null;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StopTakePhotoAction()
         {
             photoTimer.Elapsed -= OnPhotoTimerElapsed;
@@ -627,34 +557,29 @@ namespace MotionMonitoring
             if (WasTakingPhotos()) camera.RaiseTakePhotoActionStoppedEvent(new Camera.TakePhotoActionStoppedEventArgs(photosTakenCount));
             isTakingPhotos = false;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool WasTakingPhotos()
         {
             // Both conditions are needed: isTakingPhotos alone would report a series that never
             // produced a photo.
             return isTakingPhotos && photosTakenCount != 0;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StopAlerts()
         {
             if (emailTimer != null) StopEmailAlert();
             if (smsTimer != null) StopSmsAlert();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StopEmailAlert()
         {
             emailTimer.Elapsed -= OnEmailTimerElapsed;
             canSendEmail = false;
             DisposeTimer(ref emailTimer);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StopSmsAlert()
         {
             smsTimer.Elapsed -= OnSmsTimerElapsed;
             canSendSms = false;
             DisposeTimer(ref smsTimer);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StopAudioAlarmAction()
         {
             // Events are detached before StopAudioAlarm, so the Stopped event it may raise does
@@ -664,7 +589,6 @@ namespace MotionMonitoring
             audioAlarmTimer.Elapsed -= OnAudioAlarmTimerElapsed;
             DisposeTimer(ref audioAlarmTimer);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void UnsubscribeAudioAlarmEvents()
         {
             camera.AudioAlarmCompleted -= OnAudioAlarmCompleted;
@@ -672,20 +596,17 @@ namespace MotionMonitoring
             camera.AudioAlarmFailed -= OnAudioAlarmFailed;
             camera.AudioAlarmStarted -= OnAudioAlarmStarted;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StopLaunchProgram()
         {
             DisposeLaunchProgramTimer();
             DisposeProgramLauncher();
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void DisposeLaunchProgramTimer()
         {
             if (launchProgramTimer == null) return;
             launchProgramTimer.Elapsed -= OnLaunchProgramTimerElapsed;
             DisposeTimer(ref launchProgramTimer);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void DisposeProgramLauncher()
         {
             if (programLauncher == null) return;
@@ -695,14 +616,12 @@ namespace MotionMonitoring
             programLauncher.Dispose();
             programLauncher = null;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void UnsubscribeProgramLauncherEvents()
         {
             programLauncher.StartingLaunchProgram -= OnStartingLaunchProgram;
             programLauncher.LaunchProgramStarted -= OnLaunchProgramStarted;
             programLauncher.LaunchProgramFailed -= OnLaunchProgramFailed;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void ApplyLaunchProgramSettings()
         {
             lock (syncLock)
@@ -720,14 +639,12 @@ namespace MotionMonitoring
                 programLauncher.ApplySettings(CurrentSettings.LaunchProgramSettings);
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public virtual void OnEmailSettingsChanged(IEmailSettings settings)
         {
             // This only marks the change. It is applied lazily on the next email send, which is
             // not under syncLock.
             emailSettingsChanged = true;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public virtual void OnSmsSettingsChanged(ISmsSettings settings)
         {
             smsSettingsChanged = true;

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 
 namespace Camera.Settings2
 {
@@ -25,12 +24,10 @@ namespace Camera.Settings2
 
         public IEmailMessage EmailMessage
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return emailMessage;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 emailMessage = value;
@@ -39,12 +36,10 @@ namespace Camera.Settings2
 
         public bool IncludeJpegPhotos
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return includeJpegPhotos;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 includeJpegPhotos = value;
@@ -53,12 +48,10 @@ namespace Camera.Settings2
 
         public string RtfComment
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return rtfComment;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 rtfComment = value;
@@ -67,25 +60,21 @@ namespace Camera.Settings2
 
         public TimeSpan IntervalBetweenConsecutiveEmails
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return intervalBetweenEmails;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 intervalBetweenEmails = value;
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public EmailSettings()
         {
             SetDefaults();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Clone()
         {
             // Deep-copies the message through its own Clone so edits to the copy do not reach this
@@ -105,7 +94,6 @@ namespace Camera.Settings2
         /// GetObjectData exactly; a missing key throws here, so adding a field breaks reading data
         /// saved before it.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private EmailSettings(System.Runtime.Serialization.SerializationInfo serializationInfo, System.Runtime.Serialization.StreamingContext context)
         {
             if (serializationInfo == null) throw new System.ArgumentNullException("serializationInfo");
@@ -117,7 +105,6 @@ namespace Camera.Settings2
             IntervalBetweenConsecutiveEmails = (TimeSpan)serializationInfo.GetValue("IntervalBetweenConsecutiveEmails", typeof(TimeSpan));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
         {
             if (info == null) throw new System.ArgumentNullException("info");
@@ -127,13 +114,11 @@ namespace Camera.Settings2
             info.AddValue("IntervalBetweenConsecutiveEmails", IntervalBetweenConsecutiveEmails, typeof(TimeSpan));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Equals(global::SettingsContract.ISettings other)
         {
             return Equals(other as IEmailSettings);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetDefaults()
         {
             IncludeJpegPhotos = true;
@@ -144,7 +129,6 @@ namespace Camera.Settings2
             IntervalBetweenConsecutiveEmails = TimeSpan.FromSeconds(120);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool Equals(IEmailSettings other)
         {
             if (other == null) return false;
@@ -156,13 +140,11 @@ namespace Camera.Settings2
                 other.IntervalBetweenConsecutiveEmails == IntervalBetweenConsecutiveEmails;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool Equals(object obj)
         {
             return Equals(obj as IEmailSettings);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override int GetHashCode()
         {
             unchecked
@@ -181,13 +163,11 @@ namespace Camera.Settings2
         /// Static object.Equals handles two nulls and then defers to the override, so comparing
         /// against null never dereferences either operand.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool operator ==(EmailSettings lvalue, EmailSettings rvalue)
         {
             return Equals(lvalue, rvalue);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool operator !=(EmailSettings lvalue, EmailSettings rvalue)
         {
             return !Equals(lvalue, rvalue);

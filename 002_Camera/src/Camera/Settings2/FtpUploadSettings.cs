@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
-using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 
 namespace Camera.Settings2
@@ -96,7 +95,6 @@ namespace Camera.Settings2
         private long greaterThanSizeBytes;
         public long DoNotUploadImageSizeBytes { get { return greaterThanSizeBytes; } set { greaterThanSizeBytes = value; } }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public FtpUploadSettings()
         {
             SetDefaults();
@@ -106,7 +104,6 @@ namespace Camera.Settings2
         /// SetDefaults runs first so that any field not read below keeps its default instead of the
         /// type's zero value.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private FtpUploadSettings(System.Runtime.Serialization.SerializationInfo serializationInfo, System.Runtime.Serialization.StreamingContext context)
         {
             if (serializationInfo == null) throw new ArgumentNullException("serializationInfo");
@@ -145,7 +142,6 @@ namespace Camera.Settings2
         /// Returns null for any failure, including a missing key or a failed conversion, so callers
         /// cannot tell the two apart.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static object TryGetValue(System.Runtime.Serialization.SerializationInfo serializationInfo, string propertyName, Type propertyType)
         {
             try
@@ -158,7 +154,6 @@ namespace Camera.Settings2
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Clone()
         {
             // Every field here is a value type or an immutable string, so the member-wise copy is
@@ -183,13 +178,11 @@ namespace Camera.Settings2
             };
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Equals(global::SettingsContract.ISettings other)
         {
             return Equals(other as IFtpUploadSettings);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool Equals(IFtpUploadSettings other)
         {
             if (other == null) return false;
@@ -216,7 +209,6 @@ namespace Camera.Settings2
         /// Leaves the rename options, MaxSequenceNumber and the sequence number untouched, so on a
         /// fresh instance they hold their zero values.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetDefaults()
         {
             FtpProfileId = string.Empty;
@@ -235,7 +227,6 @@ namespace Camera.Settings2
             DoNotUploadImageSizeBytes = 25;           
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void GetObjectData(System.Runtime.Serialization.SerializationInfo serializationInfo, System.Runtime.Serialization.StreamingContext context)
         {
             if (serializationInfo == null) throw new ArgumentNullException("serializationInfo");
@@ -264,7 +255,6 @@ namespace Camera.Settings2
         /// out of the hash only make more values collide. A null FtpProfileId, FileName or
         /// FtpFolderPath throws.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override int GetHashCode()
         {
             unchecked

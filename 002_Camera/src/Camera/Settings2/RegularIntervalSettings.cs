@@ -1,7 +1,6 @@
 namespace Camera.Settings2
 {
     using System;
-    using System.Runtime.CompilerServices;
     using System.Runtime.Serialization;
     using SettingsContract;
 
@@ -88,7 +87,7 @@ namespace Camera.Settings2
         /// default value is 5 minutes
         /// </summary>
         public TimeSpan Interval
-        { get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+        { get; set; }
 
         /// <summary>
         /// returns a string representation of <see cref="Interval"/>
@@ -96,7 +95,6 @@ namespace Camera.Settings2
         /// </summary>
         public string IntervalString
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // Below one minute the value is shown in seconds, otherwise in minutes with one
@@ -113,7 +111,6 @@ namespace Camera.Settings2
         /// <summary>
         /// sets default values of properties
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetDefaults()
         {
             Interval = TimeSpan.FromMinutes(5);
@@ -129,7 +126,6 @@ namespace Camera.Settings2
         /// </summary>
         /// <param name="info">contains data needed to serialize/deserialize the current object</param>
         /// <param name="context">describes the source and destination context of the serialized stream</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             // ReSharper disable HeuristicUnreachableCode
@@ -148,7 +144,6 @@ namespace Camera.Settings2
         /// suitable for use in hashing structures like hashtables, dictionaries, etc
         /// </summary>
         /// <returns>int</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override int GetHashCode()
         {
             // Hashes only Interval, the same single field Equals compares, so equal objects always
@@ -165,7 +160,6 @@ namespace Camera.Settings2
         /// </summary>
         /// <param name="other">the item being compared to this one</param>
         /// <returns>true if the two are equal; false otherwise</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Equals(ISettings other)
         {
             // A non-null ISettings of another kind becomes null after the cast and compares
@@ -183,7 +177,6 @@ namespace Camera.Settings2
         /// <returns>
         /// A new object that is a copy of this instance.
         /// </returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Clone()
         {
             // TimeSpan is a value type, so the clone shares no state with this instance.
@@ -203,7 +196,6 @@ namespace Camera.Settings2
         /// otherwise, false.
         /// </returns>
         /// <param name="other">the other object to compare testing for equality</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         bool Equals(IRegularIntervalSettings other)
         {
             // Null, including a failed cast from Equals(ISettings), is never equal.
@@ -224,7 +216,6 @@ namespace Camera.Settings2
         /// true if obj and this instance are the same type and represent the same value; otherwise, false.
         /// </returns>
         /// <param name="obj">The object to compare with the current instance. </param><filterpriority>2</filterpriority>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool Equals(object obj)
         {
             // if the 'other' object is null
@@ -253,7 +244,6 @@ namespace Camera.Settings2
         /// <param name="lvalue">object on the left</param>
         /// <param name="rvalue">object on the right</param>
         /// <returns>true if the two objects are the same; false otherwise.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool operator ==(RegularIntervalSettings lvalue, RegularIntervalSettings rvalue)
         {
             // Calls object.Equals(object, object), which handles two nulls and one null before
@@ -267,7 +257,6 @@ namespace Camera.Settings2
         /// <param name="lvalue">object on the left</param>
         /// <param name="rvalue">object on the right</param>
         /// <returns>true if the two objects are different; false otherwise.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool operator !=(RegularIntervalSettings lvalue, RegularIntervalSettings rvalue)
         {
             // Negates the same static comparison, keeping == and != exact opposites.

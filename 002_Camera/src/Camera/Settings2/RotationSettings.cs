@@ -1,7 +1,6 @@
 namespace Camera.Settings2
 {
     using System;
-    using System.Runtime.CompilerServices;
     using System.Runtime.Serialization;
     using SettingsContract;
 
@@ -19,7 +18,6 @@ namespace Camera.Settings2
         /// be called when restoring default settings for a video capture
         /// object
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public RotationSettings()
         {
             // Rotation is off by default, with 180 degrees ready for when it is turned on.
@@ -35,7 +33,6 @@ namespace Camera.Settings2
         /// </summary>
         /// <param name="serializationInfo">data needed to serialize or deserialize an object</param>
         /// <param name="context">describes the source and destination context of a given serialized stream</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         RotationSettings(SerializationInfo serializationInfo, StreamingContext context)
         {
             if (serializationInfo == null) throw new ArgumentNullException("serializationInfo");
@@ -60,7 +57,6 @@ namespace Camera.Settings2
         /// </summary>
         /// <param name="info">the information required for the operation</param>
         /// <param name="context">the context of the caller</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             // ReSharper disable HeuristicUnreachableCode
@@ -83,7 +79,6 @@ namespace Camera.Settings2
         /// <returns>
         /// A new object that is a copy of this instance.
         /// </returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Clone()
         {
             // Both members are value types, so the copy is independent.
@@ -98,7 +93,6 @@ namespace Camera.Settings2
         /// </summary>
         /// <param name="other">the item being compared to this one</param>
         /// <returns>true if the two are equal; false otherwise</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Equals(ISettings other)
         {
             // Other settings kinds cast to null and compare unequal.
@@ -112,7 +106,6 @@ namespace Camera.Settings2
         /// <summary>
         /// set default values for public properties
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetDefaults()
         {
             EnableRotation = false;
@@ -128,7 +121,6 @@ namespace Camera.Settings2
         /// </summary>
         /// <param name="other">the item being compared to this one</param>
         /// <returns>true if the two are equal; false otherwise</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         bool Equals(IRotationSettings other)
         {
             // ReSharper disable PossibleNullReferenceException
@@ -144,21 +136,20 @@ namespace Camera.Settings2
         /// indicates whether to enable rotation of frames captured from the source
         /// </summary>
         public bool EnableRotation
-        { get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+        { get; set; }
 
         /// <summary>
         /// angle in degrees to rotate the frames; has to be greater than zero,
         /// and less than 360 degrees.
         /// </summary>
         public int RotationAngle
-        { get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+        { get; set; }
 
         /// <summary>
         /// defines value equality given an <see cref="object"/>
         /// </summary>
         /// <param name="obj">the object to compare with this instance</param>
         /// <returns>true if the two objects are equal; false otherwise</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool Equals(object obj)
         {
             // Accepts any IRotationSettings implementation, not only this class, so equality
@@ -171,7 +162,6 @@ namespace Camera.Settings2
         /// suitable for use in hashing structures like hashtables, dictionaries, etc
         /// </summary>
         /// <returns>int</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override int GetHashCode()
         {
             unchecked
@@ -192,7 +182,6 @@ namespace Camera.Settings2
         /// <param name="lvalue">object on the left</param>
         /// <param name="rvalue">object on the right</param>
         /// <returns>true if the two objects are the same; false otherwise.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool operator ==(RotationSettings lvalue, RotationSettings rvalue)
         {
             // Routes through object.Equals(object, object), which deals with nulls before calling
@@ -206,7 +195,6 @@ namespace Camera.Settings2
         /// <param name="lvalue">object on the left</param>
         /// <param name="rvalue">object on the right</param>
         /// <returns>true if the two objects are different; false otherwise.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool operator !=(RotationSettings lvalue, RotationSettings rvalue)
         {
             return !Equals(lvalue, rvalue);

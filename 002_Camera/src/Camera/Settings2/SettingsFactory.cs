@@ -1,7 +1,6 @@
 namespace Camera.Settings2
 {
     using System;
-    using System.Runtime.CompilerServices;
     using IPCameraModels;
 
     /// <summary>
@@ -21,7 +20,6 @@ namespace Camera.Settings2
         /// </summary>
         public static ISettingsFactory Instance
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // Lazy defaults to thread-safe initialization, so concurrent first callers all
@@ -36,7 +34,6 @@ namespace Camera.Settings2
         /// <summary>
         /// Private so that Instance is the only way to obtain a factory.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         SettingsFactory()
         { }
         #endregion Ctor
@@ -46,7 +43,6 @@ namespace Camera.Settings2
         /// <summary>
         /// creates an audio alarm settings instance
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IAudioAlarmSettings CreateAudioAlarmSettings()
         {
             // Each Create method returns a new instance that is not cached, so callers never share
@@ -57,7 +53,6 @@ namespace Camera.Settings2
         /// <summary>
         /// creates a broad casting settings instance
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IBroadcastingSettings CreateBroadcastingSettings()
         {
             return new BroadcastingSettings();
@@ -66,7 +61,6 @@ namespace Camera.Settings2
         /// <summary>
         /// creates a filter settings instance
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IFilterSettings CreateFilterSettings()
         {
             return new FilterSettings();
@@ -75,7 +69,6 @@ namespace Camera.Settings2
         /// <summary>
         /// creates a camera settings instance
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ICameraSettings CreateCameraSettings()
         {
             return new CameraSettings();
@@ -84,7 +77,6 @@ namespace Camera.Settings2
         /// <summary>
         /// creates an ip camera settings instance
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IIPCameraCaptureSettings CreateIPCameraCaptureSettings()
         {
             return new IPCameraCaptureSettings();
@@ -93,7 +85,6 @@ namespace Camera.Settings2
         /// <summary>
         /// creates an usb camera settings instance
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IWebcamCaptureSettings CreateUsbCameraCaptureSettings()
         {
             return new WebcamCaptureSettings();
@@ -102,7 +93,6 @@ namespace Camera.Settings2
         /// <summary>
         /// creates a date time label settings instance
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IDateTimeLabelSettings CreateDateTimeLabelSettings()
         {
             return new DateTimeLabelSettings();
@@ -111,7 +101,6 @@ namespace Camera.Settings2
         /// <summary>
         /// creates an alert settings instance
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IAlertSettings CreateAlertSettings()
         {
             return new AlertSettings();
@@ -120,7 +109,6 @@ namespace Camera.Settings2
         /// <summary>
         /// creates an e-mail message instance
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IEmailMessage CreateEmailMessage()
         {
             return new EmailMessage();
@@ -129,7 +117,6 @@ namespace Camera.Settings2
         /// <summary>
         /// creates an smtp server configuration instance
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ISmtpServerConfig CreateSmtpServerConfig()
         {
             return new SmtpServerConfig();
@@ -138,7 +125,6 @@ namespace Camera.Settings2
         /// <summary>
         /// creates an image label settings instance
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IImageLabelSettings CreateImageLabelSettings()
         {
             return new ImageLabelSettings();
@@ -147,7 +133,6 @@ namespace Camera.Settings2
         /// <summary>
         /// creates a launch external program settings instance
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ILaunchProgramSettings CreateLaunchProgramSettings()
         {
             return new LaunchProgramSettings();
@@ -156,7 +141,6 @@ namespace Camera.Settings2
         /// <summary>
         /// creates a monitoring settings instance
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IMonitoringSettings CreateMonitoringSettings()
         {
             return new MonitoringSettings();
@@ -165,7 +149,6 @@ namespace Camera.Settings2
         /// <summary>
         /// creates a photo settings instance
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IPhotoSettings CreatePhotoSettings()
         {
             return new PhotoSettings();
@@ -174,7 +157,6 @@ namespace Camera.Settings2
         /// <summary>
         /// creates a recording settings instance
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IRecordingSettings CreateRecordingSettings()
         {
             return new RecordingSettings();
@@ -183,7 +165,6 @@ namespace Camera.Settings2
         /// <summary>
         /// creates a text label settings instance
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ITextLabelSettings CreateTextLabelSettings()
         {
             return new TextLabelSettings();
@@ -194,7 +175,6 @@ namespace Camera.Settings2
         /// </summary>
         /// <param name="fileName">the file name of the xml file containing the camera models</param>
         /// <param name="folderPath">the folder where the file is found</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ICameraModelReader CreateIPCameraModelReader(string fileName, string folderPath)
         {
             // The argument order differs from this method's own parameters: the folder path comes
@@ -205,7 +185,6 @@ namespace Camera.Settings2
         /// <summary>
         /// creates a <see cref="IRotationSettings"/> instance
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IRotationSettings CreateRotationSettings()
         {
             // Returns an instance already set to its defaults by the constructor.
@@ -215,7 +194,6 @@ namespace Camera.Settings2
         /// <summary>
         /// creates an FTP upload settings instance
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IFtpUploadSettings CreateFtpUploadSettings()
         {
             return new FtpUploadSettings();
@@ -224,7 +202,6 @@ namespace Camera.Settings2
         /// <summary>
         /// creates an audio device settings instance
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IAudioDeviceSettings CreateAudioDeviceSettings()
         {
             return new AudioDeviceSettings();

@@ -1,7 +1,6 @@
 namespace Camera.Settings2
 {
     using System;
-    using System.Runtime.CompilerServices;
     using System.Runtime.Serialization;
     using SettingsContract;
 
@@ -17,7 +16,6 @@ namespace Camera.Settings2
         /// <summary>
         /// initializes a new instance of this object with default property values.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public SmsSettings()
         {
             // Supplies a default message and a 120 second gap before any values are assigned.
@@ -28,7 +26,6 @@ namespace Camera.Settings2
         /// clone instance
         /// </summary>
         /// <returns>an instance clone of this object</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object Clone()
         {
             // The message is cloned so that edits to the copy do not reach this instance; a null
@@ -48,7 +45,6 @@ namespace Camera.Settings2
         /// </summary>
         /// <param name="serializationInfo">data needed to serialize or deserialize an object</param>
         /// <param name="context">describes the source and destination context of a given serialized stream</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         SmsSettings(SerializationInfo serializationInfo, StreamingContext context)
         {
             if (serializationInfo == null) throw new ArgumentNullException("serializationInfo");
@@ -73,7 +69,6 @@ namespace Camera.Settings2
         /// </summary>
         /// <param name="info">the information required for the operation</param>
         /// <param name="context">the context of the caller</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             // ReSharper disable HeuristicUnreachableCode
@@ -95,7 +90,6 @@ namespace Camera.Settings2
         /// </summary>
         /// <param name="other">the item being compared to this one</param>
         /// <returns>true if the two are equal; false otherwise</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Equals(ISettings other)
         {
             return Equals(other as ISmsSettings);
@@ -110,12 +104,11 @@ namespace Camera.Settings2
         /// sms messages.
         /// </summary>
         public IEmailMessage EmailMessage
-        { get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+        { get; set; }
 
         /// <summary>
         /// sets defaul values for each object property
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetDefaults()
         {
             // A new message carrying only the localized SMS subject; Equals compares its To value.
@@ -132,7 +125,7 @@ namespace Camera.Settings2
         /// camera view is obscured
         /// </summary>
         public TimeSpan IntervalBetweenConsecutiveSms
-        { get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+        { get; set; }
 
         #endregion Implementation Of ISmsSettingsSettings
 
@@ -143,7 +136,6 @@ namespace Camera.Settings2
         /// </summary>
         /// <param name="other">the object that we are comparing to this one</param>
         /// <returns>true if the two objects are the same; false otherwise</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         bool Equals(ISmsSettings other)
         {
             // ReSharper disable PossibleNullReferenceException
@@ -166,7 +158,6 @@ namespace Camera.Settings2
         /// </summary>
         /// <param name="obj">the object to compare with</param>
         /// <returns>true if both objects have the same type and value</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool Equals(object obj)
         {
             // Any ISmsSettings implementation can compare equal, and values that are not
@@ -179,7 +170,6 @@ namespace Camera.Settings2
         /// suitable for use in hashing structures like hashtables, dictionaries, etc
         /// </summary>
         /// <returns>int</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override int GetHashCode()
         {
             unchecked
@@ -203,7 +193,6 @@ namespace Camera.Settings2
         /// <param name="lvalue">object on the left</param>
         /// <param name="rvalue">object on the right</param>
         /// <returns>true if the two objects are the same; false otherwise.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool operator ==(SmsSettings lvalue, SmsSettings rvalue)
         {
             // object.Equals(object, object) handles nulls and then defers to the Equals override.
@@ -216,7 +205,6 @@ namespace Camera.Settings2
         /// <param name="lvalue">object on the left</param>
         /// <param name="rvalue">object on the right</param>
         /// <returns>true if the two objects are different; false otherwise.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool operator !=(SmsSettings lvalue, SmsSettings rvalue)
         {
             // Kept as the exact negation of ==.

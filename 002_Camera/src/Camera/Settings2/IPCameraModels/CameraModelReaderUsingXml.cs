@@ -7,7 +7,6 @@ using System.Xml;
 using DSUtilities.Security;
 using System.Globalization;
 using System.Text;
-using System.Runtime.CompilerServices;
 
 namespace Camera.Settings2.IPCameraModels
 {
@@ -18,7 +17,6 @@ namespace Camera.Settings2.IPCameraModels
         private IEnumerable<string> _brands;
         private readonly Lazy<Dictionary<string,string>> _deprecatedBrands;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public CameraModelReaderUsingXml(string ipCameraModelXmlFilesFolderPath, string brandAndModelXmlFileName)
         {
             // An empty string is rejected in the same way as null, and both throw
@@ -37,7 +35,6 @@ namespace Camera.Settings2.IPCameraModels
             _deprecatedBrands = new Lazy<Dictionary<string, string>>(() => GetBrandDictionary(_ipCameraModelXmlFilesFolderPath, _brandAndModelXmlFileName));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IEnumerable<string> GetBrandNames()
         {
             // The brand list is read from disk once per instance and cached. Later edits to the
@@ -45,7 +42,6 @@ namespace Camera.Settings2.IPCameraModels
             return _brands ?? (_brands = ExtractBrandList(GetBrandNodeList()));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private XmlNodeList GetBrandNodeList()
         {
             // Each call reloads the catalogue file from disk. Only the cached brand list avoids
@@ -53,7 +49,6 @@ namespace Camera.Settings2.IPCameraModels
             return GetBrandAndModelXmlDocument().FirstChild.NextSibling.SelectNodes("Brand");
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IEnumerable<string> GetAllModelNames(string brandName)
         {
             brandName = GetNewBrandName(brandName);
@@ -64,7 +59,6 @@ namespace Camera.Settings2.IPCameraModels
             return GetModelNodeListOfBrand(GetBrandAndModelXmlDocument().FirstChild.NextSibling.SelectSingleNode(string.Format(CultureInfo.InvariantCulture, "//Brand[@name=\"{0}\"]", brandName)), brandName);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IIPCameraModel GetModel(string brandName, string modelName)
         {
             // A null or empty model name is not rejected here. It fails later in the lookup,
@@ -79,13 +73,11 @@ namespace Camera.Settings2.IPCameraModels
             return new IPCameraModel(CreateIPCameraModelData(brandName, modelName));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private XmlNode GetModelNodeOfBrand(string branName, string modelName)
         {
             return GetModelNodeListOfBrand(GetBrandAndModelXmlDocument().FirstChild.NextSibling.SelectSingleNode(string.Format(CultureInfo.InvariantCulture, "//Brand[@name=\"{0}\"]", branName)), branName, modelName);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static XmlNode GetModelNodeListOfBrand(XmlNode brandNode, string brandName, string modelName)
         {
             // A missing brand or model node throws a specific exception type. Both share one
@@ -99,19 +91,16 @@ namespace Camera.Settings2.IPCameraModels
             return modelNode;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool IsModelSupported(XmlNode modelNode)
         {
             return modelNode != null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool IsBrandSupported(XmlNode brandNode)
         {
             return brandNode != null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ThrowModelNameNotSupportedException(string brandName, string modelName)
         {
             throw new ModelNameNotSupportedException(string.Format(
@@ -119,7 +108,6 @@ namespace Camera.Settings2.IPCameraModels
                 brandName, Settings.Instance.AppName, modelName, Settings.Instance.CameraModelDocumentLink));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ThrowBrandNotSupportedException(string brandName, string modelName)
         {
             throw new BrandNotSupportedException(string.Format(
@@ -127,7 +115,6 @@ namespace Camera.Settings2.IPCameraModels
                 brandName, Settings.Instance.AppName, modelName, Settings.Instance.CameraModelDocumentLink));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IIPCameraModelData CreateIPCameraModelData(string brandName, string modelName)
         {
             XmlNode cameraModelNode = GetModelNodeOfBrand(brandName, modelName);
@@ -143,7 +130,6 @@ namespace Camera.Settings2.IPCameraModels
             return ipCameraModelData;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void PopulateCameraModelCommands(IIPCameraModelData ipCameraModelData, XmlNode cameraModelNode)
         {
             IEnumerable<KeyValuePair<MovementDirection, IList<string>>> panTiltCommands = ExtractPanTiltCommands(cameraModelNode);
@@ -292,7 +278,6 @@ namespace Camera.Settings2.IPCameraModels
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static IList<String> ExtractZoomInCommands(XmlNode cameraModelNode)
         {
             XmlNode commandsNode = GetCommandsNode(cameraModelNode);
@@ -303,7 +288,6 @@ namespace Camera.Settings2.IPCameraModels
                        : null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static IList<String> ExtractZoomOutCommands(XmlNode cameraModelNode)
         {
             XmlNode commandsNode = GetCommandsNode(cameraModelNode);
@@ -312,14 +296,12 @@ namespace Camera.Settings2.IPCameraModels
                        : null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static XmlNode GetCommandsNode(XmlNode cameraModelNode)
         {
             // Channel and zoom commands are read from the same Commands element.
             return cameraModelNode.FirstChild.NextSibling.SelectSingleNode("Commands");
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static IDictionary<string, IList<string>> ExtractStreamModes(XmlNode cameraModelNode)
         {
             // A detail file without a StreamingCommands element throws a NullReferenceException
@@ -327,7 +309,6 @@ namespace Camera.Settings2.IPCameraModels
             return GetStreamModesDictionary(cameraModelNode.FirstChild.NextSibling.SelectSingleNode("StreamingCommands").ChildNodes);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static IDictionary<string, IList<string>> GetStreamModesDictionary(XmlNodeList xmlNodeList)
         {
             Dictionary<string, IList<string>> streamModes = new Dictionary<string, IList<string>>();
@@ -347,7 +328,6 @@ namespace Camera.Settings2.IPCameraModels
             return streamModes;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool CheckIfStreamTypeIsValid(string streamType)
         {
             // "MJPEG" already contains "JPEG", so the MJPEG test never changes the result.
@@ -356,7 +336,6 @@ namespace Camera.Settings2.IPCameraModels
                     streamType.Contains("H264") || streamType.Contains("MPEG4"));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static IEnumerable<KeyValuePair<MovementDirection, IList<string>>> ExtractPanTiltCommands(XmlNode cameraModelNode)
         {
             XmlNode panTiltCommandsNode = GetPanTiltCommandsNode(cameraModelNode);
@@ -378,13 +357,11 @@ namespace Camera.Settings2.IPCameraModels
             return panTiltCommandsNode != null ? panTiltCommands : null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static XmlNode GetPanTiltCommandsNode(XmlNode cameraModelNode)
         {
             return cameraModelNode.FirstChild.NextSibling.SelectSingleNode("AbsolutePanTiltCommands");
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static IList<String> GetList(IEnumerable xmlNodeList)
         {
             List<String> values = new List<string>();
@@ -396,7 +373,6 @@ namespace Camera.Settings2.IPCameraModels
             return values;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static MovementDirection ConvertToMovementDirection(string movementDirection)
         {
             // Comparison is ordinal and case-sensitive against the enum member names, so the XML
@@ -439,7 +415,6 @@ namespace Camera.Settings2.IPCameraModels
             return movementDirection.Equals(MovementDirection.Left.ToString()) ? MovementDirection.Left : MovementDirection.Left;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void PopulateCameraModelData(IIPCameraModelData ipCameraModelData, XmlNode cameraModelNode)
         {
             ipCameraModelData.SupportedCameraNumbers = ExtractSupportedCameraNumbers(cameraModelNode);
@@ -451,7 +426,6 @@ namespace Camera.Settings2.IPCameraModels
             PopulateStreamInfoRetrievalCommand(ipCameraModelData, cameraModelNode);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void PopulateStreamInfoRetrievalCommand(IIPCameraModelData ipCameraModelData, XmlNode cameraModelNode)
         {
             XmlNode streamInfoRetrievalCmdNode = cameraModelNode.FirstChild.NextSibling.SelectSingleNode("StreamInfoRetrievalCmd");
@@ -461,14 +435,12 @@ namespace Camera.Settings2.IPCameraModels
                                                            : streamInfoRetrievalCmdNode.InnerText;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static Dictionary<string, string> ExtractSupportedDimensions(XmlNode cameraModelNode)
         {
             XmlNode dimensionsNode = cameraModelNode.FirstChild.NextSibling.SelectSingleNode("Dimensions");
             return dimensionsNode != null ? GetDictionary(dimensionsNode.ChildNodes) : null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static Dictionary<string, string> GetDictionary(IEnumerable xmlNodeList)
         {
 
@@ -477,7 +449,6 @@ namespace Camera.Settings2.IPCameraModels
             return xmlNodeList.Cast<XmlNode>().ToDictionary(dimensionNode => dimensionNode.Attributes["type"].InnerText.ToLower(), dimensionNode => dimensionNode.Attributes["name"].InnerText);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ExtractDimensionCmd(XmlNode cameraModelNode)
         {
             // When Dimensions exists, it must contain a Cmd element. When Dimensions is absent,
@@ -485,7 +456,6 @@ namespace Camera.Settings2.IPCameraModels
             return cameraModelNode.FirstChild.NextSibling.SelectSingleNode("Dimensions") == null ? null : cameraModelNode.FirstChild.NextSibling.SelectSingleNode("Dimensions").SelectSingleNode("Cmd").InnerText;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ExtractChannelCommand(XmlNode cameraModelNode)
         {
             XmlNode commandsNode = GetChannelCommandsNode(cameraModelNode);
@@ -494,20 +464,17 @@ namespace Camera.Settings2.IPCameraModels
             return commandsNode != null ? commandsNode.SelectSingleNode("SetChannel").ChildNodes[0].InnerText : null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static XmlNode GetChannelCommandsNode(XmlNode cameraModelNode)
         {
             return cameraModelNode.FirstChild.NextSibling.SelectSingleNode("Commands");
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static Dictionary<string, string> ExtractSupportedCameraNumbers(XmlNode cameraModelNode)
         {
             XmlNode supportedCamerasNode = cameraModelNode.FirstChild.NextSibling.SelectSingleNode("SupportedCameras");
             return supportedCamerasNode != null ? GetSupportedCameraDictionary(supportedCamerasNode.ChildNodes) : null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static Dictionary<string, string> GetSupportedCameraDictionary(IEnumerable xmlNodeList)
         {
             
@@ -516,7 +483,6 @@ namespace Camera.Settings2.IPCameraModels
             return xmlNodeList.Cast<XmlNode>().ToDictionary(t => t.Attributes["type"].InnerText, t => t.Attributes["name"].InnerText);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private XmlDocument GetCameraModelXml(string brandName, string xmlFileName)
         {
             XmlDocument doc = new XmlDocument();
@@ -534,7 +500,6 @@ namespace Camera.Settings2.IPCameraModels
             return doc;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static IEnumerable<string> DepreciatedNames(XmlNode cameraModelNode)
         {
             // With no "deprecated" attribute this returns null rather than an empty list. Callers
@@ -545,7 +510,6 @@ namespace Camera.Settings2.IPCameraModels
             return cameraModelNode.Attributes["deprecated"].InnerText.Split(',').Select(deprecatedModelName => deprecatedModelName.Trim()).ToList();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static IEnumerable<string> ExtractBrandList(XmlNodeList brandNodeList)
         {
             // The brand name is taken from the first attribute of each Brand element, not by
@@ -555,7 +519,6 @@ namespace Camera.Settings2.IPCameraModels
             return modelListOfBrands;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static IEnumerable<string> GetModelNodeListOfBrand(XmlNode modelListNode, string brandName)
         {
             if (!IsBrandSupported(modelListNode))
@@ -564,13 +527,11 @@ namespace Camera.Settings2.IPCameraModels
             return GetModelNames(modelListNode.SelectNodes("Model"));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private XmlDocument GetBrandAndModelXmlDocument()
         {
             return GetXmlDocument(_ipCameraModelXmlFilesFolderPath, _brandAndModelXmlFileName);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static XmlDocument GetXmlDocument(string path, string fileName)
         {
             XmlDocument doc = new XmlDocument();
@@ -579,14 +540,12 @@ namespace Camera.Settings2.IPCameraModels
             return doc;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static IEnumerable<string> GetModelNames(IEnumerable modelListNode)
         {
             // The model name is likewise taken from the first attribute of each Model element.
             return modelListNode.Cast<XmlNode>().Select(modelNode => modelNode.Attributes[0].InnerText).ToList();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static IEnumerable<string> GetCorrectBrandNameListAndDeprecatedName(KeyValuePair<string, string> brandListAndNewNamePair)
         {
            // The key may list several old names separated by commas. For example, "Acme, AcmeCam"
@@ -595,25 +554,21 @@ namespace Camera.Settings2.IPCameraModels
            return brandListAndNewNamePair.Key.Split(',').Select(brandName=>brandName.Trim()).ToList();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static IEnumerable<XmlNode> GetMainNodeOfBrand(XmlNode brandNode)
         {
             return brandNode.ChildNodes.Cast<XmlNode>();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private XmlNode GetBrandNode(string brandName)
         {
             return GetBrandAndModelXmlDocument().FirstChild.NextSibling.SelectSingleNode(string.Format(CultureInfo.InvariantCulture, "//Brand[@name=\"{0}\"]", brandName));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetCorrectCasting(XmlNode brandNode)
         {
             return brandNode.Attributes["name"].InnerText;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static Dictionary<string, string> GetBrandDictionary(string path, string fileName)
         {
             Dictionary<string, string> deprecatedBrands = new Dictionary<string, string>();
@@ -633,7 +588,6 @@ namespace Camera.Settings2.IPCameraModels
             return deprecatedBrands;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsBrandSupported(string brandName)
         {
             // The comparison is case-insensitive, so a caller can use
@@ -641,14 +595,12 @@ namespace Camera.Settings2.IPCameraModels
             return GetBrandNames().Any(supportedBrandName => supportedBrandName.Equals(brandName, StringComparison.InvariantCultureIgnoreCase));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsBrandDeprecated(string brandName)
         {
             return _deprecatedBrands.Value.
                 Select(GetCorrectBrandNameListAndDeprecatedName).Any(deprecatedBrandNameList => deprecatedBrandNameList.Any(deprecatedBrandName => string.Compare(deprecatedBrandName, brandName, StringComparison.OrdinalIgnoreCase) == 0));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetBrandNameWithCorrectCasing(string brandName)
         {
             // First throws InvalidOperationException when the brand is unknown. Check
@@ -656,7 +608,6 @@ namespace Camera.Settings2.IPCameraModels
             return GetBrandNames().First(supportedBrandName => supportedBrandName.Equals(brandName, StringComparison.InvariantCultureIgnoreCase));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetNewBrandName(string deprecatedBrandName)
         {
             // Returns the current name of the first map entry whose comma list contains the given
@@ -667,7 +618,6 @@ namespace Camera.Settings2.IPCameraModels
             return deprecatedBrandName;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsModelSupported(string brandName, string modelName)
         {
             // Old brand names are resolved inside GetAllModelNames. An unknown brand throws
@@ -675,7 +625,6 @@ namespace Camera.Settings2.IPCameraModels
             return GetAllModelNames(brandName).Any(supportedModelName => supportedModelName.Equals(modelName, StringComparison.InvariantCultureIgnoreCase));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsModelDeprecated(string brandName, string modelName)
         {
            
@@ -697,7 +646,6 @@ namespace Camera.Settings2.IPCameraModels
                 .Any(deprecatedModels => deprecatedModels.Any(deprecatedModelName => String.Compare(deprecatedModelName.Trim(), modelName, System.StringComparison.OrdinalIgnoreCase) == 0));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetNewModelName(string brandName, string modelName)
         {
             // An unknown brand throws BrandNotSupportedException instead of returning false or the

@@ -3,7 +3,6 @@ namespace Camera.Settings2.IPCameraModels
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
-	using System.Runtime.CompilerServices;
 
 	using SettingsContract;
 
@@ -16,101 +15,100 @@ namespace Camera.Settings2.IPCameraModels
 	{
 		#region Properties
 
-		public string BrandName { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string BrandName { get; set; }
 
-		public string ModelName { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string ModelName { get; set; }
 
-		public IEnumerable<string> DeprecatedNames { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public IEnumerable<string> DeprecatedNames { get; set; }
 
-		public string JpegCustomCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string JpegCustomCmd { get; set; }
 
 		/// <summary>
 		/// Default commands for this format are kept as an ordered list, and equality depends on
 		/// that order.
 		/// </summary>
-		public List<string> JpegDefaultCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public List<string> JpegDefaultCmd { get; set; }
 
-		public string JpegWithCustomCameraIdCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string JpegWithCustomCameraIdCmd { get; set; }
 
-		public string JpegWithCustomDimensionCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string JpegWithCustomDimensionCmd { get; set; }
 
-		public string MjpegCustomCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string MjpegCustomCmd { get; set; }
 
-		public List<string> MjpegDefaultCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public List<string> MjpegDefaultCmd { get; set; }
 
-		public string MjpegWithCustomCameraIdCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string MjpegWithCustomCameraIdCmd { get; set; }
 
-		public string MjpegWithCustomDimensionCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string MjpegWithCustomDimensionCmd { get; set; }
 
-		public string Mpeg4CustomCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string Mpeg4CustomCmd { get; set; }
 
-		public List<string> Mpeg4DefaultCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public List<string> Mpeg4DefaultCmd { get; set; }
 
-		public string Mpeg4WithCustomCameraIdCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string Mpeg4WithCustomCameraIdCmd { get; set; }
 
-		public string Mpeg4WithCustomDimensionCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string Mpeg4WithCustomDimensionCmd { get; set; }
 
-		public string H264CustomCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string H264CustomCmd { get; set; }
 
-		public List<string> H264DefaultCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public List<string> H264DefaultCmd { get; set; }
 
-		public string H264WithCustomCameraIdCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string H264WithCustomCameraIdCmd { get; set; }
 
-		public string H264WithCustomDimensionCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string H264WithCustomDimensionCmd { get; set; }
 
-		public string StopPanTiltCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string StopPanTiltCmd { get; set; }
 
-		public IList<string> PanLeftCmds { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public IList<string> PanLeftCmds { get; set; }
 
-		public IList<string> PanRightCmds { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public IList<string> PanRightCmds { get; set; }
 
-		public IList<string> TiltUpCmds { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public IList<string> TiltUpCmds { get; set; }
 
-		public IList<string> TiltDownCmds { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public IList<string> TiltDownCmds { get; set; }
 
-		public IList<string> HomeCmds { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public IList<string> HomeCmds { get; set; }
 
-		public IList<string> MoveUpLeftCmds { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public IList<string> MoveUpLeftCmds { get; set; }
 
-		public IList<string> MoveDownLeftCmds { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public IList<string> MoveDownLeftCmds { get; set; }
 
-		public IList<string> MoveUpRightCmds { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public IList<string> MoveUpRightCmds { get; set; }
 
-		public IList<string> MoveDownRightCmds { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public IList<string> MoveDownRightCmds { get; set; }
 
-		public string DimensionCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string DimensionCmd { get; set; }
 
 		/// <summary>
 		/// Supported resolutions as key/value string pairs; compared by key and value, independent
 		/// of entry order.
 		/// </summary>
-		public IDictionary<string, string> SupportedDimensions { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public IDictionary<string, string> SupportedDimensions { get; set; }
 
-		public IList<string> ZoomInCmds { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public IList<string> ZoomInCmds { get; set; }
 
-		public IList<string> ZoomOutCmds { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public IList<string> ZoomOutCmds { get; set; }
 
 		/// <summary>
 		/// Supported channels as key/value string pairs; compared the same way as
 		/// SupportedDimensions.
 		/// </summary>
-		public Dictionary<string, string> SupportedCameraNumbers { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public Dictionary<string, string> SupportedCameraNumbers { get; set; }
 
-		public string ChannelCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string ChannelCmd { get; set; }
 
-		public string StreamInfoRetrievalCmd { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public string StreamInfoRetrievalCmd { get; set; }
 
-		public bool SupportsONVIF { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public bool SupportsONVIF { get; set; }
 
-		public bool PreventCaching { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public bool PreventCaching { get; set; }
 
-		public bool SupportsAudio { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+		public bool SupportsAudio { get; set; }
 
 		#endregion
 
 		#region ICloneable Implementation
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public object Clone()
 		{
 			var model = (IPCameraModelData)this.MemberwiseClone();
@@ -121,7 +119,6 @@ namespace Camera.Settings2.IPCameraModels
 
 		#region IEquatable Implementation
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool Equals(ISettings other)
 		{
 			// Any ISettings that is not an IIPCameraModelData becomes null here and so compares as
@@ -129,7 +126,6 @@ namespace Camera.Settings2.IPCameraModels
 			return this.Equals(other as IIPCameraModelData);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private bool Equals(IIPCameraModelData other)
 		{
 			if (other == null)
@@ -243,7 +239,6 @@ namespace Camera.Settings2.IPCameraModels
 		/// <param name="firstList">First list to compare.</param>
 		/// <param name="secondList">Second list to compare.</param>
 		/// <returns>Returns true if the two lists are the same; otherwise false.</returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static bool AreTwoListEquals(ICollection<string> firstList, IList<string> secondList)
 		{
 			// Two missing lists count as the same.
@@ -280,7 +275,6 @@ namespace Camera.Settings2.IPCameraModels
 		/// <param name="firstDictionary">First dictionary to compare.</param>
 		/// <param name="secondDictionary">Second dictionary to compare.</param>
 		/// <returns>Returns true if the two dictionaries are the same; otherwise false.</returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static bool AreDictionariesSame(
 			ICollection<KeyValuePair<string, string>> firstDictionary,
 			IDictionary<string, string> secondDictionary)
@@ -331,7 +325,6 @@ namespace Camera.Settings2.IPCameraModels
 			return true;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override bool Equals(object obj)
 		{
 			// Goes through the same typed comparison as Equals(ISettings), so both overloads
@@ -343,7 +336,6 @@ namespace Camera.Settings2.IPCameraModels
 
 		#region Public Methods
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void SetDefaults()
 		{
 		}
