@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using System.ServiceProcess;
 using System.Windows.Forms;
 using AudioUtilities.StringResources;
@@ -13,20 +12,16 @@ namespace AudioUtilities.AudioControl
     /// </summary>
     public static class AudioServiceHelper
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool IsAudioServicesRunning() => !new DsServiceController.ServiceController().IsStopped(DsServiceController.ServiceType.Audio);
 
         /// <summary>
         /// Returns false without touching the service when the user answers anything but Yes;
         /// otherwise true only if the service reaches Running.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool TryStartAudioService() => ShowAudioServiceNotRuningDialog() && TryStartAudioServiceCore();
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool ShowAudioServiceNotRuningDialog() => ShowAudioServiceNotRuningDialogCore() == CustomDialogResult.Yes;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static CustomDialogResult ShowAudioServiceNotRuningDialogCore()
         {
             // The trailing newline placeholder repeats after the question, so the message ends
@@ -42,7 +37,6 @@ namespace AudioUtilities.AudioControl
             return messageBox.ShowDialog();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool TryStartAudioServiceCore()
         {
             var serviceController = new DsServiceController.ServiceController();
@@ -54,7 +48,6 @@ namespace AudioUtilities.AudioControl
             return IsAudioServicesRunningCore(serviceController);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool IsAudioServicesRunningCore(DsServiceController.ServiceController serviceController)
         {
             try

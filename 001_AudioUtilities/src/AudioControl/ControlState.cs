@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 namespace AudioUtilities.AudioControl
 {
     /// <summary>
@@ -13,28 +12,22 @@ namespace AudioUtilities.AudioControl
 
         public bool Visible
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => _Visible;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set => _Visible = value;
         }
 
         public string Text
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => _Text;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set => _Text = value;
         }
 
         public string ToolTipText
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => _ToolTipText;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set => _ToolTipText = value;
         }
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using AudioUtilities.StringResources;
 using MediaInputDeviceUtilities;
@@ -9,7 +8,6 @@ namespace AudioUtilities.AudioControl
 {
     public sealed class DevicesDropDownButton : ToolStripDropDownButton
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public DevicesDropDownButton()
         {
             AutoSize = false;
@@ -30,18 +28,14 @@ namespace AudioUtilities.AudioControl
         /// </summary>
         public IEnumerable<DeviceInfo> Devices => DropDownItemsAsTsmiCollection().Select(i => (DeviceInfo)i.Tag).ToList();
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private IEnumerable<ToolStripMenuItem> DropDownItemsAsTsmiCollection() => DropDownItems.Cast<ToolStripMenuItem>();
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static DeviceInfo ToolStripItemToDeviceInfo(ToolStripItem item) => (DeviceInfo)item.Tag;
 
         public override string Text
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => base.Text;
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 // Null is ignored so the current caption and tooltip are kept.
@@ -57,7 +51,6 @@ namespace AudioUtilities.AudioControl
         /// Strings of 13 or more characters become the first 10 plus "...", e.g. 15 characters
         /// become 13; 12 characters stay as they are.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string TruncateText(string text) => text.Length >= 13 ? text.Substring(0, 10) + "..." : text;
 
         public bool IsAnyDeviceSelected => DropDownItemsAsTsmiCollection().Any(item => item.Checked);
@@ -68,7 +61,6 @@ namespace AudioUtilities.AudioControl
         /// </summary>
         public DeviceInfo? SelectedDevice
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 ToolStripMenuItem checkedToolStripItem = CheckedToolStripItem();
@@ -76,10 +68,8 @@ namespace AudioUtilities.AudioControl
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private ToolStripMenuItem CheckedToolStripItem() => DropDownItemsAsTsmiCollection().FirstOrDefault(item => item.Checked);
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsSelectedDeviceUnplugged()
         {
             ToolStripMenuItem checkedToolStripItem = CheckedToolStripItem();
@@ -89,7 +79,6 @@ namespace AudioUtilities.AudioControl
             return checkedToolStripItem != null && !checkedToolStripItem.Enabled;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnDropDownItemClicked(ToolStripItemClickedEventArgs e)
         {
             var clickedItem = (ToolStripMenuItem)e.ClickedItem;
@@ -109,43 +98,35 @@ namespace AudioUtilities.AudioControl
             base.OnDropDownItemClicked(e);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void UncheckAll()
         {
             foreach (ToolStripMenuItem toolStripMenuItem in DropDownItemsAsTsmiCollection())
                 toolStripMenuItem.Checked = false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void AddRange(IEnumerable<DeviceInfo> devices)
         {
             foreach (DeviceInfo device in devices)
                 DropDownItems.Add(DeviceInfoToToolStripMenuItem(device));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static ToolStripMenuItem DeviceInfoToToolStripMenuItem(DeviceInfo device) => new(device.friendlyName) { Tag = device };
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsPresent(string devicePath) => FindByDevicePath(devicePath) != null;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private ToolStripMenuItem FindByDevicePath(string devicePath)
         {
             // Every item must hold a DeviceInfo Tag; devicePath must not be null.
             return DropDownItemsAsTsmiCollection().FirstOrDefault(item => devicePath.Equals(ToolStripItemToDeviceInfo(item).devicePath));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Add(DeviceInfo device) => DropDownItems.Add(DeviceInfoToToolStripMenuItem(device));
 
         /// <summary>
         /// An unknown path passes null to Remove.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Remove(string devicePath) => DropDownItems.Remove(FindByDevicePath(devicePath));
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void EnableAudioDevice(DeviceInfo deviceInfo)
         {
             // The device must already be listed; restoring the friendly name drops any "not
@@ -156,7 +137,6 @@ namespace AudioUtilities.AudioControl
             toolStripMenuItem.Enabled = true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void DisableAudioDevice(string devicePath)
         {
             ToolStripMenuItem toolStripMenuItem = FindByDevicePath(devicePath);
@@ -168,14 +148,12 @@ namespace AudioUtilities.AudioControl
             toolStripMenuItem.Enabled = false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsSelected(string devicePath)
         {
             DeviceInfo? selectedDevice = SelectedDevice;
             return selectedDevice.HasValue && devicePath == selectedDevice.GetValueOrDefault().devicePath;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SelectAudioDevice(string devicePath)
         {
             // Unknown paths are ignored, leaving the current selection.
@@ -189,14 +167,12 @@ namespace AudioUtilities.AudioControl
             Text = toolStripMenuItem.Text;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ReplaceDevice(DeviceInfo device)
         {
             // Only the Tag changes; the menu text keeps the old name.
             FindByDevicePath(device.devicePath).Tag = device;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Clear() => DropDownItems.Clear();
     }
 }
