@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Camera;
 using Camera.ComponentContracts;
@@ -58,13 +57,11 @@ namespace ThumbnailStripControl
         /// </summary>
         public int RotationAngle
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return _rotationAngle;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 // Skips rebuilding the filter when the angle is unchanged; the compare happens
@@ -93,7 +90,6 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Raises the <see cref="PreviewStarted" /> event.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnPreviewStarted()
         {
             // Copies the delegate first so a handler removed on another thread between the null
@@ -115,13 +111,11 @@ namespace ThumbnailStripControl
         /// </summary>
         public ICamera Camera
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return _camera;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 // Detaches from the previous camera before anything else so its stream and events
@@ -166,7 +160,6 @@ namespace ThumbnailStripControl
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void DisposeFrameStream()
         {
             // Safe to call repeatedly; the null check makes a second call a no-op.
@@ -191,7 +184,6 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Initializes a new instance of <see cref="CameraPreviewPanel"/> class.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public CameraPreviewPanel()
         {
             // Created before anything else because the RotationAngle setter and the frame handler
@@ -232,7 +224,6 @@ namespace ThumbnailStripControl
         /// Handles the Resize event of the control.
         /// </summary>
         /// <param name="eventargs">The EventArgs object that contains the event data.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnResize(EventArgs eventargs)
         {
             base.OnResize(eventargs);
@@ -247,7 +238,6 @@ namespace ThumbnailStripControl
         /// Creates Label for "try again" option.
         /// </summary>
         /// <returns>Returns LinkLabel object.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private LinkLabel CreateTryAgainLinkLabel()
         {
             // Assigns the field as well as returning it because RePositionRetryLink reads
@@ -277,7 +267,6 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Creates rotation filter depending on rotation angle.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void CreateRotationFilter(int rotationAngle)
         {
             IRotationSettings set = SettingsFactory.Instance.CreateRotationSettings();
@@ -295,7 +284,6 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Sets image and tryAgain status according to the given <see cref="CaptureState"/>.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetPreviewMessage(CaptureState captureState)
         {
             switch (captureState)
@@ -326,7 +314,6 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Create lazy object for mask area filter.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Lazy<IFrameFilter> GetLazyMaskAreaFilter()
         {
             // MonitoringSettings is read only when Value is first taken, so a null
@@ -340,7 +327,6 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Set UI styles to improve rendering performance.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetStyles()
         {
             // Double buffering with all painting in WM_PAINT avoids flicker when a new frame is
@@ -355,7 +341,6 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Adds event handler for <see cref="Camera"/> events.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void AddCameraEventHandlers(ICamera camera)
         {
             camera.CaptureFailed += OnCameraCaptureFailed;
@@ -370,7 +355,6 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Removes event handler for <see cref="Camera"/> events.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RemoveCameraEventHandlers(ICamera camera)
         {
             camera.CaptureFailed -= OnCameraCaptureFailed;
@@ -385,7 +369,6 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Adds event handler for label event.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void AddLabelEventHandler()
         {
             _shortMessageLabel.MouseHover += OnMouseHover;
@@ -399,7 +382,6 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Removes event handler for label event.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RemoveLabelEventHandler()
         {
             _shortMessageLabel.MouseHover -= OnMouseHover;
@@ -414,7 +396,6 @@ namespace ThumbnailStripControl
         /// Creates Label for interaction.
         /// </summary>
         /// <returns>Returns Label object.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Label CreateShortMessageLabel()
         {
             return new Label
@@ -435,7 +416,6 @@ namespace ThumbnailStripControl
         /// Creates Picturebox for camera interact.
         /// </summary>
         /// <returns>Returns picturebox object.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static PictureBox CreatePictureBox()
         {
             return new PictureBox
@@ -454,7 +434,6 @@ namespace ThumbnailStripControl
         /// </summary>
         /// <param name="text">The message that is shown.</param>
         /// <param name="showRetryLink">Determines whether to show retry link.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetCameraMessage(string text, bool showRetryLink = false)
         {
             _shortMessageLabel.Text = text;
@@ -483,7 +462,6 @@ namespace ThumbnailStripControl
         /// </summary>
         /// <param name="control">control whose center location to compute.</param>
         /// <returns>computed location of the given control.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Point ComputeCenterLocation(Control control)
         {
             // Integer halves; for a 120 x 90 client area and an 80 x 20 label the result is (60 -
@@ -499,7 +477,6 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Repositions the <see cref="_tryAgainLinkLabel"/>.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RePositionRetryLink()
         {
             Point centerPoint = ComputeCenterLocation(_tryAgainLinkLabel);
@@ -515,7 +492,6 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Disposes all the resource inside <see cref="_tryAgainLinkLabel"/>.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void DisposeTryAgainLinkLabel()
         {
             if (_tryAgainLinkLabel == null) return;
@@ -534,7 +510,6 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Disposes all resource inside <see cref="_shortMessageLabel"/>.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void DisposeShortMessageLabel()
         {
             if (_shortMessageLabel == null) return;
@@ -555,7 +530,6 @@ namespace ThumbnailStripControl
         /// </summary>
         /// <param name="captureFailureReason"><see cref="CaptureFailureReason"/></param>
         /// <returns>Returns true if the <see cref="_tryAgainLinkLabel"/> needs to be displayed otherwise false.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool IsCaptureFailureReasonShouldShowRetryLink(CaptureFailureReason captureFailureReason)
         {
             // Only the two bandwidth-related reasons offer a retry; other failures show a message
@@ -571,7 +545,6 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Hides the UI displayed.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void HideMessages()
         {
             _shortMessageLabel.Hide();
@@ -586,7 +559,6 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Displays <see cref="_tryAgainLinkLabel"/>.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void EnableTryAgainLinkLabel()
         {
             // A caller can suppress the link for all failures through IsToShowRetryLinkLabel even
@@ -604,7 +576,6 @@ namespace ThumbnailStripControl
         /// Processes the image.
         /// </summary>
         /// <param name="image">The <see cref="Image"/> to process.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RotateImage(ref System.Drawing.Image image)
         {
             // The filter rotates the image in place. Called under _syncLock so the filter cannot be
@@ -620,7 +591,6 @@ namespace ThumbnailStripControl
         /// Gets the <see cref="CaptureFailureReason"/> message according to camera configuration.
         /// </summary>
         /// <returns>This methods returns the Message when <see cref="CaptureState.CaptureFailed"/> happen.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetCaptureFailureReasonMessage(CaptureFailureReason captureFailureReason)
         {
             switch (captureFailureReason)
@@ -663,7 +633,6 @@ namespace ThumbnailStripControl
         /// Creates a mask using a semi transparent color.
         /// </summary>
         /// <param name="image">The image to make transperant.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Bitmap MaskImageWithOverlayColor(Bitmap image)
         {
             using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(image))
@@ -685,7 +654,6 @@ namespace ThumbnailStripControl
         /// Processes and displays the preview by creating mask area and overlay color.
         /// </summary>
         /// <param name="image">The <see cref="Image"/> to process.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ApplyMaskArea(ref System.Drawing.Image image)
         {
             // The first call creates the filter from MonitoringSettings; see _maskAreaFilter.
@@ -701,7 +669,6 @@ namespace ThumbnailStripControl
         /// </summary>
         /// <param name="source">The source of the event.</param>
         /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnClicked(object source, EventArgs e)
         {
             // Restarts capture on the current camera; progress is then reported through the
@@ -716,7 +683,6 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Removes all the tooltip under the <see cref="Control"/>.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnMouseLeave(object source, EventArgs e)
         {
             _tooltip.RemoveAll();
@@ -731,7 +697,6 @@ namespace ThumbnailStripControl
         /// </summary>
         /// <param name="source">The source of the event.</param>
         /// <param name="e">The <see cref="EventArgs"/> instance containing the event data.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnMouseHover(object source, EventArgs e)
         {
             // The tooltip is only offered when the message was truncated with an ellipsis.
@@ -748,7 +713,6 @@ namespace ThumbnailStripControl
         /// </summary>
         /// <param name="source">The source of the event.</param>
         /// <param name="e">The <see cref="EventArgs"/> instance containing the event data.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnCameraCaptureStarting(object source, EventArgs e)
         {
             // Camera events may arrive on a worker thread, so UI updates are marshalled; without a
@@ -766,7 +730,6 @@ namespace ThumbnailStripControl
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="NewFrameArrivedEventArgs"/> instance containing the event data.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnNewFrameArrived(object sender, NewFrameArrivedEventArgs e)
         {
             // Frames can still arrive just after the camera is cleared; they are ignored.
@@ -825,7 +788,6 @@ namespace ThumbnailStripControl
         /// </summary>
         /// <param name="image">The image to fit.</param>
         /// <returns>The resized bounds.</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Rectangle ComputeResizedBounds(System.Drawing.Image image)
         {
             return DrawingUtilities.GetResizedDimension(image.Size, _pictureBox.ClientRectangle, true);
@@ -838,7 +800,6 @@ namespace ThumbnailStripControl
         /// </summary>
         /// <param name="source">The source of the event.</param>
         /// <param name="e">The <see cref="CaptureStartedEventArgs"/> instance containing the event data.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnCameraCaptureStarted(object source, EventArgs e)
         {
             // PreviewStarted is raised on the camera's thread, not marshalled, so subscribers must
@@ -857,7 +818,6 @@ namespace ThumbnailStripControl
         /// </summary>
         /// <param name="source">The source of the event.</param>
         /// <param name="e">The <see cref="CaptureFailedEventArgs"/> instance containing the event data.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnCameraCaptureFailed(object source, CaptureFailedEventArgs e)
         {
             if (IsHandleCreated)
@@ -888,7 +848,6 @@ namespace ThumbnailStripControl
         /// True if managed and unmanaged resources are to be disposed,
         /// False if only unmanaged resources should be released.
         /// </param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void Dispose(bool disposing)
         {
             if (disposing)
@@ -922,7 +881,6 @@ namespace ThumbnailStripControl
         /// Disposes the given object and sets the reference to null.
         /// </summary>
         /// <param name="obj">The object to dispose.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void DisposeObj<T>(ref T obj) where T : class, IDisposable
         {
             // Null-safe and clears the caller's reference so a second call does nothing.
@@ -936,7 +894,6 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Removes camera capture event handlers.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void RemoveCameraEventHandlers()
         {
             // Lets the owner stop status updates without releasing the camera or its frame stream.
@@ -949,7 +906,6 @@ namespace ThumbnailStripControl
         #region ---------------------- OnVisibleChanged ----------------------
 
         /// <inheritdoc/>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnVisibleChanged(EventArgs e)
         {
             base.OnVisibleChanged(e);
@@ -964,7 +920,6 @@ namespace ThumbnailStripControl
         /// <summary>
         /// Wrapped as a method so it can be passed to Invoke as a MethodInvoker.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetDefaultCameraShortMessage() => SetCameraMessage(Messages.NoCamera());
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Themes;
@@ -17,7 +16,6 @@ namespace ThumbnailStripControl
 	public sealed class CameraThumbnailStrip : UserControl
 	{
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public CameraThumbnailStrip()
 		{
 			this.InitializeComponent();
@@ -51,19 +49,16 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnDragDropThumbnailStrip(object sender, DragEventArgs e)
 		{
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnDragLeaveThumbnailStrip(object sender, EventArgs e)
 		{
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnDragEnterThumbnailStrip(object sender, DragEventArgs e)
 		{
 		}
@@ -71,12 +66,10 @@ namespace ThumbnailStripControl
 		
 		public int ControlInViewIndicatorStartIndex
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return this.controlInViewIndicatorStartIndex;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				// Accepted start indexes leave room for the whole group. For example, 10
@@ -92,12 +85,10 @@ namespace ThumbnailStripControl
 		
 		public int ControlInViewCount
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return this.controlInViewCount;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				// The group size is limited to 1 to 3. ChangeInViewCount handles only changes of
@@ -112,12 +103,10 @@ namespace ThumbnailStripControl
 		
 		public Color ControlInViewIndicatorColor
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return this.controlInViewIndicatorColor;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				// Color.Empty is ignored so the last valid colour stays in use. The theme service
@@ -135,7 +124,6 @@ namespace ThumbnailStripControl
 		
 		public int ThumbnailsCount
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return this.imagesTableLayoutPanel.Controls.Count;
@@ -143,7 +131,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void SetTheme(ControlsTheme theme)
 		{
 			this.currentTheme = theme;
@@ -167,7 +154,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void AddThumbnail(CameraThumbnail thumbnail)
 		{
 			// Events are hooked before the thumbnail is added, and RemoveThumbnail unhooks the
@@ -204,7 +190,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void SwapThumbnails(int firstIndex, int secondIndex)
 		{
 			if (this.IsValidIndex(firstIndex) && this.IsValidIndex(secondIndex))
@@ -215,7 +200,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void RemoveThumbnail(CameraThumbnail thumbnail)
 		{
 			// A null thumbnail or one that is not in this strip is ignored.
@@ -248,7 +232,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void SelectControl(int index)
 		{
 			// An invalid or unchanged index does not change the selection. It still refreshes the
@@ -277,7 +260,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public CameraThumbnail GetControl(int index)
 		{
 			if (index >= 0 && index < this.imagesTableLayoutPanel.Controls.Count)
@@ -288,7 +270,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void DisposeAndClear<T>(ref T item) where T : class, IDisposable
 		{
 			if (item != null)
@@ -299,7 +280,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ApplyDefaultTheme()
 		{
 			this.SetTheme(ControlsTheme.midnightBlue);
@@ -310,7 +290,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ClearDisabledBorderColors()
 		{
 			ColorInformation colorInformation = this.scrollRightButton.ColorInformation;
@@ -322,7 +301,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ApplyMidnightBlueTheme()
 		{
 			this.thumbnailsPanel.BackColor = Color.FromArgb(207, 221, 238);
@@ -335,7 +313,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ApplyAeroTheme()
 		{
 			this.thumbnailsPanel.BackColor = Color.FromArgb(163, 163, 163);
@@ -348,7 +325,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ApplyRoyalTheme()
 		{
 			this.thumbnailsPanel.BackColor = Color.FromArgb(233, 235, 239);
@@ -361,7 +337,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void RefreshAfterRemoval(int removedIndex)
 		{
 			this.AdjustPanel();
@@ -385,7 +360,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ReselectAfterRemoval(int removedIndex)
 		{
 			if (removedIndex < this.selectedIndex)
@@ -411,7 +385,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void UpdateNavigationButtonsLayout()
 		{
 			if (this.imagesTableLayoutPanel == null)
@@ -451,7 +424,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void UpdateStateOfNavigationButtons()
 		{
 			// Left is enabled only when scrolled away from 0 and the first thumbnail is not
@@ -462,7 +434,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void UnhookThumbnailEvents(Control thumbnail)
 		{
 			thumbnail.DragEnter -= this.thumbnail_DragEnter;
@@ -476,14 +447,12 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private bool IsValidIndex(int index)
 		{
 			return index < this.imagesTableLayoutPanel.Controls.Count && index >= 0;
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void RedrawThumbnailsInView()
 		{
 			for (int i = this.controlInViewIndicatorStartIndex; i < this.controlInViewIndicatorStartIndex + this.controlInViewCount; i++)
@@ -496,7 +465,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ConfigureControls()
 		{
 			this.imagesTableLayoutPanel.Name = "imagesTableLayoutPanel";
@@ -511,7 +479,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void DisposeTimers()
 		{
 			if (this.scrollDelayTimer != null)
@@ -538,7 +505,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void UnhookEvents()
 		{
 			SystemEvents.UserPreferenceChanged -= this.Navigation_UserPreferenceChanged;
@@ -551,7 +517,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SelectAndNotify(int index)
 		{
 			this.SelectControl(index);
@@ -564,7 +529,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SelectPrevious()
 		{
 			if (this.selectedIndex == 0)
@@ -578,7 +542,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SelectNext()
 		{
 			if (this.selectedIndex == this.imagesTableLayoutPanel.Controls.Count - 1)
@@ -590,7 +553,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void BeginSwap(int firstIndex, int secondIndex)
 		{
 			// Layout of the panel and both thumbnails is suspended until EndSwap resumes it, so
@@ -602,7 +564,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void EndSwap(int firstIndex, int secondIndex, bool raiseSwapped)
 		{
 			// The indicator is refreshed before any event is raised, so handlers see the final
@@ -629,7 +590,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SwapThumbnailsCore(int firstIndex, int secondIndex, bool raiseSwapped)
 		{
 			// The SetChildIndex calls below swap two children in the panel's control collection.
@@ -657,7 +617,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ResetInViewIndicator(int startIndex)
 		{
 			this.SetThumbnailsInView(false);
@@ -666,7 +625,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ShiftInViewIndicatorLeft()
 		{
 			// A jump further than one group-width minus one to the left resets the group to start
@@ -701,7 +659,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ShiftInViewIndicatorRightToEnd()
 		{
 			// The number of slots needed so the group's last slot lands on the selection. For
@@ -727,7 +684,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ShiftInViewIndicatorRight()
 		{
 			// Far jumps reset the group so it ends on the selection. For example, a start of 2
@@ -757,7 +713,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void UpdateInViewIndicator()
 		{
 			// The group follows the selection. If the selection lies left of the group, the group
@@ -789,7 +744,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void IncreaseInViewCountByOne(int newCount)
 		{
 			// The group grows to the right when a thumbnail exists there. Otherwise it grows to
@@ -815,7 +769,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void DecreaseInViewCountByOne(int newCount)
 		{
 			// Shrinking keeps the selection in the group. The far end is dropped when the
@@ -849,7 +802,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private int ExtendInViewIndicator(int newCount, int startIndex, int offset)
 		{
 			// Each call adds one slot: at start + (newCount - offset) on the right if it exists,
@@ -876,7 +828,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void IncreaseInViewCountByTwo(int newCount)
 		{
 			int startIndex = this.controlInViewIndicatorStartIndex;
@@ -889,7 +840,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void HideThumbnailsOnShrink(int index, int offset, bool moveStartToSelection)
 		{
 			if (this.IsValidIndex(index))
@@ -907,7 +857,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void DecreaseInViewCountByTwo(int newCount)
 		{
 			// Going from 3 to 1 hides two slots and, except when the selection is at the start,
@@ -929,7 +878,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ChangeInViewCount(int newCount)
 		{
 			if (newCount > this.controlInViewCount)
@@ -963,7 +911,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ShiftInViewIndicator(int startIndex, ShiftDirection direction)
 		{
 			if (direction != ShiftDirection.moveUp)
@@ -991,7 +938,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetThumbnailsInViewRange(int firstIndex, int lastIndex, bool inView, bool select)
 		{
 			for (int i = firstIndex; i <= lastIndex; i++)
@@ -1008,7 +954,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void MoveInViewIndicator(int startIndex)
 		{
 			if (startIndex < this.controlInViewIndicatorStartIndex)
@@ -1038,7 +983,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ResizeThumbnails()
 		{
 			for (int i = 0; i < this.imagesTableLayoutPanel.Controls.Count; i++)
@@ -1050,7 +994,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ResizeColumns()
 		{
 			foreach (ColumnStyle columnStyle in this.imagesTableLayoutPanel.ColumnStyles)
@@ -1063,7 +1006,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void AdjustLastThumbnailWidth()
 		{
 			if (this.imagesTableLayoutPanel.Controls.Count > 2)
@@ -1084,7 +1026,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void AdjustPanel()
 		{
 			if (this.imagesTableLayoutPanel == null)
@@ -1102,7 +1043,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetThumbnailsInView(bool inView)
 		{
 			// Pulls the start back so the group ends at the last thumbnail. For example, 5
@@ -1130,7 +1070,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void scrollRight_button_Click(object sender, EventArgs e)
 		{
 			// Each click moves two scroll steps, each clamped to Maximum. For example, 0 becomes
@@ -1157,7 +1096,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void scrollLeft_button_Click(object sender, EventArgs e)
 		{
 			// Mirror of the right click: two steps, each clamped at 0.
@@ -1183,7 +1121,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void scrollRight_button_MouseDown(object sender, MouseEventArgs e)
 		{
 			// The press only arms the delay timer. Repeat scrolling starts after 500 ms, and
@@ -1193,7 +1130,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void scrollRight_button_MouseUp(object sender, MouseEventArgs e)
 		{
 			this.scrollRepeatTimer.Enabled = false;
@@ -1201,7 +1137,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void scrollLeft_button_MouseDown(object sender, MouseEventArgs e)
 		{
 			this.scrollDirection = 0;
@@ -1209,7 +1144,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void scrollLeft_button_MouseUp(object sender, MouseEventArgs e)
 		{
 			this.scrollRepeatTimer.Enabled = false;
@@ -1217,7 +1151,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void scrollRight_button_DragEnter(object sender, DragEventArgs e)
 		{
 			ControlHolder controlHolder = (ControlHolder)e.Data.GetData(typeof(ControlHolder));
@@ -1233,7 +1166,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void scrollRight_button_DragLeave(object sender, EventArgs e)
 		{
 			this.scrollRepeatTimer.Enabled = false;
@@ -1241,7 +1173,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void scrollRight_button_DragDrop(object sender, DragEventArgs e)
 		{
 			this.scrollRepeatTimer.Enabled = false;
@@ -1251,7 +1182,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void scrollLeft_button_DragDrop(object sender, DragEventArgs e)
 		{
 			this.scrollRepeatTimer.Enabled = false;
@@ -1263,7 +1193,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void scrollLeft_button_DragEnter(object sender, DragEventArgs e)
 		{
 			ControlHolder controlHolder = (ControlHolder)e.Data.GetData(typeof(ControlHolder));
@@ -1281,7 +1210,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void scrollLeft_button_DragLeave(object sender, EventArgs e)
 		{
 			this.scrollRepeatTimer.Enabled = false;
@@ -1293,7 +1221,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void thumbnail_KeyDown(object sender, KeyEventArgs e)
 		{
 			Keys keyCode = e.KeyCode;
@@ -1324,7 +1251,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void thumbnail_MouseDown(object sender, MouseEventArgs e)
 		{
 			if (e.Button == MouseButtons.Left)
@@ -1343,7 +1269,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SelectThumbnail(object sender)
 		{
 			CameraThumbnail cameraThumbnail = (CameraThumbnail)sender;
@@ -1369,7 +1294,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void thumbnail_DragOver(object sender, DragEventArgs e)
 		{
 			ControlHolder controlHolder = (ControlHolder)e.Data.GetData(typeof(ControlHolder));
@@ -1421,7 +1345,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void thumbnail_MouseMove(object sender, MouseEventArgs e)
 		{
 			CameraThumbnail cameraThumbnail = sender as CameraThumbnail;
@@ -1459,7 +1382,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void thumbnail_DragLeave(object sender, EventArgs e)
 		{
 			if (this.dragTargetIndex > 0)
@@ -1482,7 +1404,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void thumbnail_DragDrop(object sender, DragEventArgs e)
 		{
 			// A drop is a swap with the thumbnail under the pointer, not an insert. Markers are
@@ -1508,7 +1429,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ClearDropMarkers(int sourceIndex, int targetIndex)
 		{
 			((CameraThumbnail)this.imagesTableLayoutPanel.Controls[sourceIndex]).ShowLeftDropMarker = false;
@@ -1539,7 +1459,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void thumbnail_DragEnter(object sender, DragEventArgs e)
 		{
 			// Only drags that carry a ControlHolder are handled; anything else leaves the effect
@@ -1560,7 +1479,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ShowEndMarkerIfLast(bool visible)
 		{
 			if (this.dragTargetIndex == this.imagesTableLayoutPanel.Controls.Count - 1)
@@ -1570,7 +1488,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void thumbnail_KeyUp(object sender, KeyEventArgs e)
 		{
 		}
@@ -1580,7 +1497,6 @@ namespace ThumbnailStripControl
 		/// When the strip becomes visible, the selected thumbnail regains selection. Visibility is
 		/// reported on both show and hide.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void thumbnailsStrip_VisibleChanged(object sender, EventArgs e)
 		{
 			if (this.Visible && this.selectedIndex >= 0 && this.selectedIndex < this.imagesTableLayoutPanel.Controls.Count)
@@ -1591,7 +1507,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void Thumbnails_MouseWheel(object sender, MouseEventArgs e)
 		{
 			if (!this.scrollRightButton.Visible)
@@ -1610,7 +1525,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnScrollRepeatTimerTick(object sender, EventArgs e)
 		{
 			// Sends WM_HSCROLL to the panel, with scrollDirection as wParam (0 left, 1 right) on
@@ -1633,14 +1547,12 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnScrollDelayTimerTick(object sender, EventArgs e)
 		{
 			this.scrollRepeatTimer.Enabled = true;
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnCycleTimerTick(object sender, EventArgs e)
 		{
 			// Cycling wraps: past the last thumbnail it goes to 0, and before 0 it goes to the
@@ -1670,7 +1582,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void Navigation_UserPreferenceChanged(object sender, UserPreferenceChangedEventArgs e)
 		{
 			switch (e.Category)
@@ -1696,7 +1607,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void OnResize(EventArgs e)
 		{
 			base.OnResize(e);
@@ -1710,7 +1620,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
@@ -1726,7 +1635,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void InitializeComponent()
 		{
 			ColorInformation colorInformation = new ColorInformation();
@@ -1980,7 +1888,6 @@ namespace ThumbnailStripControl
 		/// </summary>
 		public event EventHandler<ThumbnailsSwappedEventArgs> ThumbnailsSwapped
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			add
 			{
 				lock (this.thumbnailsSwappedLock)
@@ -1988,7 +1895,6 @@ namespace ThumbnailStripControl
 					this.thumbnailsSwapped = (EventHandler<ThumbnailsSwappedEventArgs>)Delegate.Combine(this.thumbnailsSwapped, value);
 				}
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			remove
 			{
 				lock (this.thumbnailsSwappedLock)
@@ -1999,7 +1905,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnThumbnailsSwapped(ThumbnailsSwappedEventArgs e)
 		{
 			lock (this.thumbnailsSwappedLock)
@@ -2014,7 +1919,6 @@ namespace ThumbnailStripControl
 		
 		public event EventHandler<ThumbnailSelectionChangedEventArgs> ThumbnailSelectionChanged
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			add
 			{
 				lock (this.thumbnailSelectionChangedLock)
@@ -2022,7 +1926,6 @@ namespace ThumbnailStripControl
 					this.thumbnailSelectionChanged = (EventHandler<ThumbnailSelectionChangedEventArgs>)Delegate.Combine(this.thumbnailSelectionChanged, value);
 				}
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			remove
 			{
 				lock (this.thumbnailSelectionChangedLock)
@@ -2033,7 +1936,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnThumbnailSelectionChanged(ThumbnailSelectionChangedEventArgs e)
 		{
 			lock (this.thumbnailSelectionChangedLock)
@@ -2050,7 +1952,6 @@ namespace ThumbnailStripControl
 		/// The visibility event is static: one handler list is shared by every strip, and the
 		/// sender tells the strips apart.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static void AddVisibilityChangedHandler(EventHandler<ThumbnailStripVisibilityChangedEventArgs> value)
 		{
 			lock (CameraThumbnailStrip.visibilityChangedLock)
@@ -2060,7 +1961,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static void RemoveVisibilityChangedHandler(EventHandler<ThumbnailStripVisibilityChangedEventArgs> value)
 		{
 			lock (CameraThumbnailStrip.visibilityChangedLock)
@@ -2070,7 +1970,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnThumbnailStripVisibilityChanged(ThumbnailStripVisibilityChangedEventArgs e)
 		{
 			lock (CameraThumbnailStrip.visibilityChangedLock)
@@ -2083,7 +1982,6 @@ namespace ThumbnailStripControl
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		static CameraThumbnailStrip()
 		{
 			CameraThumbnailStrip.visibilityChangedLock = new object();
