@@ -68,7 +68,7 @@ namespace Tests.Webcam
 		{
 			var converter = Type.GetType("HResultMapping.HResultConverter, CameraComponents");
 			var info = converter.GetMethod("ToFailureResult").Invoke(null, new object[] {unchecked((int) hresult)});
-			Assert.Equal(reason, info.GetType().GetMethod("KsI28O8jEN").Invoke(info, null));
+			Assert.Equal(reason, info.GetType().GetMethod("GetFailureReason").Invoke(info, null));
 		}
 	}
 }

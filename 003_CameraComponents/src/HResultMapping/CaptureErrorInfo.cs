@@ -2,8 +2,7 @@ namespace CaptureErrors {
     using Camera.ComponentContracts;
 
     /// <summary>
-    /// A capture failure as HResultConverter reports it: the reason (KsI28O8jEN) and a short
-    /// message (qdr2Q2TVtl).
+    /// A capture failure as HResultConverter reports it: the reason and a short message.
     /// </summary>
     internal sealed class CaptureErrorInfo {
         private readonly CaptureFailureReason failureReason;
@@ -14,11 +13,11 @@ namespace CaptureErrors {
             this.description = description;
         }
 
-        public CaptureFailureReason KsI28O8jEN() {
+        public CaptureFailureReason GetFailureReason() {
             return failureReason;
         }
 
-        public string qdr2Q2TVtl() {
+        public string GetFailureDescription() {
             return description;
         }
     }

@@ -41,7 +41,7 @@ namespace CameraComponents.FrameGrabber.Webcam
             {
                 int errorCode = exception.ErrorCode;
                 CaptureErrors.CaptureErrorInfo errorInfo = HResultMapping.HResultConverter.ToFailureResult(errorCode);
-                var args = new CaptureFailedEventArgs(errorInfo.KsI28O8jEN(), errorInfo.qdr2Q2TVtl());
+                var args = new CaptureFailedEventArgs(errorInfo.GetFailureReason(), errorInfo.GetFailureDescription());
                 RaiseFrameGrabbingErrorEvent(args);
                 return true;
             }
