@@ -51,7 +51,7 @@ namespace DirectShowGraph
         /// <summary>
         /// Adds a frame handler.
         /// </summary>
-        public void LN2BI1OdQE(EventHandler<FrameGrabbedEventArgs> handler)
+        public void AddFrameGrabbedHandler(EventHandler<FrameGrabbedEventArgs> handler)
         {
             grabberCallback.AddFrameGrabbedHandler(handler);
         }
@@ -59,7 +59,7 @@ namespace DirectShowGraph
         /// <summary>
         /// Removes a frame handler.
         /// </summary>
-        public void hQ4BtiMNOj(EventHandler<FrameGrabbedEventArgs> handler)
+        public void RemoveFrameGrabbedHandler(EventHandler<FrameGrabbedEventArgs> handler)
         {
             grabberCallback.RemoveFrameGrabbedHandler(handler);
         }
@@ -67,7 +67,7 @@ namespace DirectShowGraph
         /// <summary>
         /// Runs the graph.
         /// </summary>
-        public void n3TBKYco99()
+        public void Run()
         {
             grabberCallback.Start();
             try
@@ -85,7 +85,7 @@ namespace DirectShowGraph
         /// <summary>
         /// Stops the graph.
         /// </summary>
-        public void UkVBgCe0JZ()
+        public void Stop()
         {
             if (isRunning) ((IMediaControl) graph).Stop();
             isRunning = false;
@@ -203,7 +203,7 @@ namespace DirectShowGraph
         /// </summary>
         public void Dispose()
         {
-            if (isRunning) UkVBgCe0JZ();
+            if (isRunning) Stop();
             ReleaseComObject(nullRenderer);
             ReleaseComObject(sampleGrabber);
             ReleaseComObject(videoDevice);

@@ -78,14 +78,14 @@ namespace CameraComponents.FrameGrabber.Webcam
             lock (videoLock)
             {
                 CreateAndBuildCaptureGraph();
-                captureGraph.n3TBKYco99();
+                captureGraph.Run();
             }
         }
 
         private void CreateAndBuildCaptureGraph()
         {
             captureGraph = new DirectShowGraph.CaptureGraph(settings);
-            captureGraph.LN2BI1OdQE(OnFrameGrabbed);
+            captureGraph.AddFrameGrabbedHandler(OnFrameGrabbed);
         }
 
         private void OnFrameGrabbed(object sender, FrameGrabbedEventArgs e)
@@ -200,8 +200,8 @@ namespace CameraComponents.FrameGrabber.Webcam
 
                 // The handler is removed before the graph stops so no frame reaches listeners
                 // during teardown.
-                captureGraph.hQ4BtiMNOj(OnFrameGrabbed);
-                captureGraph.UkVBgCe0JZ();
+                captureGraph.RemoveFrameGrabbedHandler(OnFrameGrabbed);
+                captureGraph.Stop();
                 captureGraph.Dispose();
                 captureGraph = null;
             }
