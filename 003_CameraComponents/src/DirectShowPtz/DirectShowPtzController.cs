@@ -43,9 +43,9 @@ namespace DirectShowPtz {
             object movingDevice = null;
             IBindCtx bindCtx;
             int result = 0;
-            if (TiWfW72UQguExVhwek.tyroVARpkUEFU1SMVl.oew5ma3cn4(0, out bindCtx) == 0) {
+            if (Interop2.NativeMethods.CreateBindCtx(0, out bindCtx) == 0) {
                 IMoniker moniker;
-                if (TiWfW72UQguExVhwek.tyroVARpkUEFU1SMVl.Uso53yWRlE(bindCtx, displayName, ref result, out moniker) == 0) {
+                if (Interop2.NativeMethods.MkParseDisplayName(bindCtx, displayName, ref result, out moniker) == 0) {
                     try {
                         Guid filterId = typeof (IBaseFilter).GUID;
                         moniker.BindToObject(null, null, ref filterId, out movingDevice);
