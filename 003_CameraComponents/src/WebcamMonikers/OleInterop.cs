@@ -1,4 +1,4 @@
-namespace dL0XVCqKnJSnEd4fyE9 {
+namespace WebcamMonikers {
     using System.Runtime.InteropServices.ComTypes;
 
     /// <summary>

@@ -2,7 +2,6 @@ namespace WebcamMonikers {
     using System;
     using System.Runtime.InteropServices;
     using DirectShowLib;
-    using dL0XVCqKnJSnEd4fyE9;
 
     /// <summary>
     /// Lazy singleton that binds a webcam device path to its DirectShow capture filter.
