@@ -10,7 +10,7 @@ using System.Threading;
 using Camera;
 using Camera.ComponentContracts;
 using Camera.Settings2;
-using mluGXEj2fsGY83HPLy;
+using FrameBroadcasting;
 using Xunit;
 using static Tests.TestCameras;
 

@@ -6,7 +6,7 @@ using System.Text;
 using System.Threading;
 using Camera.ComponentContracts;
 
-namespace mluGXEj2fsGY83HPLy
+namespace FrameBroadcasting
 {
     /// <summary>
     /// One connection to the broadcast. It reads the viewer's HTTP request on its own thread and

@@ -13,7 +13,7 @@ using Camera;
 using Camera.ComponentContracts;
 using Camera.Settings2;
 
-namespace mluGXEj2fsGY83HPLy
+namespace FrameBroadcasting
 {
     /// <summary>
     /// Serves the camera's frames at http://BroadcastingIpAddress:Port to any number of viewers as
