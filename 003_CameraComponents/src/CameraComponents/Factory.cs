@@ -14,12 +14,10 @@ using HttpCameraCapture;
 using liRlH9tncEbmTw4Mya;
 using MaskFilters;
 using nXfDE1DXMFsbXTqnHU;
-using P00AjSEhWlrfX9PBDV;
 using PtzCameraControl;
-using ReirbgM7mHJnVGYIZn;
+using PtzSources;
 using System.Collections.Generic;
 using Video;
-using YyJ0cDqO0DsKc7wCIMN;
 
 namespace CameraComponents
 {

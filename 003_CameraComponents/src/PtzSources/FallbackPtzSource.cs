@@ -1,4 +1,4 @@
-namespace YyJ0cDqO0DsKc7wCIMN {
+namespace PtzSources {
     using System;
     using System.Collections.Generic;
     using System.IO;

@@ -1,4 +1,4 @@
-namespace ReirbgM7mHJnVGYIZn {
+namespace PtzSources {
     using System.Threading;
     using Camera.ComponentContracts;
     using Camera.Settings2;

@@ -1,4 +1,4 @@
-namespace P00AjSEhWlrfX9PBDV {
+namespace PtzSources {
     using System.Drawing;
     using Camera.ComponentContracts;
     using PtzCameraControl;
