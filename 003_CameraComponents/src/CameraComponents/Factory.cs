@@ -9,13 +9,13 @@ using CameraComponents.MotionDetector;
 using CameraProgramLauncher;
 using DirectShowPtz;
 using FrameBroadcasting;
-using gxy0NJuEiCsjnNmGBg;
 using HttpCameraCapture;
-using liRlH9tncEbmTw4Mya;
 using MaskFilters;
+using MjpegCameraCapture;
 using nXfDE1DXMFsbXTqnHU;
 using PtzCameraControl;
 using PtzSources;
+using RtspCameraCapture;
 using System.Collections.Generic;
 using Video;
 

@@ -11,7 +11,7 @@ using Camera.ComponentContracts;
 using Camera.Settings2;
 using DSUtilities.Drawing;
 
-namespace gxy0NJuEiCsjnNmGBg
+namespace MjpegCameraCapture
 {
     using CameraComponents.FrameGrabber;
     using CameraComponents.FrameGrabber.WorkingImageUrlRetriever;

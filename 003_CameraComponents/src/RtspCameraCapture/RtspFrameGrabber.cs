@@ -10,7 +10,7 @@ using Camera.ComponentContracts;
 using Camera.Settings2;
 using DSUtilities.Drawing;
 
-namespace liRlH9tncEbmTw4Mya
+namespace RtspCameraCapture
 {
     using CameraComponents.FrameGrabber;
     using CameraConfiguration;
