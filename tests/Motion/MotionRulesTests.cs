@@ -9,7 +9,7 @@ using AForge.Imaging;
 using Camera.Settings2;
 using CameraComponents.FrameFilters;
 using CameraComponents.MotionDetector;
-using nXfDE1DXMFsbXTqnHU;
+using DateTimeOverlay;
 using Xunit;
 
 namespace Tests.Motion

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using Camera.ComponentContracts;
 using Camera.Settings2;
 
-namespace nXfDE1DXMFsbXTqnHU
+namespace DateTimeOverlay
 {
     /// <summary>
     /// Draws the current date and time, in the settings' format, with a background box on each
