@@ -240,7 +240,7 @@ namespace HttpCameraCapture
             _webRequest.Timeout = _readTimeout;
             if (!string.IsNullOrEmpty(_login))
             {
-                _webRequest.Credentials = (ICredentials)new NetworkCredential(_login, _password);
+                _webRequest.Credentials = new NetworkCredential(_login, _password);
             }
             if (_keepAlive)
             {

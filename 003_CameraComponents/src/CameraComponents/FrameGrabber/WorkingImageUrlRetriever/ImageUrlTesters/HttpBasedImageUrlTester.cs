@@ -172,7 +172,7 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlTesters
                 StringTable.GetString(2884), userName);
             request.Headers.Add(
                 StringTable.GetString(2904), password);
-            request.Credentials = (ICredentials)networkCredential;
+            request.Credentials = networkCredential;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
