@@ -450,7 +450,7 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
                 _stopwatch.Reset();
                 _stopwatch.Start();
                 int num2;
-                if ((num2 = _stream.Read(readBuffer, num, 1024)) == 0)
+                if ((num2 = _stream.Read(readBuffer, num, KB)) == 0)
                 {
                     _stopwatch.Stop();
                     return;
