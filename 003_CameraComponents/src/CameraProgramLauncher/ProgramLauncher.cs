@@ -331,12 +331,12 @@ namespace CameraProgramLauncher
         {
             try
             {
-                string strA = Path.GetFileNameWithoutExtension(module.ModuleName);
-                if (string.IsNullOrEmpty(strA))
+                string moduleName = Path.GetFileNameWithoutExtension(module.ModuleName);
+                if (string.IsNullOrEmpty(moduleName))
                 {
                     return false;
                 }
-                if (strA.Equals(programName, StringComparison.OrdinalIgnoreCase))
+                if (moduleName.Equals(programName, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }

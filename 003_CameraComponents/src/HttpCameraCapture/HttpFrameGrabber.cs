@@ -438,25 +438,25 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void SaveImage(byte[] readBuffer, ref int num)
+        private void SaveImage(byte[] readBuffer, ref int position)
         {
             while (!_stopSignal) {
                 // Once fewer than 1 KB of space remains, writing restarts at offset 0 and
                 // overwrites the earlier bytes, so a body over about 511 KB is not kept whole.
-                if (num > BUFFER_SIZE_BYTES - KB)
-                    num = 0;
+                if (position > BUFFER_SIZE_BYTES - KB)
+                    position = 0;
                 // Each Read is timed separately; a zero-byte read means the response body has
                 // ended.
                 _stopwatch.Reset();
                 _stopwatch.Start();
-                int num2;
-                if ((num2 = _stream.Read(readBuffer, num, KB)) == 0)
+                int bytesRead;
+                if ((bytesRead = _stream.Read(readBuffer, position, KB)) == 0)
                 {
                     _stopwatch.Stop();
                     return;
                 }
                 _stopwatch.Stop();
-                num += num2;
+                position += bytesRead;
             }
         }
 

@@ -232,10 +232,10 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
             _imageUrlTester = CreateImageUrlTester(command, settings);
             try
             {
-                bool flag = _imageUrlTester.IsImageUrlWorking(command.Command, settings.IPAddress, port, settings.UserName, settings.Password);
+                bool isWorking = _imageUrlTester.IsImageUrlWorking(command.Command, settings.IPAddress, port, settings.UserName, settings.Password);
                 FailureReason = _imageUrlTester.FailureReason;
                 FailureDescription = _imageUrlTester.FailureDescription;
-                return flag;
+                return isWorking;
             }
             catch (Exception)
             {

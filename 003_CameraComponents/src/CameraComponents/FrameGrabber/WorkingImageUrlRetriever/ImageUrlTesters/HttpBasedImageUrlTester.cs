@@ -57,15 +57,15 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlTesters
                 request = CreateRequest(ipAddress, httpPort,
                     userName, password, imageUrl);
                 WebResponse webResponse = request.GetResponse();
-                string str = webResponse.ContentType;
+                string contentType = webResponse.ContentType;
                 webResponse.Close();
                 switch (videoFormat)
                 {
                     case VideoFormats.Mjpeg:
                     case VideoFormats.MP4:
-                        return str.Contains(StringTable.GetString(2924));
+                        return contentType.Contains(StringTable.GetString(2924));
                     case VideoFormats.JPEG:
-                        return str.StartsWith(StringTable.GetString(6402),
+                        return contentType.StartsWith(StringTable.GetString(6402),
                             StringComparison.OrdinalIgnoreCase);
                     default:
                         return false;
