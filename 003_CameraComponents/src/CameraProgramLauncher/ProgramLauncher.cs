@@ -142,8 +142,7 @@ namespace CameraProgramLauncher
             {
                 // Matches the marker string returned by GetDefaultProgramName when no usable
                 // association exists; the dialog is shown instead of starting the file.
-                bool flag = this.processName.Equals("can not found default program");
-                if (flag)
+                if (this.processName.Equals("can not found default program"))
                 {
                     this.ShowOpenWithDialog();
                     return;
