@@ -257,8 +257,8 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlReaders
         /// </summary>
         public IEnumerable<ImageCommand> ReadImageUrls(int cameraNumber) {
             // If the model has a channel concept...
-            bool hasNoChannelSupport = ipCameraXmlData.ChannelCmd != null;
-            if (hasNoChannelSupport)
+            bool channelSupported = ipCameraXmlData.ChannelCmd != null;
+            if (channelSupported)
                 return null;
 
             List<ImageCommand> urls = new List<ImageCommand>();
