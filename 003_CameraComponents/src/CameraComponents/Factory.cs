@@ -7,19 +7,17 @@ using CameraComponents.FrameGrabber.WorkingImageUrlRetriever;
 using CameraComponents.LicensePlateDetector;
 using CameraComponents.MotionDetector;
 using CameraProgramLauncher;
+using DateTimeOverlay;
 using DirectShowPtz;
-using gxy0NJuEiCsjnNmGBg;
+using FrameBroadcasting;
 using HttpCameraCapture;
-using liRlH9tncEbmTw4Mya;
 using MaskFilters;
-using mluGXEj2fsGY83HPLy;
-using nXfDE1DXMFsbXTqnHU;
-using P00AjSEhWlrfX9PBDV;
+using MjpegCameraCapture;
 using PtzCameraControl;
-using ReirbgM7mHJnVGYIZn;
+using PtzSources;
+using RtspCameraCapture;
 using System.Collections.Generic;
 using Video;
-using YyJ0cDqO0DsKc7wCIMN;
 
 namespace CameraComponents
 {

@@ -142,8 +142,7 @@ namespace CameraProgramLauncher
             {
                 // Matches the marker string returned by GetDefaultProgramName when no usable
                 // association exists; the dialog is shown instead of starting the file.
-                bool flag = this.processName.Equals("can not found default program");
-                if (flag)
+                if (this.processName.Equals("can not found default program"))
                 {
                     this.ShowOpenWithDialog();
                     return;
@@ -331,12 +330,12 @@ namespace CameraProgramLauncher
         {
             try
             {
-                string strA = Path.GetFileNameWithoutExtension(module.ModuleName);
-                if (string.IsNullOrEmpty(strA))
+                string moduleName = Path.GetFileNameWithoutExtension(module.ModuleName);
+                if (string.IsNullOrEmpty(moduleName))
                 {
                     return false;
                 }
-                if (strA.Equals(programName, StringComparison.OrdinalIgnoreCase))
+                if (moduleName.Equals(programName, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }

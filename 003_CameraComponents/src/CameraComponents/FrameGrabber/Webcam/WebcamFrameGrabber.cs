@@ -41,7 +41,7 @@ namespace CameraComponents.FrameGrabber.Webcam
             {
                 int errorCode = exception.ErrorCode;
                 CaptureErrors.CaptureErrorInfo errorInfo = HResultMapping.HResultConverter.ToFailureResult(errorCode);
-                var args = new CaptureFailedEventArgs(errorInfo.KsI28O8jEN(), errorInfo.qdr2Q2TVtl());
+                var args = new CaptureFailedEventArgs(errorInfo.GetFailureReason(), errorInfo.GetFailureDescription());
                 RaiseFrameGrabbingErrorEvent(args);
                 return true;
             }
@@ -78,14 +78,14 @@ namespace CameraComponents.FrameGrabber.Webcam
             lock (videoLock)
             {
                 CreateAndBuildCaptureGraph();
-                captureGraph.n3TBKYco99();
+                captureGraph.Run();
             }
         }
 
         private void CreateAndBuildCaptureGraph()
         {
             captureGraph = new DirectShowGraph.CaptureGraph(settings);
-            captureGraph.LN2BI1OdQE(OnFrameGrabbed);
+            captureGraph.AddFrameGrabbedHandler(OnFrameGrabbed);
         }
 
         private void OnFrameGrabbed(object sender, FrameGrabbedEventArgs e)
@@ -200,8 +200,8 @@ namespace CameraComponents.FrameGrabber.Webcam
 
                 // The handler is removed before the graph stops so no frame reaches listeners
                 // during teardown.
-                captureGraph.hQ4BtiMNOj(OnFrameGrabbed);
-                captureGraph.UkVBgCe0JZ();
+                captureGraph.RemoveFrameGrabbedHandler(OnFrameGrabbed);
+                captureGraph.Stop();
                 captureGraph.Dispose();
                 captureGraph = null;
             }
