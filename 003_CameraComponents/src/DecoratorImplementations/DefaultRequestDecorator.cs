@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 namespace DecoratorImplementations
 {
-    using System.Runtime.CompilerServices;
 
     using RequestDecoratorContract;
     using ResourceStrings;
@@ -41,7 +40,6 @@ namespace DecoratorImplementations
         /// <summary>
         /// Подготавливает экземпляр HttpWebRequest для трансляции видео
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public System.Net.HttpWebRequest PrepareHttpWebRequest(System.Net.HttpWebRequest webRequest)
         {
             SetHeaders(webRequest);
@@ -55,7 +53,6 @@ namespace DecoratorImplementations
         /// <summary>
         /// Определяет, поддерживается ли камера данного производителя алгоритмом определения рабочей ссылки
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool IsSupported(string vendor, string model)
         {
             return vendor != null && SupportedBrands.ContainsKey(vendor) && SupportedBrands[vendor].Contains(model);
@@ -64,7 +61,6 @@ namespace DecoratorImplementations
         /// <summary>
         /// Возвращает контейнер куки для данного домена
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private System.Net.CookieContainer GetCookieContainer()
         {
             // Created with a capacity of seven, matching the seven cookies added below.
@@ -116,7 +112,6 @@ namespace DecoratorImplementations
             return cookieContainer;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void SetAcceptLanguageHeader(System.Net.WebRequest request)
         {
             request.Headers.Add(
@@ -133,7 +128,6 @@ namespace DecoratorImplementations
         /// <summary>
         /// Устанавливает необходимые для работы заголовки в запрос
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetHeaders(System.Net.HttpWebRequest request)
         {
             request.KeepAlive = true;

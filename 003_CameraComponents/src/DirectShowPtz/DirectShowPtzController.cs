@@ -1,7 +1,6 @@
 namespace DirectShowPtz {
     using System;
     using System.IO;
-    using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
     using System.Runtime.InteropServices.ComTypes;
     using System.Security.Permissions;
@@ -26,18 +25,15 @@ namespace DirectShowPtz {
         /// queried. The stored values therefore belong to whichever getter ran last.
         /// </summary>
         public override bool SupportsPan {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return GetVideoDevice() is IAMCameraControl && SupportsManualControl((IAMCameraControl)GetVideoDevice(), CameraControlProperty.Pan, out rangeMax, out rangeMin); }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private IBaseFilter GetVideoDevice() {
             // The device is bound once and cached. If binding fails, null is not cached, so the
             // next call tries binding again.
             return videoDevice ?? (videoDevice = (IBaseFilter)BindDeviceFromMoniker(GetWebcamCaptureSettings().VideoDeviceMoniker));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [EnvironmentPermission(SecurityAction.Demand, Unrestricted = true)]
         private object BindDeviceFromMoniker(string displayName) {
             object movingDevice = null;
@@ -63,7 +59,6 @@ namespace DirectShowPtz {
             return movingDevice;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [EnvironmentPermission(SecurityAction.Demand, Unrestricted = true)]
         private static void ReleaseComObject<T>(ref T comObj) where T : class {
             // A null reference is ignored, which lets Dispose and the failure paths call this
@@ -78,14 +73,12 @@ namespace DirectShowPtz {
             comObj = default (T);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private IWebcamCaptureSettings GetWebcamCaptureSettings() {
             // This cast assumes the supplied settings also implement IWebcamCaptureSettings;
             // otherwise the first device lookup throws.
             return webcamCaptureSettings ?? (webcamCaptureSettings = (IWebcamCaptureSettings)captureSettings);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool SupportsManualControl(IAMCameraControl camControl, CameraControlProperty cameraControlType, out int max, out int min) {
             int iStep, iDefault;
             CameraControlFlags cameraControlFlags;
@@ -96,31 +89,25 @@ namespace DirectShowPtz {
         }
 
         public override bool SupportsTilt {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return GetVideoDevice() is IAMCameraControl && SupportsManualControl((IAMCameraControl)GetVideoDevice(), CameraControlProperty.Tilt, out rangeMax, out rangeMin); }
         }
 
         public override bool SupportsZoom {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return GetVideoDevice() is IAMCameraControl && SupportsManualControl((IAMCameraControl)GetVideoDevice(), CameraControlProperty.Zoom, out rangeMax, out rangeMin); }
         }
 
         public override bool SupportsReset {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return SupportsZoom || SupportsPan || SupportsTilt; }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public DirectShowPtzController(ICaptureSettings captureSettings, int customDegree)
             : base(customDegree) {
             this.captureSettings = captureSettings;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void StopPanTiltAction() {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [EnvironmentPermission(SecurityAction.Demand, Unrestricted = true)]
         public override void Zoom(ZoomDirection direction) {
             switch (direction) {
@@ -133,7 +120,6 @@ namespace DirectShowPtz {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [EnvironmentPermission(SecurityAction.Demand, Unrestricted = true)]
         private void IncreaseValue(CameraControlProperty cameraControlType) {
             // A missing device makes every step do nothing. The following cast still assumes the
@@ -150,7 +136,6 @@ namespace DirectShowPtz {
                 camControl.Set(cameraControlType, value + steppingDelta, CameraControlFlags.Manual);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [EnvironmentPermission(SecurityAction.Demand, Unrestricted = true)]
         private void DecreaseValue(CameraControlProperty cameraControlType) {
             if (GetVideoDevice() == null) return;
@@ -165,7 +150,6 @@ namespace DirectShowPtz {
                 camControl.Set(cameraControlType, value - steppingDelta, CameraControlFlags.Manual);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static int GetCurrentValue(IAMCameraControl camControl, CameraControlProperty cameraControlType) {
             int value;
             CameraControlFlags cameraControlFlags;
@@ -175,13 +159,11 @@ namespace DirectShowPtz {
             return value;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [EnvironmentPermission(SecurityAction.Demand, Unrestricted = true)]
         public override void Reset() {
             ResetPosition();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [EnvironmentPermission(SecurityAction.Demand, Unrestricted = true)]
         private void ResetPosition() {
             if (GetVideoDevice() == null) return;
@@ -198,7 +180,6 @@ namespace DirectShowPtz {
             camControl.Set(CameraControlProperty.Zoom, min, CameraControlFlags.Manual);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void ApplyPan(PanDirection panDirection) {
             switch (panDirection) {
                 case PanDirection.Left:
@@ -212,7 +193,6 @@ namespace DirectShowPtz {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void ApplyTilt(TiltDirection tiltDirection) {
             switch (tiltDirection) {
                 case TiltDirection.Up:
@@ -224,7 +204,6 @@ namespace DirectShowPtz {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Dispose() {
             // Releases only the cached filter. The settings objects are not owned here.
             if (videoDevice != null) ReleaseComObject(ref videoDevice);

@@ -12,7 +12,6 @@ using DSUtilities.Drawing;
 namespace HttpCameraCapture
 {
     using System.Diagnostics;
-    using System.Runtime.CompilerServices;
 
     using CameraComponents.FrameGrabber;
     using CameraConfiguration;
@@ -70,7 +69,6 @@ namespace HttpCameraCapture
             CameraResolutionSetter.ApplyCameraSettings(captureSettings);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnNetworkAvailabilityChanged(object sender, NetworkAvailabilityEventArgs e)
         {
             if (!this.IsRunning())
@@ -102,7 +100,6 @@ namespace HttpCameraCapture
             CloseWebResponse();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static CaptureFailedEventArgs CreateArgs(CaptureFailureReason exceptionReason, string exceptionDescription)
         {
             return new CaptureFailedEventArgs(exceptionReason, exceptionDescription);
@@ -110,7 +107,6 @@ namespace HttpCameraCapture
 
         #region IPlugin members
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Start()
         {
             Thread thread;
@@ -133,7 +129,6 @@ namespace HttpCameraCapture
         /// <summary>
         /// Return true, if worker thread has been created and is running.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsRunning()
         {
             lock (_threadLock)
@@ -144,7 +139,6 @@ namespace HttpCameraCapture
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void StartThread()
         {
             lock (_threadLock)
@@ -154,7 +148,6 @@ namespace HttpCameraCapture
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void StartNewThreadMethod()
         {
             // Each pass makes one request and reads one image; failures that do not set the stop
@@ -171,7 +164,6 @@ namespace HttpCameraCapture
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetFramesFromWebRequest()
         {
             try
@@ -212,7 +204,6 @@ namespace HttpCameraCapture
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void AbortWebRequest()
         {
             if (_webRequest == null)
@@ -221,7 +212,6 @@ namespace HttpCameraCapture
             _webRequest = null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void CloseWebResponse()
         {
             if (_webResponse == null)
@@ -230,7 +220,6 @@ namespace HttpCameraCapture
             _webResponse = null;
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void MakeRequest()
         {
             // With ticks enabled a random query value is appended, so each request has a different
@@ -250,7 +239,6 @@ namespace HttpCameraCapture
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetCalacedUrl()
         {
             // Seeded from the clock; the value only has to change between requests.
@@ -262,7 +250,6 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
                     rnd.Next());
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private HttpWebRequest CreateHttpWebRequest(string url)
         {
             RequestDecorator urlRetriever = GetWorkingImageUrlRetriever();
@@ -270,7 +257,6 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
             return urlRetriever != null ? urlRetriever.PrepareHttpWebRequest(request) : request;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private RequestDecorator GetWorkingImageUrlRetriever()
         {
             RequestDecorator retriever = BuildRetriever(_deviceVendor, _deviceModel);
@@ -282,7 +268,6 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
             return retriever;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static RequestDecorator BuildRetriever(string deviceVendor, string deviceModel)
         {
             // Checked in a fixed order and the first decorator that supports the vendor and model
@@ -304,7 +289,6 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
                        : null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void CloseStream()
         {
             if (_stream == null)
@@ -316,7 +300,6 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
             _stream = null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleException(Exception exception)
         {
             if (exception is WebException)
@@ -336,7 +319,6 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
             HandleUnknownException(exception);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleWebException(WebException exception)
         {
             // A 503 response waits 250 ms and lets the loop retry without reporting an error.
@@ -357,7 +339,6 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
             HandleExceptionAndAbortReading(exception);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool HandleWebExceptionIfRepeatingRequired(WebException exception)
         {
             if (exception.Response != null && CheckIfRequestsFrequentlyForbidden(exception)) {
@@ -367,31 +348,26 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool CheckIfRequestsFrequentlyForbidden(WebException exception)
         {
             return ((HttpWebResponse)exception.Response).StatusCode == HttpStatusCode.ServiceUnavailable;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void InvokeFrameGrabbingError()
         {
             Thread.Sleep(250);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsTimeoutException(WebException exception)
         {
             return exception.Status == WebExceptionStatus.Timeout;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool ReadingTimeElapsed()
         {
             return _stopwatch.ElapsedMilliseconds < _readTimeout;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleExceptionAndAbortReading(WebException exception)
         {
             _stopwatch.Stop();
@@ -407,7 +383,6 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
             Thread.Sleep(250);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RepeatReading()
         {
             _stopwatch.Stop();
@@ -418,7 +393,6 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
         /// An answer that is no image, or any other failure that is no web or IO error, is
         /// reported once and stops the loop, as a web error does.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleUnknownException(Exception exception)
         {
             if (_networkUnavailable)
@@ -429,7 +403,6 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
             _stopSignal = true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleIOException()
         {
             _stopSignal = true;
@@ -437,7 +410,6 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
             CloseWebResponse();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SaveImage(byte[] readBuffer, ref int position)
         {
             while (!_stopSignal) {
@@ -460,7 +432,6 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void TryCallSnapshot(System.Collections.IEnumerable buffer)
         {
             if (_stopSignal)
@@ -486,7 +457,6 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
             RaiseNewFrameGrabbedEvent(new Camera.ComponentContracts.FrameGrabbedEventArgs(source));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void Cleanup()
         {
             AbortWebRequest();
@@ -494,7 +464,6 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
             CloseWebResponse();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void StopGrabber()
         {
             if (!IsRunning())
@@ -507,7 +476,6 @@ string.Format(CultureInfo.InvariantCulture, StringTable.Get(3854),
                 webRequest.Abort();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Dispose()
         {
             base.Dispose();

@@ -1,7 +1,6 @@
 namespace PtzCameraControl {
     using System;
     using System.Drawing;
-    using System.Runtime.CompilerServices;
     using Camera.ComponentContracts;
 
     /// <summary>
@@ -24,19 +23,16 @@ namespace PtzCameraControl {
         public abstract void Reset();
         public abstract void Dispose();
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected PtzHelperBase(int customDegree) {
             rotationDegree = customDegree;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Pan(PanDirection panDirection) {
             if (IsRotated()) PanRotated(panDirection);
             else
                 ApplyPan(panDirection);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsRotated() {
             // Only exactly 0 and 360 count as unrotated; any other value, including negatives or
             // values above 360, goes through the rotated mapping.
@@ -48,7 +44,6 @@ namespace PtzCameraControl {
         /// sectors centred on 0, 90, 180 and 270. A degree outside 0..360 matches no sector, so
         /// nothing moves.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void PanRotated(PanDirection panDirection) {
             switch (panDirection) {
                 case PanDirection.Left: {
@@ -77,7 +72,6 @@ namespace PtzCameraControl {
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Tilt(TiltDirection tiltDirection) {
             if (IsRotated()) TiltRotated(tiltDirection);
             else
@@ -88,7 +82,6 @@ namespace PtzCameraControl {
         /// This mirrors PanRotated. At 90 degrees, Up becomes a pan right; at 180 degrees, the tilt
         /// is inverted.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void TiltRotated(TiltDirection tiltDirection) {
             switch (tiltDirection) {
                 case TiltDirection.Up: {
@@ -118,7 +111,6 @@ namespace PtzCameraControl {
         /// Does nothing by default, so the image is left unchanged unless a subclass overrides
         /// this.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual void ApplyDigitalPtzToImage(ref Image image) {
         }
     }

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 using Camera.ComponentContracts;
 
 namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
@@ -13,22 +12,17 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
         [field: DebuggerBrowsable(DebuggerBrowsableState.Never)]
         public CaptureFailureReason Reason
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get;
-            [MethodImpl(MethodImplOptions.NoInlining)]
             private set;
         }
 
         [field: DebuggerBrowsable(DebuggerBrowsableState.Never)]
         public string Description
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get;
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public FailureDetails(CaptureFailureReason reason, string description)
         {
             // A struct constructor must assign every field before auto-property setters can run,

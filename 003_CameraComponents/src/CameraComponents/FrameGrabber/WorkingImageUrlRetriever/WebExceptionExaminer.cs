@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using System.Net.NetworkInformation;
-using System.Runtime.CompilerServices;
 using Camera.ComponentContracts;
 
 namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
@@ -12,7 +11,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
     /// </summary>
     public class WebExceptionExaminer
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public FailureDetails GetFailureDetails(WebException exception)
         {
             // Null is rejected because the switch below reads the status on the exception.
@@ -65,12 +63,10 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
             return failureDetails;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static FailureDetails CreateDetails(CaptureFailureReason reason, string description)
         {
             return new FailureDetails(reason, description);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static FailureDetails GetProtocolErrorDetails(HttpWebResponse response)
         {
             // Gateway errors, auth errors and proxy errors get their own reasons. Every other
@@ -94,13 +90,11 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
             return CreateDetails(CaptureFailureReason.HttpResponseInvalid, "Http response invalid.");
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool IsNetworkUnavailable()
         {
             return !NetworkInterface.GetIsNetworkAvailable();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static FailureDetails GetConnectionClosedDetails(HttpStatusCode statusCode)
         {
             // When the server answered with OK and then closed the connection, the stream itself

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 using Camera.ComponentContracts;
 using Camera.Settings2;
 using CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlReaders;
@@ -28,34 +27,26 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
         [field: DebuggerBrowsable(DebuggerBrowsableState.Never)]
         public CaptureFailureReason FailureReason
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get;
-            [MethodImpl(MethodImplOptions.NoInlining)]
             private set;
         }
         [field: DebuggerBrowsable(DebuggerBrowsableState.Never)]
         public string FailureDescription
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get;
-            [MethodImpl(MethodImplOptions.NoInlining)]
             private set;
         }
         [field: DebuggerBrowsable(DebuggerBrowsableState.Never)]
         public TimeSpan RequestTimeout
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get;
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public WorkingImageUrlRetriever()
         {
             _ipCameraXmlReader = new IpCameraXmlReader.IpCameraXmlReader();
             _imageUrlTesterFactory = new ImageUrlTesterFactory();
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public WorkingImageUrlRetriever(ImageUrlSourceFactory instance, ImageUrlTesterFactory imageUrlTesterFactory)
         {
             _instance = instance;
@@ -63,7 +54,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
             _ipCameraXmlReader = new IpCameraXmlReader.IpCameraXmlReader();
             _imageUrlTesterFactory = imageUrlTesterFactory;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ImageCommand GetWorkingImageUrl(IIPCameraCaptureSettings cs)
         {
             // Cameras that use the discovery protocol report their own stream address, so they
@@ -76,7 +66,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
             return FindWorkingImageCommand(imageCommands, cs);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private ImageCommand GetWorkingImageUrlViaOnvif(IIPCameraCaptureSettings settings)
         {
             // The camera object is disposed on every return path. When Connect fails, the failure
@@ -104,7 +93,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private VideoFormats DetermineVideoFormat(string imageUrl, IIPCameraCaptureSettings settings)
         {
             SplittedImageUrl splittedImageUrl = new ImageurlSplitter().Split(imageUrl);
@@ -131,7 +119,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
             return VideoFormats.Unknown;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static OnvifCamera CreateOnvifCamera(IIPCameraCaptureSettings settings)
         {
             Credentials credentials = new Credentials
@@ -142,7 +129,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
             return new OnvifCamera(settings.IPAddress, settings.HttpPort, credentials);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetOnvifFailure(IOnvifCamera camera)
         {
             // A failed login is reported before the network check, so wrong credentials never show
@@ -163,12 +149,10 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
             FailureDescription = "Host not available.";
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool IsNetworkAvailable()
         {
             return new NetworkUtilities().IsNetworkAvailable;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private IEnumerable<ImageCommand> GetImageCommands(IIPCameraCaptureSettings settings)
         {
             // A user-given address wins over model data. With no model name, generic readers
@@ -190,7 +174,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
             return new CgiImageUrlReader(xmlData).GetImageUrls(settings);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static IEnumerable<ImageCommand> CreateGenericImageCommands(string imageUrl)
         {
             // The format of a user-given address is unknown, so each format is tried in this order
@@ -202,12 +185,10 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
                 new ImageCommand(imageUrl, VideoFormats.Jpeg)
             };
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool IsEmpty(string value)
         {
             return string.IsNullOrEmpty(value);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private ImageCommand FindWorkingImageCommand(IEnumerable<ImageCommand> imageCommands, IIPCameraCaptureSettings settings)
         {
             foreach (ImageCommand imageCommand in imageCommands)
@@ -224,7 +205,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
             }
             return null;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsImageCommandWorking(ImageCommand command, int port, IIPCameraCaptureSettings settings)
         {
             // Any exception from the tester counts as a failed attempt. The failure reason from
@@ -243,7 +223,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private IImageUrlTester CreateImageUrlTester(ImageCommand command, IIPCameraCaptureSettings settings)
         {
             IImageUrlTester imageUrlTester = _imageUrlTesterFactory.CreateImageUrlTester(command, settings.BrandName, settings.ModelName);
@@ -256,7 +235,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever
             return imageUrlTester;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Stop()
         {
         }

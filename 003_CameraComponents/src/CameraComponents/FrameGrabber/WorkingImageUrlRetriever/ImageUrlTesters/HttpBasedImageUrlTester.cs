@@ -3,7 +3,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlTesters
     using System;
     using System.Globalization;
     using System.Net;
-    using System.Runtime.CompilerServices;
     using AlternateDecorators;
     using Camera.ComponentContracts;
     using Camera.Settings2;
@@ -25,7 +24,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlTesters
 
         private readonly VideoFormats videoFormat;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public HttpBasedImageUrlTester(string brandName, string modelName,
             VideoFormats videoFormat)
         {
@@ -41,7 +39,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlTesters
 
         public string FailureDescription { get; private set; }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsImageUrlWorking(
             string imagePath,
             string ipAddress,
@@ -83,7 +80,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlTesters
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string BuildImageUrl(
             string imagePath,
             string ipAddress,
@@ -103,7 +99,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlTesters
             return str;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private HttpWebRequest CreateRequest(string ipAddress, int httpPort, string userName,
             string password, string imageUrl)
         {
@@ -120,7 +115,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlTesters
             return httpWebRequest;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private HttpWebRequest CreateDecoratedRequest(string imageUrl)
         {
             RequestDecorator o = CreateConfiguredDecorator();
@@ -129,7 +123,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlTesters
             return o != null ? o.PrepareHttpWebRequest(httpWebRequest) : httpWebRequest;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private RequestDecorator CreateConfiguredDecorator()
         {
             var mdigestAuthHeader = SelectDecorator();
@@ -143,7 +136,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlTesters
             return mdigestAuthHeader;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private RequestDecorator SelectDecorator()
         {
             if (DefaultRequestDecorator.IsSupported(brandName, modelName))
@@ -157,7 +149,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlTesters
                 : null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void SetCredentials(
             HttpWebRequest request,
             string userName,
@@ -175,7 +166,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.ImageUrlTesters
             request.Credentials = networkCredential;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string CreateConnectionGroupName()
         {
             return string.Format(

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 
 namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.IpCameraXmlReader
 {
@@ -8,7 +7,6 @@ namespace CameraComponents.FrameGrabber.WorkingImageUrlRetriever.IpCameraXmlRead
     /// </summary>
     public sealed class BrandNotSupportedException : Exception
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public BrandNotSupportedException(string message) : base(message)
         {
         }
