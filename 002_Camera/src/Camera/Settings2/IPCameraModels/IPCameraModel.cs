@@ -88,6 +88,17 @@ namespace Camera.Settings2.IPCameraModels
             return cameraNumberValue;
         }
 
+        /// <summary>
+        /// Puts the camera number's value into the command; a camera number that is not listed
+        /// gives no command.
+        /// </summary>
+        private string ReplaceCameraNumber(string cmd, string cameraNumber)
+        {
+            string cameraNumberValue = GetCameraNumberValue(cameraNumber);
+            return cameraNumberValue == null ? null : cmd.Replace(Properties.AxuUaE3mMdznsbGWV2.OBywCwLU6n,
+                cameraNumberValue);
+        }
+
         private string GetCustomCmd(VideoFormats videoFormat)
         {
             switch (videoFormat)
@@ -371,10 +382,7 @@ namespace Camera.Settings2.IPCameraModels
                     return null;
                 }
 
-                // A camera number that is not listed gives no command.
-                string cameraNumberValue = GetCameraNumberValue(cameraNumber);
-                return cameraNumberValue == null ? null : cmd.Replace(Properties.AxuUaE3mMdznsbGWV2.OBywCwLU6n,
-                    cameraNumberValue);
+                return ReplaceCameraNumber(cmd, cameraNumber);
             }
             else
             {
@@ -385,9 +393,7 @@ namespace Camera.Settings2.IPCameraModels
                     return null;
                 }
 
-                string cameraNumberValue = GetCameraNumberValue(cameraNumber);
-                return cameraNumberValue == null ? null : cmd.Replace(Properties.AxuUaE3mMdznsbGWV2.OBywCwLU6n,
-                    cameraNumberValue);
+                return ReplaceCameraNumber(cmd, cameraNumber);
             }
         }
 
@@ -432,9 +438,8 @@ namespace Camera.Settings2.IPCameraModels
                 return null;
             }
 
-            string cameraNumberValue = GetCameraNumberValue(cameraNumber);
-            return cameraNumberValue == null ? null : cmd.Replace(Properties.AxuUaE3mMdznsbGWV2.OBywCwLU6n,
-                    cameraNumberValue).Replace(Properties.AxuUaE3mMdznsbGWV2.btOoAlTny9,
+            string cmdWithCameraNumber = ReplaceCameraNumber(cmd, cameraNumber);
+            return cmdWithCameraNumber == null ? null : cmdWithCameraNumber.Replace(Properties.AxuUaE3mMdznsbGWV2.btOoAlTny9,
                     GetDimensionValue(resolution));
         }
 
