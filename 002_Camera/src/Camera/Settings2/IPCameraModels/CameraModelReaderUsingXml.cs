@@ -655,9 +655,10 @@ namespace Camera.Settings2.IPCameraModels
                 ThrowBrandNotSupportedException(brandName, modelName);
             }
             // A model that is already current is returned with the catalogue's casing.
-            if (IsModelSupported(brandName, modelName))
+            string currentModelName = GetAllModelNames(brandName).FirstOrDefault(supportedModelName => supportedModelName.Equals(modelName, StringComparison.InvariantCultureIgnoreCase));
+            if (currentModelName != null)
             {
-                return GetAllModelNames(brandName).First(supportedModelName => supportedModelName.Equals(modelName, StringComparison.InvariantCultureIgnoreCase));
+                return currentModelName;
             }
 
             // The search looks for a Model whose deprecated list contains the requested name,
